@@ -1,0 +1,19 @@
+namespace Allevik.FrameWorkCore.ExceptionEx
+{
+    /// <summary>
+    /// 乐观锁异常
+    /// </summary>
+    public class EFConcurrencyException : BusinessException
+    {
+        public EFConcurrencyException(string message) : base(message)
+        {
+        }
+
+        /// <summary>
+        /// The messageCode argument is not stored, so MesssageCode stays null.
+        /// </summary>
+        public EFConcurrencyException(string message,string messageCode) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Allevik.FrameWorkCore.ExceptionEx
+{
+    /// <summary>
+    /// ip禁止访问
+    /// </summary>
+    internal class IpForbiddenException
+    {
+
+    }
+}

@@ -1,0 +1,352 @@
+using FluentFTP;
+using Allevik.FrameWorkCore.Log;
+using Allevik.FrameWorkCore.WebUI;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+namespace Allevik.FrameWorkCore.FileEx.AllevikFile
+{
+    internal class QtFtpClient : AllevikFileClientBase, IAllevikFileClient, IDisposable
+    {
+
+        private FtpClient ftpClient;
+        private readonly X509Certificate2Collection _certificates;
+        public QtFtpClient(ClientInfo client) : base(client)
+        {
+            if (client.Port == 0)
+            {
+                var message = "ftp Port 为0，请检查ftp的配置";
+                LogEx.LogInfo(message);
+                throw new Exception(message);
+            }
+            _certificates = new X509Certificate2Collection();
+            Connect(false);
+        }
+        protected override Encoding Charset
+        {
+            get
+            {
+                if ((ftpClient.Capabilities & FtpCapability.UTF8) == FtpCapability.NONE)
+                {
+                    return Encoding.Default;
+                }
+                else
+                {
+                    return Encoding.UTF8;
+                }
+            }
+        }
+        public bool CreateFolder(string dir)
+        {
+            try
+            {
+                ftpClient.CreateDirectory(dir);
+                return true;
+            }
+            catch (Exception err)
+            {
+                LogEx.LogError(new Exception("QtFtpClient.CreateFolder.Error", err));
+                IsError = true;
+                throw;
+            }
+        }
+
+        public bool Delete(string remoteFolder, string fileName)
+        {
+            try
+            {
+                var remotePath = CombineFtpPath(remoteFolder, fileName);
+                if (!FileExists(remotePath))
+                {
+                    throw new Exception(string.Format(C.R("文件{0}不存在"), remotePath));
+                }
+                ftpClient.DeleteFile(remotePath);
+                return true;
+            }
+            catch (Exception err)
+            {
+                LogEx.LogError(new Exception("QtFtpClient.Delete.Error", err));
+                IsError = true;
+                throw;
+            }
+        }
+
+        public Stream DownLoad(string remoteFolder, string remoteName)
+        {
+            try
+            {
+                var remotePath = CombineFtpPath(remoteFolder, remoteName);
+                MemoryStream memoryStream = new MemoryStream();
+                if (ftpClient.Download(memoryStream, remotePath))
+                {
+                    if (memoryStream.CanSeek)
+                    {
+                        memoryStream.Position = 0;
+                    }
+                    return memoryStream;
+                }
+                return null;
+            }
+            catch (Exception err)
+            {
+                LogEx.LogError(new Exception("QtFtpClient.DownLoad.Error", err));
+                IsError = true;
+                throw;
+            }
+        }
+        public Tuple<Stream,FileMetaData> DownLoadAndGetMetadata(string remoteFolder, string remoteName)
+        {
+            try
+            {
+                var remotePath = CombineFtpPath(remoteFolder, remoteName);
+                var fileInfo=this.ftpClient.GetObjectInfo(remotePath);
+                FileMetaData metaData = new FileMetaData()
+                {
+                    LastModifiedTime = fileInfo.Modified,
+                    Size = fileInfo.Size,
+                    ETag=Convert.ToString(fileInfo.Modified.ToFileTime() ^ fileInfo.Size, 16)
+                };
+                MemoryStream memoryStream = new MemoryStream();
+                if (ftpClient.Download(memoryStream, remotePath))
+                {
+                    if (memoryStream.CanSeek)
+                    {
+                        memoryStream.Position = 0;
+                    }
+                    return new Tuple<Stream, FileMetaData>(memoryStream, metaData);
+                }
+                return null;
+            }
+            catch (Exception err)
+            {
+                LogEx.LogError(new Exception("QtFtpClient.DownLoad.Error", err));
+                IsError = true;
+                throw;
+            }
+        }
+        public bool DownLoad(string remoteFolder, string remoteName, string localFolder)
+        {
+            try
+            {
+                var remotePath = CombineFtpPath(remoteFolder, remoteName);
+                return ftpClient.DownloadFile(CombineLocalPath(localFolder, remoteName), remotePath);
+            }
+            catch (Exception err)
+            {
+                if (err.Message.Contains("Transfer OK"))
+                {
+                    return true;
+                }
+                LogEx.LogError(new Exception("QtFtpClient.DownLoad.Error", err));
+                IsError = true;
+                throw;
+            }
+        }
+
+        public FileStruct[] GetFiles(string dir)
+        {
+            try
+            {
+                if (!DirectoryExists(dir))
+                {
+                    throw new Exception(string.Format(C.R("路径:{0}不存在"), dir));
+                }
+                var files = ftpClient.GetListing(dir, FtpListOption.NoPath);
+                if (files == null || files.Length < 1)
+                {
+                    return null;
+                }
+                return files.Where(a => a.Type == FtpFileSystemObjectType.Directory || a.Type == FtpFileSystemObjectType.File)?.Select(x => getFileStruct(x)).ToArray();
+            }
+            catch (Exception err)
+            {
+                LogEx.LogError(new Exception("QtFtpClient.GetFiles.Error", err));
+                IsError = true;
+                throw;
+            }
+
+        }
+        private FileStruct getFileStruct(FtpListItem item)
+        {
+            var data = item.Name.Split(";".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+            FileStruct newfile = new FileStruct()
+            {
+                Group = item.RawGroup,
+                Owner = item.RawOwner
+            };
+            foreach (var v in data)
+            {
+                var v1 = v.Trim();
+                if (v1.StartsWith("type="))
+                {
+                    newfile.IsDirectory = v1.Replace("type=", "") == "dir" ? true : false;
+                }
+                else if (v1.StartsWith("modify="))
+                {
+                    DateTime.TryParse(
+                        v1.Replace("modify=", "").Insert(12, ":").Insert(10, ":").Insert(8, " ").Insert(6, "-")
+                            .Insert(4, "-"), out newfile.CreateTime);
+                }
+                else if (!v1.Contains("="))
+                {
+                    newfile.Name = v1;
+                }
+            }
+            return newfile;
+        }
+
+
+
+        public bool UpLoad(Stream fileStream, string remoteName, string remoteFolder)
+        {
+            try
+            {
+                if (!DirectoryExists(remoteFolder))
+                {
+                    CreateFolder(remoteFolder);
+                }
+                return ftpClient.Upload(fileStream, CombineFtpPath(remoteFolder, remoteName), FtpExists.Overwrite, true);
+            }
+            catch (Exception err)
+            {
+                LogEx.LogError(new Exception("QtFtpClient.UpLoad(Stream fileStream, string remotePath).Error", err));
+                IsError = true;
+                throw;
+            }
+        }
+
+        public bool UpLoad(string localFilePath, string remoteName, string remoteFolder)
+        {
+            try
+            {
+                if (!File.Exists(localFilePath))
+                {
+                    throw new Exception(C.R("要上传的文件不存在:") + localFilePath);
+                }
+                if (!DirectoryExists(remoteFolder))
+                {
+                    CreateFolder(remoteFolder);
+                }
+                ftpClient.UploadFile(localFilePath, CombineFtpPath(remoteFolder, remoteName), FtpExists.Overwrite, true);
+                return true;
+            }
+            catch (Exception err)
+            {
+                LogEx.LogError(new Exception("QtFtpClient.UpLoad.Error", err));
+                IsError = true;
+                throw;
+            }
+        }
+        string crc = "";
+        protected override void Connect(bool isReConnection)
+        {
+            var netWorkCredential = new NetworkCredential(ClientInfo.UserName, ClientInfo.PassWord);
+            ftpClient = new FtpClient(ClientInfo.Ip, ClientInfo.Port, netWorkCredential);
+            ftpClient.ClientCertificates.AddRange(_certificates);
+
+            if (ClientInfo.ClientType == FileClientType.Ftps)
+            {
+                ftpClient.SslProtocols = System.Security.Authentication.SslProtocols.Default | SslProtocols.Tls11 | SslProtocols.Tls12;
+                ftpClient.ValidateCertificate += new FtpSslValidation(FtpClient_ValidateCertificate);
+            }
+            ftpClient.EncryptionMode = FtpEncryptionModeParser.Parser(ClientInfo.SslTslNone);
+            ftpClient.DataConnectionType = ClientInfo.ConnectionType;
+            ftpClient.SocketPollInterval = ClientInfo.SocketPollInterval;
+            ftpClient.ConnectTimeout = ClientInfo.ConnectTimeout;
+            ftpClient.ReadTimeout = ClientInfo.ReadTimeout;
+            ftpClient.DataConnectionConnectTimeout = ClientInfo.DataConnectionConnectTimeout;
+            ftpClient.DataConnectionReadTimeout = ClientInfo.DataConnectionReadTimeout;
+            ftpClient.Encoding = Charset;
+            try
+            {
+                ftpClient.Connect();
+            }
+            catch (AuthenticationException err) when (err.Message.StartsWith("The remote certificate is invalid"))
+            {
+                IsError = true;
+                throw new Exception(err.Message, err);
+            }
+            catch (FtpCommandException err)
+            {
+                IsError = true;
+                throw new AuthenticationException(err.Message, err.InnerException);
+            }
+            catch (Exception)
+            {
+                IsError = true;
+                throw;
+            }
+        }
+
+        private void FtpClient_ValidateCertificate(FtpClient control, FtpSslValidationEventArgs e)
+        {
+            if (string.IsNullOrEmpty(crc))
+            {
+                crc = e.Certificate.GetRawCertDataString();
+            }
+            if (e.PolicyErrors == System.Net.Security.SslPolicyErrors.None || e.Certificate.GetRawCertDataString() == crc)
+            {
+                e.Accept = true;
+                return;
+            }
+            e.Accept = false;
+        }
+
+        protected override void Disconnect()
+        {
+            try
+            {
+                ftpClient.Disconnect();
+                ftpClient.Dispose();
+            }
+            catch (Exception err)
+            {
+                IsError = true;
+                LogEx.LogError(new Exception("QtFtpClient.Disconnect.Error", err));
+            }
+        }
+
+        public bool IsConnected()
+        {
+            return KeepAlive();
+        }
+
+        public void Dispose()
+        {
+
+            RelaseDispose();
+        }
+        protected override bool KeepAlive()
+        {
+            try
+            {
+                var ret = ftpClient.Execute("NOOP");
+                return ret.Success;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        public bool DirectoryExists(string dir)
+        {
+            return ftpClient.DirectoryExists(dir);
+        }
+
+        public bool FileExists(string filePath)
+        {
+            return ftpClient.FileExists(filePath);
+        }
+
+        public void Rename(string srcFullPath, string destFullPath)
+        {
+            this.ftpClient.Rename(srcFullPath, destFullPath);
+        }
+    }
+}

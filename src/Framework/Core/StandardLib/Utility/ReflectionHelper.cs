@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
+using Microsoft.Extensions.DependencyModel;
+
+namespace Allevik.Framework.Core.StandardLib.Utility
+{
+    public static class ReflectionHelper
+    {
+        /// <summary>
+        /// 使用泛型搜尋實作某一介面的類別，不包含自己
+        /// </summary>
+        /// <typeparam name="TType">泛型型態</typeparam>
+        /// <returns></returns>
+        public static IEnumerable<Type> GetAssignableFrom<TType>() where TType : class
+        {
+            return GetAssignableFrom(typeof(TType));
+        }
+
+        /// <summary>
+        /// 搜尋實作某一介面的類別，不包含自己
+        /// </summary>
+        /// <param name="baseType"></param>
+        /// <returns></returns>
+        public static IEnumerable<Type> GetAssignableFrom(Type baseType)
+        {
+            // Any type-load failure in any assembly makes the whole search return an empty result.
+            var assemblys = GetContractAssemblys().Distinct();
+            try
+            {
+                return assemblys.SelectMany(assembly =>
+                {
+                    // Only concrete classes are returned, and baseType itself is excluded.
+                    return assembly.GetTypes().Where(type => type.IsClass && !type.IsAbstract && baseType != type && baseType.IsAssignableFrom(type));
+                }).ToArray();
+            }
+            catch
+            {
+                return new Type[]{ };
+            }
+        }
+
+        /// <summary>
+        /// 透過 DependencyContext.Default 取得，但在某些狀況會拿到不完整的 assembly 數量，原因不明
+        /// </summary>
+        public static IEnumerable<Assembly> GetContractAssemblys()
+        {
+            // Only libraries whose names start with "SCM." or "Allevik" are searched, and the
+            // match is case-sensitive.
+            var libs = DependencyContext.Default.CompileLibraries.Where(lib => lib.Name.StartsWith("SCM.") || lib.Name.StartsWith("Allevik"));
+            foreach (var lib in libs)
+            {
+                // Loading is lazy, so a load failure surfaces while the caller enumerates, inside
+                // its try.
+                var assembly = AssemblyLoadContext.Default.LoadFromAssemblyName(new AssemblyName(lib.Name));
+                yield return assembly;
+            }
+        }
+        
+    }
+}
