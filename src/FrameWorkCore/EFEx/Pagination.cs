@@ -8,7 +8,7 @@ using System.Threading;
 using Allevik.FrameWorkCore.Log;
 using Allevik.FrameWorkCore.WebUI;
 using Microsoft.Extensions.Logging;
-using Allevik.Framework.AllevikContexts;
+using static Allevik.Framework.AllevikContexts;
 
 namespace Allevik.FrameWorkCore.EFEx
 {

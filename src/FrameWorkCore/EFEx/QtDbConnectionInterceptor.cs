@@ -5,7 +5,7 @@ using Microsoft.EntityFrameworkCore.Diagnostics;
 using Allevik.FrameWorkCore.Encrypt;
 using Allevik.FrameWorkCore.Log;
 using Microsoft.Extensions.Logging;
-using Allevik.Framework.AllevikContexts;
+using static Allevik.Framework.AllevikContexts;
 
 namespace Allevik.FrameWorkCore.EFEx
 {

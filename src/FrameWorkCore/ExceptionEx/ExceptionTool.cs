@@ -19,7 +19,8 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Allevik.FrameWorkCore.Cache;
 using Allevik.FrameWorkCore.Cache.Interface;
-using Allevik.Framework.AllevikContexts;
+using Allevik.Framework;
+using static Allevik.Framework.AllevikContexts;
 
 namespace Allevik.FrameWorkCore.ExceptionEx
 {

@@ -23,7 +23,7 @@ using Allevik.FrameWorkCore.FileEx.AllevikFile;
 using System.Text.RegularExpressions;
 using System.Text;
 using Allevik.Framework.Core.StandardLib.WebUI;
-using Allevik.Framework.AllevikContexts;
+using static Allevik.Framework.AllevikContexts;
 using Microsoft.Extensions.DependencyInjection;
 using Allevik.Framework.Localization;
 using Allevik.Framework.Threading;

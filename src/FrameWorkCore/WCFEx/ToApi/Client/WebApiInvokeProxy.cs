@@ -1,7 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using Allevik.Framework.Core.StandardLib.WCFEx.ToApi.Client;
 using Allevik.Framework.Core.StandardLib.WCFEx.ToApi.Client.Attributes;
-using Allevik.Framework.AllevikContexts;
+using static Allevik.Framework.AllevikContexts;
 using Allevik.FrameWorkCore.Encrypt;
 using Allevik.FrameWorkCore.ExceptionEx;
 using Allevik.FrameWorkCore.Log;

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.Extensions.Logging;
-using Allevik.Framework.AllevikContexts;
+using static Allevik.Framework.AllevikContexts;
 using Allevik.FrameWorkCore.WCFEx.ToApi.Common.Converters;
 using Allevik.FrameWorkCore.WCFEx.ToApi.Common.Models;
 

@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 
 using Allevik.FrameWorkCore.WebUI;
-using AllevikContexts = Allevik.FrameWorkCore.AllevikFrameWorkCoreContext;
+using AllevikContexts = Allevik.Framework.AllevikContexts;
 using static Allevik.FrameWorkCore.Log.LogEx;
 
 namespace Allevik.Framework.Core.StandardLib.Log.ElasticSearch

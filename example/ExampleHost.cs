@@ -1,0 +1,32 @@
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using Allevik.Framework.Core.StandardLib.InternalIOC;
+using Allevik.Framework.WebApp;
+
+namespace Allevik.FrameWorkCore.Example
+{
+    /// <summary>
+    /// The host's part: hand in IStandardTool and IAllevikHttpContext, start the framework, add the
+    /// health checks and the /WcfApi endpoint, and listen on 127.0.0.1.
+    /// </summary>
+    public static class ExampleHost
+    {
+        public static WebApplication Build(string[] args)
+        {
+            var builder = WebApplication.CreateBuilder(args);
+            AppSettingsStandardTool.Configuration = builder.Configuration;
+            StandardToolFactory.RegStandardTool<AppSettingsStandardTool>();
+            AllevikHttpContextFactory.RegAllevikHttpContext<HostHttpContext>();
+
+            builder.AddAllevikFramework();
+            builder.Services.AddHealthChecks();
+
+            var app = builder.Build();
+            HostHttpContext.Accessor = app.Services.GetRequiredService<IHttpContextAccessor>();
+            app.UseAllevikFramework();
+            app.MapHealthChecks("/health");
+            return app;
+        }
+    }
+}

@@ -1,0 +1,3 @@
+using Allevik.FrameWorkCore.Example;
+
+ExampleHost.Build(args).Run();
