@@ -3,7 +3,6 @@ using System.IO;
 using System.Text;
 using Allevik.FrameWorkCore.Log;
 using Allevik.FrameWorkCore.WebUI;
-using Allevik.FrameWorkCore.WebUI.Controllers;
 
 namespace Allevik.FrameWorkCore.FileEx.AllevikFile
 {

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using Allevik.FrameWorkCore.Log;
-using Allevik.FrameWorkCore.WebUI.Controllers;
 using Allevik.Framework.FileStorages;
 
 namespace Allevik.FrameWorkCore.FileEx.AllevikFile
@@ -91,7 +90,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
                         ETag = ETag?.Trim('"');
                     }
                     
-                    FileMetaData metadata = new Allevik.FrameWorkCore.FileEx.AllevikFile.FileMetaData
+                    FileMetaData metadata = new FileMetaData
                         {LastModifiedTime = LastModifiedTime, Size = Size, ETag = ETag};
                     Stream ms = DownLoad(remoteFolder, remoteName);
                     if (ms.CanRead && ms.CanSeek)

@@ -1,7 +1,6 @@
 using Allevik.FrameWorkCore;
 using System;
 using System.Collections.Generic;
-using Allevik.FrameWorkCore.FileEx.AllevikFile.Interface;
 using System.IO;
 using Allevik.FrameWorkCore.Utility;
 using System.Drawing.Imaging;

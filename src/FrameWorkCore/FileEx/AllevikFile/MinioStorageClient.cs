@@ -16,7 +16,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
                         Port = ClientInfo.Port,
                         AccessKey = ClientInfo.UserName,
                         SecretKey = ClientInfo.PassWord,
-                        Scheme = ClientInfo.SslTslNone == CertificateEmbeddedState.None ? "http" : "https"
+                        Scheme = ClientInfo.SslTslNone == SslTslNone.None ? "http" : "https"
                     });
                 }
                 return _minioStorageProvider;

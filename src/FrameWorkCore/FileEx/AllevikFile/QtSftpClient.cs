@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Allevik.FrameWorkCore.Log;
-using Allevik.FrameWorkCore.Net.FtpX;
 using Allevik.FrameWorkCore.WebUI;
 using Renci.SshNet;
 using Renci.SshNet.Common;
