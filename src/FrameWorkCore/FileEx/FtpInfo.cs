@@ -97,11 +97,11 @@ namespace Allevik.FrameWorkCore.FileEx
         public static void FixS3ClientSchema(FtpInfo ftpInfo)
         {
             Uri s3Uri = null;
-            if(ftpInfo.ClientType == FileClientType.S3 && ftpInfo.Ip.Contains("https") &&
+            if(ftpInfo.ClientType == FileClientType.S3 && ftpInfo.Ip.Contains("http") &&
                   Uri.TryCreate(ftpInfo.Ip, UriKind.Absolute, out s3Uri))
             {
                 ftpInfo.Ip = s3Uri.Host;
-                ftpInfo.SslTslNone = SslTslNone.Tsl;
+                ftpInfo.SslTslNone = s3Uri.Scheme == Uri.UriSchemeHttps ? SslTslNone.Tsl : SslTslNone.None;
             }
             if(ftpInfo.ClientType == FileClientType.MinioStorage)
             {
@@ -111,6 +111,7 @@ namespace Allevik.FrameWorkCore.FileEx
                     if(Uri.TryCreate(ftpInfo.Ip, UriKind.Absolute, out tmpUrl))
                     {
                         ftpInfo.Ip = tmpUrl.Host;
+                        ftpInfo.SslTslNone = tmpUrl.Scheme == Uri.UriSchemeHttps ? SslTslNone.Tsl : SslTslNone.None;
                     }
                 }
             }

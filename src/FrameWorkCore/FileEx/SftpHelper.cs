@@ -54,7 +54,7 @@ namespace Allevik.FrameWorkCore.FileEx
                 List<AuthenticationMethod> authenticationMethods = new List<AuthenticationMethod>();
                 if (!string.IsNullOrEmpty(pwd))
                 {
-                    KeyboardInteractiveAuthenticationMethod kauth = new KeyboardInteractiveAuthenticationMethod(pwd);
+                    KeyboardInteractiveAuthenticationMethod kauth = new KeyboardInteractiveAuthenticationMethod(user);
                     kauth.AuthenticationPrompt += new EventHandler<Renci.SshNet.Common.AuthenticationPromptEventArgs>((senderObject, eventArgs) =>
                     {
                         foreach (Renci.SshNet.Common.AuthenticationPrompt prompt in eventArgs.Prompts)

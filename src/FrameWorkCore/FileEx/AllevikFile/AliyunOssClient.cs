@@ -79,10 +79,9 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
                     return ossObj.Content;
                 }
 
-                // The position is left wherever the SDK's write finished, so a caller may need to
-                // rewind before reading.
                 MemoryStream sm = new MemoryStream();
                 ossClient.GetObject(new Aliyun.OSS.GetObjectRequest(this.ClientInfo.RootFoler, fullPath), sm);
+                sm.Position = 0;
                 return sm;
             }
             catch (Aliyun.OSS.Common.OssException ex)

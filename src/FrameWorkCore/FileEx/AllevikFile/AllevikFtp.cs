@@ -370,7 +370,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
 				else
 				{
 					string widthHeight = "1600*1200";
-					if (!String.IsNullOrEmpty(UserContext.GetLoginUser().COMPRESSION_RATIO) && UserContext.GetLoginUser().COMPRESSION_RATIO.Contains('*'))
+					if (UserContext.IsLogin() && !String.IsNullOrEmpty(UserContext.GetLoginUser().COMPRESSION_RATIO) && UserContext.GetLoginUser().COMPRESSION_RATIO.Contains('*'))
 						widthHeight = UserContext.GetLoginUser().COMPRESSION_RATIO;
 					// For example, "1280*720" gives width 1280 and height 720. A part that is not
 					// a number makes Double.Parse throw.
@@ -393,7 +393,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
 				{
 					MemoryStream thumbnailFileStream = OperImage.CreateThumbnail(remoteTempName, fileStream);
 
-					string thumbnailName = remoteTempName + "_t" + remoteTempName;
+					string thumbnailName = imagetype + "_t" + remoteTempName;
 					return ReTryTools.ReTry(ftpClient.UpLoad, thumbnailFileStream, thumbnailName, remoteFolder);
 				}
 

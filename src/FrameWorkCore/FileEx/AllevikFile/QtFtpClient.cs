@@ -31,7 +31,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
         {
             get
             {
-                if ((ftpClient.Capabilities & FtpCapability.UTF8) == FtpCapability.NONE)
+                if (!ftpClient.HasFeature(FtpCapability.UTF8))
                 {
                     return Encoding.Default;
                 }
@@ -134,7 +134,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
             try
             {
                 var remotePath = CombineFtpPath(remoteFolder, remoteName);
-                return ftpClient.DownloadFile(CombineLocalPath(localFolder, remoteName), remotePath);
+                return ftpClient.DownloadFile(CombineLocalPath(localFolder, remoteName), remotePath) == FtpStatus.Success;
             }
             catch (Exception err)
             {
@@ -173,30 +173,14 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
         }
         private FileStruct getFileStruct(FtpListItem item)
         {
-            var data = item.Name.Split(";".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
             FileStruct newfile = new FileStruct()
             {
                 Group = item.RawGroup,
-                Owner = item.RawOwner
+                Owner = item.RawOwner,
+                Name = item.Name,
+                IsDirectory = item.Type == FtpFileSystemObjectType.Directory,
+                CreateTime = item.Modified
             };
-            foreach (var v in data)
-            {
-                var v1 = v.Trim();
-                if (v1.StartsWith("type="))
-                {
-                    newfile.IsDirectory = v1.Replace("type=", "") == "dir" ? true : false;
-                }
-                else if (v1.StartsWith("modify="))
-                {
-                    DateTime.TryParse(
-                        v1.Replace("modify=", "").Insert(12, ":").Insert(10, ":").Insert(8, " ").Insert(6, "-")
-                            .Insert(4, "-"), out newfile.CreateTime);
-                }
-                else if (!v1.Contains("="))
-                {
-                    newfile.Name = v1;
-                }
-            }
             return newfile;
         }
 
@@ -210,7 +194,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
                 {
                     CreateFolder(remoteFolder);
                 }
-                return ftpClient.Upload(fileStream, CombineFtpPath(remoteFolder, remoteName), FtpExists.Overwrite, true);
+                return ftpClient.Upload(fileStream, CombineFtpPath(remoteFolder, remoteName), FtpRemoteExists.Overwrite, true) == FtpStatus.Success;
             }
             catch (Exception err)
             {
@@ -232,7 +216,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
                 {
                     CreateFolder(remoteFolder);
                 }
-                ftpClient.UploadFile(localFilePath, CombineFtpPath(remoteFolder, remoteName), FtpExists.Overwrite, true);
+                ftpClient.UploadFile(localFilePath, CombineFtpPath(remoteFolder, remoteName), FtpRemoteExists.Overwrite, true);
                 return true;
             }
             catch (Exception err)
