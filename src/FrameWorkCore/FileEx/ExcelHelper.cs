@@ -12,15 +12,10 @@ using WebUI = Allevik.FrameWorkCore.WebUI;
 using Log = Allevik.FrameWorkCore.Log;
 using Allevik.FrameWorkCore.WebUI.UDF;
 using Allevik.FrameWorkCore.WebUI.AttributeTool;
-using Allevik.Framework.Interface;
 using Allevik.FrameWorkCore.WebUI;
 using Microsoft.AspNetCore.Http;
 using Allevik.Framework.Core.StandardLib.InternalIOC;
 using Allevik.FrameWorkCore.EFEx;
-using Allevik.Framework.Core.StandardLib.IRfileEx;
-using Allevik.Framework.Core.StandardLib.WebUI.QtMnSearch;
-using Allevik.FrameWorkCore.WF.WorkFlow;
-using Allevik.FrameWorkCore.WebUI.WxShares;
 using QtGridStandard = Allevik.Framework.Core.StandardLib.WebUI.QtGridStandard;
 using static Allevik.Framework.Core.StandardLib.WebUI.QtGridStandard;
 using Allevik.FrameWorkCore.FileEx.AllevikFile;
@@ -28,14 +23,11 @@ using Allevik.FrameWorkCore.EFEx.DynamicSearch;
 using Allevik.FrameWorkCore.CommonModels;
 using Allevik.FrameWorkCore.Log;
 using Allevik.FrameWorkCore.Reflection;
-using Allevik.FrameWorkCore.SPCache;
 using Allevik.Framework.Core.StandardLib;
 using System.Net.NetworkInformation;
 using Allevik.FrameWorkCore.JsonEx;
 using System.Buffers.Text;
-using Allevik.FrameWorkCore.FileEx.Excel;
 using System.Linq.Expressions;
-using Allevik.FrameWorkCore.WebUI.Extend;
 namespace Allevik.FrameWorkCore.FileEx
 {
     public static class ExcelHelper

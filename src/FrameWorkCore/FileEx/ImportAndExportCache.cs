@@ -1,6 +1,6 @@
 using Allevik.FrameWorkCore.Cache;
 using Allevik.FrameWorkCore.CommonModels;
-using Allevik.FrameWorkCore.Redis;
+using Allevik.FrameWorkCore.Cache.Interface;
 using Allevik.FrameWorkCore.UserSession;
 using Allevik.FrameWorkCore.Utility;
 using System;

@@ -27,7 +27,6 @@ using static Allevik.Framework.AllevikContexts;
 using Microsoft.Extensions.DependencyInjection;
 using Allevik.Framework.Localization;
 using Allevik.Framework.Threading;
-using Allevik.FrameWorkCore.FileEx.ExcelEx;
 using Allevik.Framework.Core.StandardLib.Log;
 using Allevik.FrameWorkCore.Utility;
 using static Allevik.Framework.Core.StandardLib.WebUI.QtGridStandard;
