@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Allevik.Framework.Core.StandardLib.InternalIOC;
 using Allevik.Framework.WebApp;
+using Allevik.FrameWorkCore.HealthCheck;
 
 namespace Allevik.FrameWorkCore.Example
 {
@@ -20,7 +21,8 @@ namespace Allevik.FrameWorkCore.Example
             AllevikHttpContextFactory.RegAllevikHttpContext<HostHttpContext>();
 
             builder.AddAllevikFramework();
-            builder.Services.AddHealthChecks();
+            builder.Services.AddHealthChecks().AddCheck<RedisHealthCheck>("Redis").AddCheck<ReadonlyDbHealthCheck>("ReadonlyDb")
+                .AddCheck<EmailHealthCheck>("Email").AddCheck<DefaultFtpHealthCheck>("Ftp");
 
             var app = builder.Build();
             HostHttpContext.Accessor = app.Services.GetRequiredService<IHttpContextAccessor>();
