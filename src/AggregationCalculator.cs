@@ -8,7 +8,7 @@ using System.Reflection;
 /// </summary>
 public static class AggregationCalculator
 {
-    public static object InvokeSum<T>(IQueryable<T> query, string propertyName)
+    public static object InvokeSum<T>(this IQueryable<T> query, string propertyName)
     {
         var selector = CreateSelector(typeof(T), propertyName);
         // GetProperty returns null for an unknown or differently cased name, which makes this line

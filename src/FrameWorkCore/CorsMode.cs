@@ -1,6 +1,4 @@
 using Microsoft.AspNetCore.Http;
-using Allevik.Framework.Core.StandardLib.Common;
-using Allevik.FrameWorkCore.Application.Utility;
 
 namespace Allevik.FrameWorkCore
 {

@@ -17,6 +17,25 @@ namespace Allevik.Applications.Cryptography
     {
         private readonly string secretKey = "PLACEHOLDER_AES_KEY_32_CHARS_000";
 
+        public string Encrypt(string plaintext)
+        {
+            if (plaintext == null)
+            {
+                throw new BusinessException("加密文本不能为空");
+            }
+            using (Aes aes = Aes.Create())
+            {
+                aes.Key = Encoding.UTF8.GetBytes(secretKey);
+                aes.GenerateIV();
+                aes.Mode = CipherMode.CBC;
+                aes.Padding = PaddingMode.PKCS7;
+                byte[] plainBytes = Encoding.UTF8.GetBytes(plaintext);
+                byte[] cipherBytes = aes.CreateEncryptor(aes.Key, aes.IV).TransformFinalBlock(plainBytes, 0, plainBytes.Length);
+                // The layout Decrypt reads: the 24-character Base64 IV, then the Base64 ciphertext.
+                return Convert.ToBase64String(aes.IV) + Convert.ToBase64String(cipherBytes);
+            }
+        }
+
         public string Decrypt(string ciphertext)
         {
             if (string.IsNullOrEmpty(ciphertext))

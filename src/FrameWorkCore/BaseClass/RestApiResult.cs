@@ -28,12 +28,9 @@ namespace Allevik.FrameWorkCore.BaseClass
         {
         }
 
-        /// <summary>
-        /// pageCount is not set here and stays 0; only the list, the current page and the total
-        /// count are copied from the search parameters.
-        /// </summary>
         public PageOf(List<T> list, SearchParameters SearchParameters)
         {
+            this.pageCount = SearchParameters.PageInfo.PageSize > 0 ? (SearchParameters.PageInfo.TotalCount + SearchParameters.PageInfo.PageSize - 1) / SearchParameters.PageInfo.PageSize : 0;
             this.list = list;
             this.pageIndex = SearchParameters.PageInfo.CurrentPage;
             this.total = SearchParameters.PageInfo.TotalCount;
@@ -102,9 +99,6 @@ namespace Allevik.FrameWorkCore.BaseClass
     {
         public ApiResult()
         {
-            // Setting 99 here replaces the -1 marker, so the code no longer follows flag; it stays
-            // 99 even after flag is set to true, until resultCode is set again.
-            resultCode = 99;
             transactionId = LogEx.GetTransactionId();
         }
         [DataMember]
@@ -117,9 +111,6 @@ namespace Allevik.FrameWorkCore.BaseClass
     {
         public ApiResult()
         {
-            // As in the non-generic ApiResult, this fixes resultCode at 99 whatever flag later
-            // becomes.
-            resultCode = 99;
             transactionId = LogEx.GetTransactionId();
         }
         [DataMember]

@@ -225,7 +225,7 @@ namespace Allevik.FrameWorkCore.CommonModels
                 {
                     ProvinceCode = province.Key.ProvinceCode,
                     ProvinceID = province.Key.ProvinceID,
-                    Item = province.OrderBy(m => m.CityID).Where(m => m.CodeID != null).GroupBy(m => new { CityCode = m.CityCode, CityID = m.CityID }).Select(city => new
+                    Item = province.OrderBy(m => m.CityID).Where(m => m.CityID != null).GroupBy(m => new { CityCode = m.CityCode, CityID = m.CityID }).Select(city => new
                     {
                         CityCode = city.Key.CityCode,
                         CityID = city.Key.CityID,

@@ -9,10 +9,7 @@ namespace Allevik.FrameWorkCore.ExceptionEx
         {
         }
 
-        /// <summary>
-        /// The messageCode argument is not stored, so MesssageCode stays null.
-        /// </summary>
-        public EFConcurrencyException(string message,string messageCode) : base(message)
+        public EFConcurrencyException(string message,string messageCode) : base(message, messageCode)
         {
         }
     }

@@ -1,8 +1,6 @@
 using Allevik.Framework.Core.StandardLib.InternalIOC;
 using Allevik.Framework.Emails;
-using Allevik.FrameWorkCore.ConfigFileEx;
 using Allevik.FrameWorkCore.EmailEx;
-using Allevik.FrameWorkCore.HttpEx;
 using Allevik.FrameWorkCore.Log;
 using Allevik.FrameWorkCore.UserSession;
 using Allevik.FrameWorkCore.WebUI;

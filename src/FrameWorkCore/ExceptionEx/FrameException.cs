@@ -18,7 +18,7 @@ namespace Allevik.FrameWorkCore.ExceptionEx
         /// Logs at construction time: through the given logger if there is one, otherwise through
         /// LogEx with this exception.
         /// </summary>
-        public FrameException(ILogger logger, string message, Exception ex = null, int code = -1)
+        public FrameException(ILogger logger, string message, Exception ex, int code)
             : base(message, ex)
         {
             if(logger!=null)
@@ -51,7 +51,7 @@ namespace Allevik.FrameWorkCore.ExceptionEx
         /// <param name="message"></param>
         /// <param name="ex"></param>
         /// <param name="code"></param>
-        public static void LogFrameException(this ILogger logger, string message, Exception ex = null, int code = -1)
+        public static void LogFrameException(this ILogger logger, string message, Exception ex, int code)
         {
             string info = string.Format("错误:{0},{1},{2},{3}", code, message, ex == null ? null : ex.Message, ex == null ? null : ex.StackTrace);
             if (logger != null)

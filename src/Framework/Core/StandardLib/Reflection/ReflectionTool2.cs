@@ -1,24 +1,16 @@
 using Allevik.Framework.Core.StandardLib.Report;
 using Allevik.Framework.Core.StandardLib.WebUI;
 using Allevik.Framework.DependencyManagements;
-using Allevik.Framework.EntityFramework;
-using Allevik.Framework.Validations;
 using Allevik.Framework.WebApp;
-using Allevik.FrameWorkCore.BaseModels;
 using Allevik.FrameWorkCore.CommonModels;
-using Allevik.FrameWorkCore.Converter;
-using Allevik.FrameWorkCore.EntityFramework.EntityMetadata;
-using Allevik.FrameWorkCore.Environment;
 using Allevik.FrameWorkCore.Reflection;
 using Allevik.FrameWorkCore.WebUI;
-using Allevik.FrameWorkCore.WebUI.Base;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Reflection;
 using System.Text.Encodings.Web;
-using Allevik.FrameWorkCore.Verification;
 using Allevik.FrameWorkCore;
 
 namespace Allevik.Framework.Core.StandardLib.Reflection
@@ -30,6 +22,12 @@ namespace Allevik.Framework.Core.StandardLib.Reflection
     public class ReflectionTool2
     {
         Dictionary<string, System.Attribute> _customAttributeDic = new Dictionary<string, System.Attribute>();
+
+        /// <summary>
+        /// Property names shown as quantity / weight-volume values, formatted with the column's digit count.
+        /// </summary>
+        public static Dictionary<string, string> QuantityPropertyNameList = new Dictionary<string, string>();
+        public static Dictionary<string, string> WeightVolumePropertyNameList = new Dictionary<string, string>();
 
         /// <summary>
         /// Returns the display text, the raw value and the column format; a null value becomes ""

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Allevik.Framework.Environment;
 using Allevik.FrameWorkCore.CommonModels;
 
 namespace Allevik.Framework.Core.StandardLib.Report

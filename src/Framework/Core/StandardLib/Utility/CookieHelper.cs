@@ -1,4 +1,3 @@
-using Allevik.Framework.Core.StandardLib.Utility.Interface;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
