@@ -8,6 +8,7 @@ using log4net.Config;
 using log4net.Repository;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
+using System.Xml.Linq;
 
 namespace Allevik.FrameWorkCore.Log
 {
@@ -235,6 +236,7 @@ namespace Allevik.FrameWorkCore.Log
                     TableName = "log_info",
                     WriteDatabase = isDataBaseLog,
                     Match = match,
+                    FilterPattern = FilterPattern,
                     AppenderType = defaultAppenderType,
                     MaxBufferSize = defaultMaxBufferSize,
                     MaxThread = defaultMaxThread,
@@ -261,6 +263,7 @@ namespace Allevik.FrameWorkCore.Log
                     TableName = "log_business",
                     WriteDatabase = isDataBaseLog,
                     Match = match,
+                    FilterPattern = FilterPattern,
                     AppenderType = defaultAppenderType,
                     MaxBufferSize = defaultMaxBufferSize,
                     MaxThread = defaultMaxThread,
@@ -282,6 +285,7 @@ namespace Allevik.FrameWorkCore.Log
                     TableName = "log_request",
                     WriteDatabase = isDataBaseLog,
                     Match = match,
+                    FilterPattern = FilterPattern,
                     AppenderType = defaultAppenderType,
                     MaxBufferSize = defaultMaxBufferSize,
                     MaxThread = defaultMaxThread,
@@ -319,6 +323,21 @@ namespace Allevik.FrameWorkCore.Log
             }
 
             string result = Builder.ToString();
+            // JSON 标准输出（ALLEVIK_LOG_OUTPUT / JsonOutputMode）：改写 log4net 配置
+            XElement root = null;
+            try { root = AllevikFrameWorkCoreConfig.GetConfigXElement(); } catch (Exception) { }
+            string mode = LogDestinationResolver.GetCurrent(root).OutputMode;
+            if (mode != "Legacy")
+            {
+                XElement log4NetElement = XElement.Parse(result);
+                XElement section = root?.Element("logConfiguration");
+                foreach (string name in new[] { "JsonFilterPattern", "JsonMaxBytes" })
+                {
+                    if (section?.Attribute(name) != null) log4NetElement.SetAttributeValue(name, section.Attribute(name).Value);
+                }
+                JsonStdoutConfiguration.Apply(log4NetElement, mode);
+                result = log4NetElement.ToString();
+            }
             using (MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(result)))
             {
                 // The same static repository is reconfigured on every build, so loggers handed out

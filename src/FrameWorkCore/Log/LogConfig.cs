@@ -36,6 +36,11 @@ namespace Allevik.FrameWorkCore.Log
         public string FilePath { get; set; }
 
         /// <summary>
+        /// 写数据库前遮盖的字段名（正则）
+        /// </summary>
+        public string FilterPattern { get; set; }
+
+        /// <summary>
         /// 本 logger 的 appender 名称
         /// </summary>
         public List<string> AppenderFullNames { get; } = new List<string>();
@@ -72,6 +77,7 @@ namespace Allevik.FrameWorkCore.Log
                 <MaxBufferSize value=""{MaxBufferSize}"" />
                 <MaxThread value=""{MaxThread}"" />
                 <Match value=""{SecurityElement.Escape(Match ?? "")}"" />
+                <FilterPattern value=""{SecurityElement.Escape(FilterPattern ?? "")}"" />
                 </appender>";
             }
             return xml;

@@ -68,17 +68,18 @@ namespace Allevik.Framework.Core.StandardLib.Log
                 var querys = new System.Collections.Generic.List<Nest.QueryContainer>();
                 querys.Add(new Nest.TermQuery()
                 {
-                    Field = "TRANSACTION_ID",
+                    Field = Nest.Infer.Field<Allevik.Framework.Log.ElasticSearch.Models.log_info>(x => Nest.SuffixExtensions.Suffix(x.TRANSACTION_ID, "keyword")),
                     Value = transactionId
                 });
                 searchRequest.Query = new Nest.BoolQuery()
                 {
                     Must = querys.ToArray()
                 };
-                // Blocks on the search; returns the matched transaction id, or empty when nothing
-                // matches.
+                searchRequest.Size = 1000;
+                // Blocks on the search; returns the entries' text in time order, or empty when
+                // nothing matches.
                 var datas = this._ElasticSearchClient.GetDatas(searchRequest).Result;
-                return datas?.FirstOrDefault()?.TRANSACTION_ID ?? string.Empty;
+                return string.Join(Environment.NewLine, (datas ?? new System.Collections.Generic.List<Allevik.Framework.Log.ElasticSearch.Models.log_info>()).OrderBy(x => x.CREATED_DATE).Select(x => x.CONTENT));
             }
             return null;
         }

@@ -33,7 +33,7 @@ namespace Allevik.Framework.Core.StandardLib.Log.Ali
         /// <summary>
         /// 默认提供的索引字段
         /// </summary>
-        public static string[] Default_SerachIndexFiled { get; set; } = new[] { "CONTENT", "TRANSACTION_ID", "TTID", "USER_ID" };
+        public static string[] Default_SerachIndexFiled { get; set; } = new[] { "CONTENT", "TRANSACTIONID", "TTID", "USERID" };
 
         /// <summary>
         /// 类型索引字段信息

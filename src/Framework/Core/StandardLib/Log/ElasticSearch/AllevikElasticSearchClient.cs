@@ -234,7 +234,7 @@ namespace Allevik.Framework.Core.StandardLib.Log.ElasticSearch
             BoolQuery boolQuery = new BoolQuery();
             // When only date conditions were given, the request is returned here with no query at
             // all, so the date range is ignored and every document matches.
-            if (searchParameters.QueryModel?.Items.Count == 0)
+            if (searchParameters.QueryModel?.Items.Count == 0 && mDateItems.Count == 0)
             {
                 return searchRequest;
             }
@@ -316,7 +316,8 @@ namespace Allevik.Framework.Core.StandardLib.Log.ElasticSearch
                 case QueryMethod.NotEqual:
                     mQuery = new TermQuery()
                     {
-                        Field = item.Field,
+                        // 字符串字段按动态映射是分词的 text，精确匹配用其 keyword 子字段
+                        Field = item.Value is string ? item.Field + ".keyword" : item.Field,
                         Value = item.Value
                     };
                     if (item.Method == QueryMethod.NotEqual)
@@ -400,6 +401,10 @@ namespace Allevik.Framework.Core.StandardLib.Log.ElasticSearch
         {
             // A string is also `IEnumerable`, so a string value becomes a terms query on its
             // single characters. A non-enumerable value returns `mQuery` unchanged (null here).
+            if (mValue is string)
+            {
+                mValue = new[] { mValue };
+            }
             if (mValue as System.Collections.IEnumerable is System.Collections.IEnumerable set)
             {
                 var valueList = new List<object>();
@@ -409,7 +414,7 @@ namespace Allevik.Framework.Core.StandardLib.Log.ElasticSearch
                 }
                 mQuery = new TermsQuery()
                 {
-                    Field = item.Field,
+                    Field = valueList.Any(x => x is string) ? item.Field + ".keyword" : item.Field,
                     Terms = valueList
                 };
             }
@@ -454,10 +459,9 @@ namespace Allevik.Framework.Core.StandardLib.Log.ElasticSearch
                             // minutes later, and draining stops. Entries still in the queue stay
                             // there for the next successful bulk write.
                             _WriteFails.Add((mChangeIndex.formatIndex, mChangeIndex.index, DateTime.Now.AddMinutes(10)));
-                            // Returning here skips the re-queue step below, so any entries already
-                            // held in `_WriteFails` (the failed one, and earlier not-yet-due ones)
-                            // are dropped, not re-queued.
-                            return false;
+                            // Leaving the loop (not the method) lets the re-queue step below keep
+                            // the failed entry and the not-yet-due ones.
+                            break;
                         }
                     }
                     else
