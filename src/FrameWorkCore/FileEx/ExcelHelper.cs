@@ -490,7 +490,7 @@ namespace Allevik.FrameWorkCore.FileEx
                                 // On a sheet after the first, key columns of a list child are
                                 // filled from the matching parent record rather than from the
                                 // child itself.
-                                if (workbook.Count > 1 && keyPropateryName.Count > 0
+                                if (workbook.Count > 0 && keyPropateryName.Count > 0
                                     && keyPropateryName.ContainsKey(qtImportSettingTemp.ImportFieldID))
                                 {
                                     Type pType = Type.GetType(typeName.Replace(parastype.Name, tSubType.Name));
@@ -558,17 +558,13 @@ namespace Allevik.FrameWorkCore.FileEx
                                     // An empty value, or the default date in that text form, is
                                     // written as an empty cell. Any other value is re-formatted
                                     // with the configured date format.
-                                    if (value == null || value.ToString() == "0001/1/1 0:00:00" || string.IsNullOrEmpty(value.ToString()))
+                                    if (value == null || value.ToString() == DateTime.MinValue.ToString() || string.IsNullOrEmpty(value.ToString()))
                                     {
                                         value = "";
                                     }
                                     else
                                     {
-                                        dataRow[column_index] = DateTime.Parse(value.ToString()).ToString(dataFormart);
-                                        // The row counter has to advance here too, because
-                                        // continue skips the increment at the bottom of the loop.
-                                        totalRowCount++;
-                                        continue;
+                                        value = DateTime.Parse(value.ToString()).ToString(dataFormart);
                                     }
 
                                 }
@@ -773,7 +769,7 @@ namespace Allevik.FrameWorkCore.FileEx
                 }
                 else
                 {
-                    headdisplayname = JsonConvert.DeserializeObject<List<string>>(jdparam.GetColNames(t));
+                    headdisplayname = JsonConvert.DeserializeObject<List<string>>(jdparam.GetColNames(t, false));
                 }
 
             }
@@ -1088,7 +1084,7 @@ namespace Allevik.FrameWorkCore.FileEx
                     {
                         if (type1 == typeof(DateTime?) || type1 == typeof(DateTime))
                         {
-                            if (colValue == null || colValue.ToString() == "0001/1/1 0:00:00" || string.IsNullOrEmpty(colValue.ToString()))
+                            if (colValue == null || colValue.ToString() == DateTime.MinValue.ToString() || string.IsNullOrEmpty(colValue.ToString()))
                             {
                                 colValue = "";
                             }
@@ -1117,8 +1113,8 @@ namespace Allevik.FrameWorkCore.FileEx
         {
             OpenXmlConfiguration config = new OpenXmlConfiguration()
             {
-                HeadBackgroundColor = System.Drawing.Color.LightGreen,
-                HeadFontColor = System.Drawing.Color.Black,
+                // MiniExcel has a header fill colour; its header font is black by default.
+                StyleOptions = new OpenXmlStyleOptions { HeaderStyle = new OpenXmlHeaderStyle { BackgroundColor = System.Drawing.Color.LightGreen } },
                 AutoFilter = false,
             };
             System.IO.MemoryStream stream = new System.IO.MemoryStream();

@@ -1009,14 +1009,10 @@ namespace Allevik.FrameWorkCore.FileEx
             string sheetName = CacheResources.GetResourceName(type.FullName, true);
             Worksheet sheet = null;
             // If no localized resource exists for the type name, the lookup returns the full type
-            // name. In that case a new sheet is added, but index 0 is still used. Otherwise the
-            // default first sheet is renamed, and it is then fetched by the unshortened name. That
-            // only finds the sheet when SubSheetName left the name unchanged, which happens for
-            // names under 30 characters.
+            // name. In that case the default first sheet keeps its name. Otherwise it is renamed
+            // to the shortened name.
             if (type.FullName == sheetName)
             {
-
-                workbook.Worksheets.Add();
 
 
                 sheet = workbook.Worksheets[0];
@@ -1024,7 +1020,7 @@ namespace Allevik.FrameWorkCore.FileEx
             else
             {
                 workbook.Worksheets[0].Name = SubSheetName(sheetName);
-                sheet = workbook.Worksheets[sheetName];
+                sheet = workbook.Worksheets[0];
             }
             if (dictionaryPara.Item1)
             {
@@ -1085,17 +1081,17 @@ namespace Allevik.FrameWorkCore.FileEx
                                 if (DateTime.TryParse(cellInfoList[j].CValue.ToString(), out tempDateTime) && tempDateTime >= new DateTime(2001, 1, 1) && tempDateTime < new DateTime(2200, 1, 1))
                                 {
                                     //设置解析列的格式
+                                    string cellFormat = shortformat;
                                     try
                                     {
 
-                                        // A format looked up here also replaces shortformat for
-                                        // all later rows and columns. Lookup failures are
-                                        // swallowed, so a failing cache only leaves the current
-                                        // format unchanged.
+                                        // A format looked up here applies to this cell only.
+                                        // Lookup failures are swallowed, so a failing cache
+                                        // leaves the default format.
                                         var udfSysFormat = UdfSysFormatSet.GetUdfSysFormatCache(sysId, colNames[j].ToString());
                                         if (udfSysFormat != null)
                                         {
-                                            shortformat = udfSysFormat.COL_FORMAT;
+                                            cellFormat = udfSysFormat.COL_FORMAT;
                                         }
                                     }
                                     catch (Exception ex)
@@ -1104,12 +1100,12 @@ namespace Allevik.FrameWorkCore.FileEx
                                     }
 
                                     Style theStyle = sheet.Cells[i + 1, j].GetStyle();
-                                    theStyle.Custom = shortformat;
+                                    theStyle.Custom = cellFormat;
                                     sheet.Cells[i + 1, j].SetStyle(theStyle);
                                     // The value goes in as the formatted date string. The last two
                                     // arguments let the spreadsheet parse it back into a date, and
                                     // the custom format set just above controls how it is shown.
-                                    sheet.Cells[i + 1, j].PutValue(tempDateTime.ToString(shortformat), true, false);
+                                    sheet.Cells[i + 1, j].PutValue(tempDateTime.ToString(cellFormat), true, false);
                                 }
                                 else
                                 {
@@ -1190,21 +1186,15 @@ namespace Allevik.FrameWorkCore.FileEx
                             {
 
                                 // This lookup is keyed by the column header. A format found here
-                                // is assigned to shortformat, which is shared across the whole
-                                // loop. That format then stays in effect for every later date cell
-                                // in any column.
+                                // applies to this cell only.
                                 var udfSysFormat = UdfSysFormatSet.GetUdfSysFormatCache(sysId, colNames[j].ToString());
-
-                                if (udfSysFormat != null)
-                                {
-                                    shortformat = udfSysFormat.COL_FORMAT;
-                                }
+                                string cellFormat = udfSysFormat != null ? udfSysFormat.COL_FORMAT : shortformat;
 
                                 Style theStyle = sheet.Cells[i + 1, j].GetStyle();
-                                theStyle.Custom = shortformat;
+                                theStyle.Custom = cellFormat;
                                 sheet.Cells[i + 1, j].SetStyle(theStyle);
 
-                                sheet.Cells[i + 1, j].PutValue(tempDateTime.ToString(shortformat), true, false);
+                                sheet.Cells[i + 1, j].PutValue(tempDateTime.ToString(cellFormat), true, false);
                             }
                             else
                             {
@@ -1568,12 +1558,10 @@ namespace Allevik.FrameWorkCore.FileEx
             //创建子Sheet并写入值
             using (Workbook workbook = new Workbook())
             {
-                // The target sheet is looked up with the unshortened name. That lookup only
-                // matches when SubSheetName did not shorten it, which needs a name under 30
-                // characters. A "/" in the name is replaced with "-" before use, since sheet names
-                // cannot contain "/".
+                // The first sheet is renamed to the shortened name. A "/" in the name is replaced
+                // with "-" before use, since sheet names cannot contain "/".
                 workbook.Worksheets[0].Name = SubSheetName(qtImportSettingList[0].ImportSheetName.Replace("/", "-"));
-                Worksheet sheet = workbook.Worksheets[qtImportSettingList[0].ImportSheetName.Replace("/", "-")];
+                Worksheet sheet = workbook.Worksheets[0];
 
 
                 //配置文件导出时所有的列信息
@@ -2020,10 +2008,11 @@ namespace Allevik.FrameWorkCore.FileEx
                         SheetNameNew = SheetNameNew + "-" + (i + 1).ToString();
                     }
 
-                    // A new Workbook already has one sheet. Adding one per page puts the data
-                    // sheets at indexes 0..sheetCount-1 and leaves one extra default sheet at the
-                    // end.
-                    workbook.Worksheets.Add();
+                    // A new Workbook already has one sheet, so one is added for each later page.
+                    if (i > 0)
+                    {
+                        workbook.Worksheets.Add();
+                    }
                     Worksheet sheet = workbook.Worksheets[i];
                     sheet.Name = SubSheetName(SheetNameNew);
 
@@ -2523,7 +2512,7 @@ namespace Allevik.FrameWorkCore.FileEx
                                 // Empty dates and DateTime.MinValue, as rendered by this exact
                                 // string, are written as empty. Other dates are re-parsed and
                                 // written in the configured short format.
-                                if (value == null || value.ToString() == "0001/1/1 0:00:00" || string.IsNullOrEmpty(value.ToString()))
+                                if (value == null || value.ToString() == DateTime.MinValue.ToString() || string.IsNullOrEmpty(value.ToString()))
                                 {
                                     value = "";
                                 }
@@ -3027,7 +3016,7 @@ namespace Allevik.FrameWorkCore.FileEx
                             {
                                 if (typeValue == typeof(DateTime?) || typeValue == typeof(DateTime))
                                 {
-                                    if (value == null || value.ToString() == "0001/1/1 0:00:00" || string.IsNullOrEmpty(value.ToString()))
+                                    if (value == null || value.ToString() == DateTime.MinValue.ToString() || string.IsNullOrEmpty(value.ToString()))
                                     {
                                         value = "";
                                     }
@@ -3053,8 +3042,7 @@ namespace Allevik.FrameWorkCore.FileEx
                 #endregion
 
                 // The error message column is added only when the workbook has a single sheet. It
-                // is placed one column past the last written column, which leaves a blank column
-                // between.
+                // is placed right after the last written column.
                 if (workbook.Worksheets.Count == 1)
                 {
                     //写入错误信息列
@@ -3062,7 +3050,7 @@ namespace Allevik.FrameWorkCore.FileEx
                     foreach (object oo in newlist)
                     {
                         List<object> oos = oo as List<object>;
-                        workbook.Worksheets[sheetname].Cells[rowIndex, j + 1].PutValue(oos == null ? "" : oos[1]);
+                        workbook.Worksheets[sheetname].Cells[rowIndex, j].PutValue(oos == null ? "" : oos[1]);
                         rowIndex++;
                     }
                 }
@@ -3075,7 +3063,7 @@ namespace Allevik.FrameWorkCore.FileEx
         /// Missing properties and null values both come back as "". Callers rely on that to call
         /// ToString() without null checks.
         /// </summary>
-        private static object GetObjectPropertyValue(Type type, string propertyname, object obj)
+        internal static object GetObjectPropertyValue(Type type, string propertyname, object obj)
         {
             PropertyInfo pro = type.GetProperty(propertyname);
             if (pro == null)

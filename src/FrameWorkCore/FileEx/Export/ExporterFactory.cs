@@ -48,22 +48,23 @@ namespace Allevik.FrameWorkCore.FileEx.Export
             {
                 var exporter = context.Resolve<ExcelForCsv>();
                 IDataConvert chain = null;
+                DataConvertChain tail = null;
                 //时区转换
                 var tz = context.Resolve<TimeZoneConvert>();
                 tz.SetShowTimeZone(showTimeZone);
-                chain=SetDataConvert(chain as DataConvertChain,tz);
+                chain=SetDataConvert(chain, ref tail, tz);
                
                 //数据字典
                 if (fieldConvertDic != null)
                 {
                     var fdc = context.Resolve<FieldDicDataConvert>();
                     fdc.Init(fieldConvertDic);
-                    chain = SetDataConvert(chain as DataConvertChain, fdc);
+                    chain = SetDataConvert(chain, ref tail, fdc);
                 }
 
                 if (customDataConvert != null)
                 {
-                    chain = SetDataConvert(chain as DataConvertChain, customDataConvert);
+                    chain = SetDataConvert(chain, ref tail, customDataConvert);
                 } 
 
                 // The reader is only stored here. Columns and rows are read later, during Export.
@@ -78,17 +79,14 @@ namespace Allevik.FrameWorkCore.FileEx.Export
             return null;
         }
         /// <summary>
-        /// When first is a chain node, curr is attached as its next and first stays the head.
-        /// Otherwise curr becomes the head.
+        /// curr is attached after the last chain node (tail) and becomes the new tail; first stays
+        /// the head, or curr becomes the head when there is none.
         /// </summary>
-        private IDataConvert SetDataConvert(DataConvertChain first,IDataConvert curr)
+        private IDataConvert SetDataConvert(IDataConvert first, ref DataConvertChain tail, IDataConvert curr)
         {
-            if (first != null)
-            {
-                first.SetNext(curr);
-                return first;
-            }
-            return curr;
+            tail?.SetNext(curr);
+            tail = curr as DataConvertChain;
+            return first ?? curr;
         }
 
         public IExporterFactory SetAdditionalProcessor(ISavingProcessor additionalProcessor)

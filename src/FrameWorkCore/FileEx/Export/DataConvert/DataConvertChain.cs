@@ -18,6 +18,7 @@ namespace Allevik.FrameWorkCore.FileEx.Export.DataConvert
 
         public object Convert(ExportColumnInfo c, object orgData, int rIdx, int cIdx)
         {
+            IsConverted = false;
             orgData = InnerConvert(c, orgData, rIdx, cIdx) ;
             if (IsConverted)
             {
