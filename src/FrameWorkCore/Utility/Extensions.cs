@@ -6,7 +6,6 @@ using System.Data.Common;
 using System.Linq;
 using System.ComponentModel.DataAnnotations.Schema;
 
-using Allevik.FrameWorkCore.DataServiceProvider;
 using Allevik.FrameWorkCore.Reflection;
 using Allevik.FrameWorkCore.UserSession;
 using System.Reflection;

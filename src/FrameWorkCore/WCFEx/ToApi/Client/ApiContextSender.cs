@@ -1,4 +1,3 @@
-using Allevik.Framework.IOC;
 using Allevik.Framework;
 using Allevik.FrameWorkCore.WebUI;
 using System.Collections.Generic;

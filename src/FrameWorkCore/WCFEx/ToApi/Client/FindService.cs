@@ -1,7 +1,6 @@
 using Allevik.FrameWorkCore.WebUI;
 using System;
 using System.Linq;
-using Allevik.Framework.IOC;
 using Allevik.Framework;
 using Allevik.Framework.Core.StandardLib;
 using Allevik.FrameWorkCore.WCFEx.ToApi.Client.RemotingApi.Api;

@@ -1,4 +1,3 @@
-using Allevik.Framework.IOC;
 using Allevik.Framework;
 using Allevik.FrameWorkCore.WebUI;
 using Allevik.FrameWorkCore.WCFEx.ToApi.Common.Models;

@@ -106,7 +106,7 @@ namespace Allevik.FrameWorkCore.WCFEx.ToApi.Client
             {
                 // For a plain Task return the payload is returned as is, without being wrapped in
                 // a completed task.
-                return result;
+                return Task.CompletedTask;
             }
             else if (returnType.IsGenericType && returnType.GetGenericTypeDefinition() == typeof(Task<>))
             {
@@ -152,7 +152,7 @@ namespace Allevik.FrameWorkCore.WCFEx.ToApi.Client
             WcfApiLocalCacheInfo info = null;
             // CONTEXT entries live in the logical call context and never in the static dictionary,
             // so the cleanup below never touches them.
-            if (wcfApiLocalCacheAttribute.Policy == WcfApiLocalCachePolicy.CONTEXT)
+            if (wcfApiLocalCacheAttribute.Policy == WcfApiLocalCachePolicy.CALLCONTEXT)
             {
                 //上下文策略
                 info = CallContext.LogicalGetData(cacheKey) as WcfApiLocalCacheInfo;
@@ -213,7 +213,7 @@ namespace Allevik.FrameWorkCore.WCFEx.ToApi.Client
                     Value = CloneResult(result, handlerMap.RetrunType),
                     ExpireTime = DateTime.Now.AddSeconds(wcfApiLocalCacheAttribute.TimeOut)
                 };
-                if (wcfApiLocalCacheAttribute.Policy == WcfApiLocalCachePolicy.CONTEXT)
+                if (wcfApiLocalCacheAttribute.Policy == WcfApiLocalCachePolicy.CALLCONTEXT)
                 {
                     //上下文策略 前端发起的请求上下文不会跨多个控制器和多个线程，而非UI端的CTS（CallContext） 可以跨线程，所以 这里将过期时间设置为1天 清空由其他请求组成
                     info.ExpireTime = DateTime.Now.AddDays(1);

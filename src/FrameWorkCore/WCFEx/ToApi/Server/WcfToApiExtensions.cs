@@ -9,7 +9,7 @@ namespace Allevik.FrameWorkCore.WCFEx.ToApi.Server
             // Only requests under the /WcfApi path reach the handler; it never calls next, so this
             // branch ends the pipeline.
             app.Map("/WcfApi", builder => {
-                builder.Use((context, next) => {
+                builder.Use((Microsoft.AspNetCore.Http.HttpContext context, Microsoft.AspNetCore.Http.RequestDelegate next) => {
                     return ApiServerManager.ProcessApiRequest(context);
                 });
             });

@@ -1,4 +1,3 @@
-using Allevik.Framework.Core.StandardLib.TypeExtends;
 using System;
 using System.Reflection;
 

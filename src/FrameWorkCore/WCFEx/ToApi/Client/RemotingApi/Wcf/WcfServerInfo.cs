@@ -28,7 +28,9 @@ namespace Allevik.FrameWorkCore.WCFEx.ToApi.Client.RemotingApi.Wcf
         /// </summary>
         public void Dispose()
         {
-            ((IClientChannel)Service).Close();
+            // A faulted channel cannot be closed (Close throws and hides the call's error); abort it.
+            var channel = (IClientChannel)Service;
+            if (channel.State == CommunicationState.Faulted) channel.Abort(); else channel.Close();
         }
 
         public void Close()

@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Allevik.FrameWorkCore.WCFEx.ToApi.Common.Models;
+
+namespace Allevik.FrameWorkCore.WCFEx.ToApi.Common
+{
+    /// <summary>
+    /// 客户端与服务端共用：接口方法到 Controller/Action 的映射与参数转换
+    /// </summary>
+    internal static class HandlerHelper
+    {
+        private static readonly ConcurrentDictionary<MethodInfo, HandlerEndMap> maps = new ConcurrentDictionary<MethodInfo, HandlerEndMap>();
+
+        /// <summary>
+        /// Controller 为接口全名，Action 为方法名；Task&lt;T&gt; 的返回类型取 T，void 与 Task 记为 IsVoid
+        /// </summary>
+        public static HandlerEndMap GetHandlerEndMap(Type type, MethodInfo method)
+        {
+            return maps.GetOrAdd(method, m =>
+            {
+                Type returnType = m.ReturnType;
+                if (returnType.IsGenericType && returnType.GetGenericTypeDefinition() == typeof(Task<>))
+                {
+                    returnType = returnType.GetGenericArguments()[0];
+                }
+                var parames = m.GetParameters();
+                return new HandlerEndMap
+                {
+                    Controller = type.FullName,
+                    Action = m.Name,
+                    Type = type,
+                    Method = m,
+                    Parames = parames,
+                    RetrunType = returnType,
+                    IsVoid = returnType == typeof(void) || returnType == typeof(Task),
+                    ByRefIndexs = parames.Where(p => p.ParameterType.IsByRef).Select(p => p.Position).ToArray()
+                };
+            });
+        }
+
+        /// <summary>
+        /// 把 JSON 读出的值（JToken 或基本类型）转成参数类型；ref/out 参数取其元素类型
+        /// </summary>
+        public static object ConvertHandlerParam(Type type, object value)
+        {
+            if (type.IsByRef)
+            {
+                type = type.GetElementType();
+            }
+            if (value == null)
+            {
+                return type.IsValueType ? Activator.CreateInstance(type) : null;
+            }
+            if (type.IsInstanceOfType(value) && !(value is Newtonsoft.Json.Linq.JToken))
+            {
+                return value;
+            }
+            return JsonHelper.Deserialize(JsonHelper.Serialize(value), type);
+        }
+
+        public static object GetPropertyValue(object instance, string name)
+        {
+            return instance?.GetType().GetProperty(name)?.GetValue(instance);
+        }
+    }
+}
