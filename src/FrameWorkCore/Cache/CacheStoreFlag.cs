@@ -1,8 +1,6 @@
-using Allevik.FrameWorkCore.Cache.CacheMessage;
 using System;
 using System.Collections.Generic;
 using Allevik.FrameWorkCore.Log;
-using Allevik.Framework.Serialization;
 using Allevik.FrameWorkCore.WebUI;
 using System.Runtime.Serialization.Json;
 

@@ -36,7 +36,7 @@ namespace Allevik.FrameWorkCore.Cache
         /// </summary>
         public T Get<T>(string key, bool disableCacheLevel2)
         {
-            return (T)Cache.Get(key);
+            return Cache.Get<T>(key);
         }
         public T Get<T>(string key)
         {

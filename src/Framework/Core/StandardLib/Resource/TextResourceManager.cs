@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Caching.Memory;
 using Allevik.Framework.DependencyManagements;
-using Allevik.Framework.Environment;
 using Allevik.Framework.Redis;
 using Allevik.Framework.WebApp;
 using Allevik.FrameWorkCore.Log;
