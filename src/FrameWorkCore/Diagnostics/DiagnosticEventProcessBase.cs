@@ -11,5 +11,16 @@ namespace Allevik.FrameWorkCore.Diagnostics
         public abstract string Key { get; }
         public abstract string Category { get; }
         protected abstract void DiagnosticData(TData data);
+
+        /// <summary>
+        /// A payload of another type is ignored.
+        /// </summary>
+        public void Diagnostic(object data)
+        {
+            if (data is TData typed)
+            {
+                DiagnosticData(typed);
+            }
+        }
     }
 }

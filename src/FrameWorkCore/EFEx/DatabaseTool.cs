@@ -11,7 +11,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.EntityFrameworkCore.SqlServer.Internal;
-using SysEx;
 
 namespace Allevik.FrameWorkCore.EFEx
 {

@@ -6,7 +6,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Allevik.FrameWorkCore.Reflection;
 using Allevik.FrameWorkCore.WebUI;
-using Allevik.Framework.WebApp.Attribute;
 using Allevik.FrameWorkCore.WebUI.AttributeTool;
 
 namespace Allevik.FrameWorkCore.EFEx

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Allevik.FrameWorkCore.EFEx.EntityKeyGenerate;
 
 namespace Allevik.FrameWorkCore.EFEx
 {

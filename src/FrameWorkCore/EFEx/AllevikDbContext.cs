@@ -1,0 +1,66 @@
+using System.Collections.Concurrent;
+using System.Data;
+using System.Data.Common;
+using Microsoft.EntityFrameworkCore;
+
+namespace Allevik.FrameWorkCore.EFEx
+{
+    /// <summary>
+    /// Base of the business contexts: runs on the Connection handed in (DbContextFactory sets it),
+    /// choosing the EF provider by the connection's type, with the framework's interceptors.
+    /// </summary>
+    public class AllevikDbContext : DbContext
+    {
+        private static readonly ConcurrentDictionary<string, ServerVersion> MySqlVersions = new ConcurrentDictionary<string, ServerVersion>();
+
+        public DbConnection Connection { get; set; }
+
+        public AllevikDbContext()
+        {
+        }
+
+        public AllevikDbContext(DbContextOptions options) : base(options)
+        {
+        }
+
+        protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
+        {
+            if (optionsBuilder.IsConfigured || Connection == null)
+            {
+                return;
+            }
+            switch (Connection.GetDbType())
+            {
+                case DataBaseType.MySQL:
+                    optionsBuilder.UseMySql(Connection, MySqlVersions.GetOrAdd(Connection.DataSource, _ => DetectMySqlVersion(Connection)));
+                    break;
+                case DataBaseType.SqlServer:
+                    // EF's SQL Server provider runs on Microsoft.Data.SqlClient, so a
+                    // System.Data.SqlClient connection is handed over by its connection string.
+                    if (Connection is Microsoft.Data.SqlClient.SqlConnection)
+                        optionsBuilder.UseSqlServer(Connection);
+                    else
+                        optionsBuilder.UseSqlServer(Connection.ConnectionString);
+                    break;
+                case DataBaseType.Oracle:
+                    optionsBuilder.UseOracle(Connection);
+                    break;
+            }
+            optionsBuilder.AddInterceptors(new CommandInterceptor(), new QtDbConnectionInterceptor(), new KingbaseTimestampSimpleInterceptor());
+        }
+
+        private static ServerVersion DetectMySqlVersion(DbConnection connection)
+        {
+            var opened = connection.State != ConnectionState.Open;
+            if (opened) connection.Open();
+            try
+            {
+                return ServerVersion.Parse(connection.ServerVersion);
+            }
+            finally
+            {
+                if (opened) connection.Close();
+            }
+        }
+    }
+}
