@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Allevik.FrameWorkCore.Log;
+using MySql.Data.MySqlClient;
+using Xunit;
+
+namespace Allevik.FrameWorkCore.Tests.Log
+{
+    [Collection("host")]
+    public class LogDatabaseTests
+    {
+        private const string ConnStr = "Server=127.0.0.1;Port=3306;Database=allevik;Uid=allevik;Pwd=allevik;SslMode=Disabled";
+
+        public LogDatabaseTests(HostFixture fixture)
+        {
+            using (var conn = new MySqlConnection(ConnStr))
+            {
+                conn.Open();
+                new MySqlCommand(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Log", "Schema", "mysql.sql")), conn).ExecuteNonQuery();
+            }
+        }
+
+        private static string Config(int bufferSize) =>
+            $"<logConfiguration Level=\"INFO\" WriteDatabase=\"true\" DBType=\"mysql\" ConnStr=\"{ConnStr}\" BufferSize=\"{bufferSize}\" MaxThread=\"2\" FilterPattern=\"password\" />";
+
+        private static List<string> Column(string table, string column, string transactionId)
+        {
+            var values = new List<string>();
+            using (var conn = new MySqlConnection(ConnStr))
+            {
+                conn.Open();
+                var cmd = new MySqlCommand($"SELECT {column} FROM {table} WHERE TRANSACTION_ID = @id ORDER BY ID", conn);
+                cmd.Parameters.AddWithValue("@id", transactionId);
+                using (var reader = cmd.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        values.Add(reader.GetString(0));
+                    }
+                }
+            }
+            return values;
+        }
+
+        [Fact]
+        public void Entries_LandInTheirTables_Masked()
+        {
+            string id = Guid.NewGuid().ToString("N");
+            string text;
+            using (new LogConfigSwitch(Config(100)))
+            {
+                LogEx.SetTransactionId(id);
+                LogEx.LogInfo("{\"user\":\"u1\",\"password\":\"secret12\"}");
+                LogEx.LogBusiness("order", "{\"password\":\"abcdef\"}");
+                LogEx.LogRequest("/api/orders", "{\"Password\":\"qwerty\"}", "ok");
+                LogConfigSwitch.Flush();
+                text = LogConfigSwitch.Appender<AllevikLog4NetAppender>("log_info_db").readTextLog(id);
+            }
+
+            string info = Assert.Single(Column("log_info", "CONTENT", id));
+            Assert.Contains("\"s******2\"", info);
+            Assert.Contains("\"u1\"", info);
+            Assert.Equal(info, text);
+            Assert.Contains("\"a****f\"", Assert.Single(Column("log_business", "CONTENT", id)));
+            Assert.Equal("order", Assert.Single(Column("log_business", "GROUP_TITLE", id)));
+            Assert.Contains("\"q****y\"", Assert.Single(Column("log_request", "REQUEST", id)));
+            Assert.Equal("/api/orders", Assert.Single(Column("log_request", "URL", id)));
+        }
+
+        [Fact]
+        public void Entries_WaitUntilBufferSizeIsReached()
+        {
+            string id = Guid.NewGuid().ToString("N");
+            using (new LogConfigSwitch(Config(3)))
+            {
+                LogEx.SetTransactionId(id);
+                LogEx.LogInfo("one");
+                LogEx.LogInfo("two");
+                Thread.Sleep(500);
+                Assert.Empty(Column("log_info", "CONTENT", id));
+
+                LogEx.LogInfo("three");
+                var watch = Stopwatch.StartNew();
+                while (Column("log_info", "CONTENT", id).Count < 3 && watch.ElapsedMilliseconds < 10000)
+                {
+                    Thread.Sleep(100);
+                }
+                Assert.Equal(new[] { "one", "two", "three" }, Column("log_info", "CONTENT", id));
+            }
+        }
+    }
+}
