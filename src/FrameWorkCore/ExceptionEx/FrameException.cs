@@ -21,6 +21,7 @@ namespace Allevik.FrameWorkCore.ExceptionEx
         public FrameException(ILogger logger, string message, Exception ex, int code)
             : base(message, ex)
         {
+            MesssageCode = code;
             if(logger!=null)
             {
                 // With an int code this overload is chosen, which adds the code to the text.

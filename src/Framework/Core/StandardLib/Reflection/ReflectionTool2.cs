@@ -4,6 +4,7 @@ using Allevik.Framework.DependencyManagements;
 using Allevik.Framework.WebApp;
 using Allevik.FrameWorkCore.CommonModels;
 using Allevik.FrameWorkCore.Reflection;
+using static Allevik.FrameWorkCore.Reflection.ReflectionTool;
 using Allevik.FrameWorkCore.WebUI;
 using System;
 using System.Collections.Generic;
@@ -22,12 +23,6 @@ namespace Allevik.Framework.Core.StandardLib.Reflection
     public class ReflectionTool2
     {
         Dictionary<string, System.Attribute> _customAttributeDic = new Dictionary<string, System.Attribute>();
-
-        /// <summary>
-        /// Property names shown as quantity / weight-volume values, formatted with the column's digit count.
-        /// </summary>
-        public static Dictionary<string, string> QuantityPropertyNameList = new Dictionary<string, string>();
-        public static Dictionary<string, string> WeightVolumePropertyNameList = new Dictionary<string, string>();
 
         /// <summary>
         /// Returns the display text, the raw value and the column format; a null value becomes ""
