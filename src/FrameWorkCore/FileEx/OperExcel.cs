@@ -2,7 +2,6 @@ using Aspose.Cells;
 using Allevik.FrameWorkCore.CommonModels;
 using Allevik.FrameWorkCore.EFEx.DynamicSearch;
 using Allevik.FrameWorkCore.Log;
-using Allevik.FrameWorkCore.DataImport;
 using System;
 using System.Collections;
 using System.Collections.Generic;
