@@ -4,6 +4,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Allevik.Framework.Core.StandardLib.InternalIOC;
 using Allevik.Framework.WebApp;
 using Allevik.FrameWorkCore.HealthCheck;
+using Allevik.FrameWorkCore.WCFEx.ToApi.Server;
+using Allevik.FrameWorkCore.Example.Services;
 
 namespace Allevik.FrameWorkCore.Example
 {
@@ -28,6 +30,7 @@ namespace Allevik.FrameWorkCore.Example
             HostHttpContext.Accessor = app.Services.GetRequiredService<IHttpContextAccessor>();
             app.UseAllevikFramework();
             app.MapHealthChecks("/health");
+            app.BindWcfToApi(typeof(ExampleService));
             return app;
         }
     }
