@@ -1,6 +1,5 @@
 using System;
 using AutoMapper;
-using Microsoft.Extensions.Logging.Abstractions;
 using Allevik.Framework;
 
 namespace Allevik.FrameWorkCore.EFEx
@@ -12,7 +11,7 @@ namespace Allevik.FrameWorkCore.EFEx
     {
         public static void Init(Action<IMapperConfigurationExpression> configure)
         {
-            AllevikContexts.Context.Mapper = new MapperConfiguration(configure, NullLoggerFactory.Instance).CreateMapper();
+            AllevikContexts.Context.Mapper = new MapperConfiguration(configure).CreateMapper();
         }
     }
 }

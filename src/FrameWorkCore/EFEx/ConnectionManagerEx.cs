@@ -20,7 +20,6 @@ namespace Allevik.FrameWorkCore.EFEx
                 throw new Exception(C.R("用户未登录，无法获取到数据库信息"));
             }
             var loginUser = UserContext.GetLoginUser();
-            CacheManager cacheManager = CacheManager.GetCache();
             var qtSession = SessionEx.NewInstanceEachCall;
             var currentWareHouse = SessionEx.NewInstanceEachCall.GetSession<DTO_WMS_WAREHOUSE_INFO>("WmsWareHouses"); 
             if (currentWareHouse != null)

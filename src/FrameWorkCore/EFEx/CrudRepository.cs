@@ -15,13 +15,13 @@ namespace Allevik.FrameWorkCore.EFEx
         { }
 
         /// <summary>
-        /// Null when the factory's context is not of type T.
+        /// The factory's context.
         /// </summary>
-        public T DbContext
+        public DbContext DbContext
         {
             get
             {
-                return this.Context as T;
+                return this.Context;
             }
         }
 

@@ -1,5 +1,6 @@
 using Dapper;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage;
 using Newtonsoft.Json;
 using Allevik.FrameWorkCore.EFEx.DynamicSearch;
 using Allevik.FrameWorkCore.EFEx.DynamicSearch.Model;
@@ -217,7 +218,7 @@ namespace Allevik.FrameWorkCore.EFEx
         {
             // A positive SkipCount wins over the page index. Only when SkipCount is zero or
             // negative is the offset worked out from the page index.
-            return await GetByPageAsync<T>(exp, pageInfo.SkipCount > 0 ? pageInfo.SkipCount : pageInfo.GetSkipCountByPageIndex(), pageInfo.PageSize, pageInfo.SortField, pageInfo.SortDirection, isGetTotalCount, default);
+            return await GetByPageAsync<T>(exp, pageInfo.SkipCount > 0 ? pageInfo.SkipCount : pageInfo.GetSkipCountByPageIndex(), pageInfo.PageSize, pageInfo.SortField, pageInfo.SortDirection, isGetTotalCount, cancellationToken);
         }
 
         /// <summary>
@@ -319,7 +320,7 @@ namespace Allevik.FrameWorkCore.EFEx
             {
                 // When a sum column is given, no rows are returned. Only
                 // PageInfo.SumSingleColumnData is filled in.
-                var res = query.InvokeSum(searchParameters.SumTotalColumn);
+                var res = AggregationCalculator.InvokeSum(query, searchParameters.SumTotalColumn);
                 try
                 {
                     // The sum is rounded to 2 places, away from zero on a tie, so 2.345 becomes

@@ -90,7 +90,7 @@ namespace Allevik.FrameWorkCore.EFEx
 
 		public static bool IsSqlServerDb(this DbConnection conn)
 		{
-			return conn is SqlConnection || conn is SqlConnection;
+			return conn is SqlConnection || conn is Microsoft.Data.SqlClient.SqlConnection;
 		}
 
 		public static string GetDbPrefix(DbContext db)

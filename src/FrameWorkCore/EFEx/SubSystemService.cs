@@ -23,7 +23,7 @@ namespace Allevik.FrameWorkCore.EFEx
                 return false;
             }
 
-            var loginUser = _workContext.GetLoginUser(null);
+            var loginUser = _workContext.GetLoginUser();
             if (loginUser?.ListApps == null)
             {
                 return false;

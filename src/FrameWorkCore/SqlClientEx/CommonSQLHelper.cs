@@ -243,9 +243,8 @@ namespace Allevik.FrameWorkCore.SqlClientEx
                     // later.
                     if (!string.IsNullOrEmpty(sqls[i]))
                     {
-                        // string.Format with no arguments still parses braces, so a statement
-                        // containing '{' or '}' throws a FormatException.
-                        cmd.CommandText = string.Format(sqls[i]);
+                        // Sent as written, so braces in a statement are kept.
+                        cmd.CommandText = sqls[i];
                         using (var r = cmd.ExecuteReader())
                         {
                             // One table is added per non-empty statement, including statements

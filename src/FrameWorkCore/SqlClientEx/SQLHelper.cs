@@ -120,6 +120,7 @@ namespace Allevik.FrameWorkCore.SqlClientEx
                 conn.Open();
             cmd.Connection = conn;
             cmd.CommandText = cmdText;
+            cmd.CommandType = cmdType;
             // The transaction must belong to conn, or execution throws.
             if (trans != null)
                 cmd.Transaction = trans;
@@ -397,9 +398,7 @@ namespace Allevik.FrameWorkCore.SqlClientEx
 
                 catch (DataException)
                 {
-                    //关闭数据连接
-                    conn.Close();
-                    // Rollback after Close throws because the connection is no longer open.
+                    // Rolled back while the connection is still open; finally closes it.
                     tran.Rollback();
                 }
                 finally

@@ -62,6 +62,8 @@ namespace Allevik.FrameWorkCore.EFEx.MasterSlave
 
                 // 60000 ms is one minute; Elapsed runs on a pool thread, so the handler takes
                 // _lock.
+                // A reload replaces the timer instead of adding one.
+                sysTimer?.Dispose();
                 sysTimer = new System.Timers.Timer(60000);
                 sysTimer.Enabled = true;
                 sysTimer.Elapsed += sysTimer_Elapsed;
