@@ -8,7 +8,7 @@ namespace Allevik.FrameWorkCore.JsonEx
         /// <summary>
         /// 序列化；isIndented 为真时缩进输出
         /// </summary>
-        public static string JsonSerializer(this object obj, bool isIndented)
+        public static string JsonSerializer(this object obj, bool isIndented = false)
         {
             return Newtonsoft.Json.JsonConvert.SerializeObject(obj, isIndented ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None);
         }

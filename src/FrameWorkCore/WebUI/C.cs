@@ -35,7 +35,7 @@ namespace Allevik.FrameWorkCore.WebUI
                 }
                 string lang = UserContext.GetUserLanguages();
                 var user = UserContext.GetLoginUser();
-                string text = manager.GetResourceByKey(null, null, key, string.IsNullOrEmpty(lang) ? DefaultLanguage : lang.ToLower(), useUdfResource, user?.TTID)
+                string text = manager.GetResourceByKey(null, null, key, string.IsNullOrEmpty(lang) ? C.DefaultLanguage : lang.ToLower(), useUdfResource, user?.TTID)
                     .GetAwaiter().GetResult();
                 return string.IsNullOrEmpty(text) ? key : text;
             }

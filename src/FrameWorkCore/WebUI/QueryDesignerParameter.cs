@@ -1,17 +1,8 @@
-using Aliyun.OSS;
-using QueryDesigner;
 using Allevik;
 using Allevik.FrameWorkCore;
 using Allevik.FrameWorkCore.Cache;
 using Allevik.FrameWorkCore.CommonModels;
-using Allevik.FrameWorkCore.DTO.OCM;
 using Allevik.FrameWorkCore.Log;
-using Allevik.FrameWorkCore.OCM.DataAccess;
-using Allevik.FrameWorkCore.PublicForController;
-using Allevik.FrameWorkCore.AllevikBLL;
-using Allevik.FrameWorkCore.QueryDespatcherSvc;
-using Allevik.FrameWorkCore.Renders;
-using Allevik.FrameWorkCore.Result;
 using Allevik.FrameWorkCore.UserSession;
 using Allevik.FrameWorkCore.WebUI;
 using Allevik.FrameWorkCore.WebUI.AttributeTool;

@@ -1,4 +1,3 @@
-using Aspose.Cells;
 using Allevik.FrameWorkCore.FileEx;
 using Allevik.FrameWorkCore.FileEx.AllevikFile;
 using System;

@@ -3,7 +3,6 @@ using Allevik.FrameWorkCore.FileEx;
 using Allevik.FrameWorkCore.FileEx.AllevikFile;
 using Allevik.FrameWorkCore.Log;
 using System.IO;
-using Aspose.Cells;
 
 namespace Allevik.FrameWorkCore.WebUI.UDF
 {

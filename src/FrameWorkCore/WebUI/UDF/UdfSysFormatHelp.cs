@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using Allevik.Framework.Core.StandardLib.Helper;
 using Allevik.FrameWorkCore.Cache;
 using Allevik.FrameWorkCore.Log;
 using Allevik.FrameWorkCore.UserSession;
