@@ -924,7 +924,7 @@ namespace Allevik.FrameWorkCore.Utility
                         {
                             for (int a = 0; a < arr; a++)
                             {
-                                var jArray = jarray[a][a]["elements"];
+                                var jArray = jarray[a]["elements"];
 
                                 if (jArray != null && jArray.HasValues)
                                 {

@@ -49,13 +49,13 @@ namespace Allevik.FrameWorkCore.WebDataHub
         public static JToken GetJobjectFirstValue(string name, JObject jobj) => FindToken(jobj, name);
 
         /// <summary>
-        /// 所有名为 name 的属性的值（任意层级，按文档顺序）
+        /// 所有名为 name 的属性的值（任意层级，按文档顺序）；数组值展开为其元素
         /// </summary>
         public static List<JToken> GetJobjectValues(string name, JObject jobj)
         {
             List<JToken> result = new List<JToken>();
             FindToken(jobj, name, ref result);
-            return result;
+            return result.SelectMany(t => t is JArray array ? array.Children() : (IEnumerable<JToken>)new[] { t }).ToList();
         }
 
         public static JToken FindToken(JToken token, string name)
