@@ -383,14 +383,14 @@ namespace Allevik.FrameWorkCore.WebUI.UDF
                 // The predicate is replaced rather than extended, so once any set lists the
                 // warehouse, sets without one no longer match for this role.
                 if (isWhContain)
-                    predicate = (a) => a.ROLE_IDS != null && a.ROLE_IDS.CommaSpearatedContains(user.Default_RoleID) && a.WH_IDS != null && a.WH_IDS.Contains(WH_ID);
+                    predicate = (a) => a.ROLE_IDS != null && a.ROLE_IDS.CommaSpearatedContains(user.Default_RoleID) && a.WH_IDS != null && a.WH_IDS.CommaSpearatedContains(WH_ID);
 
                 if (FindQuerySetByExpress(list, predicate, cache, out currentSet)) return currentSet;
             }
 
             predicate = (a) => a.ROLE_IDS != null && a.ROLE_IDS.CommaSpearatedContains("*") && string.IsNullOrWhiteSpace(a.WH_IDS);
             if (isWhContain)
-                predicate = (a) => a.ROLE_IDS != null && a.ROLE_IDS.CommaSpearatedContains("*") && a.WH_IDS != null && a.WH_IDS.Contains(WH_ID);
+                predicate = (a) => a.ROLE_IDS != null && a.ROLE_IDS.CommaSpearatedContains("*") && a.WH_IDS != null && a.WH_IDS.CommaSpearatedContains(WH_ID);
 
             if (FindQuerySetByExpress(list, predicate, cache, out currentSet)) return currentSet;
 

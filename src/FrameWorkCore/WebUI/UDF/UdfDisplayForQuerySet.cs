@@ -413,10 +413,8 @@ namespace Allevik.FrameWorkCore.WebUI.UDF
                     {
                         udfDisplayForQueries = cache.Get<List<UdfDisplayForQuery>>(detailCacheKey, true);
                     }
-                    if (udfDisplayForQueries == null)
-                    {
-                        udfDisplayForQueries = new List<UdfDisplayForQuery>();
-                    }
+                    // A copy, so the merge below does not grow a list the in-process cache holds.
+                    udfDisplayForQueries = udfDisplayForQueries?.ToList() ?? new List<UdfDisplayForQuery>();
 
                     return true;
                 }

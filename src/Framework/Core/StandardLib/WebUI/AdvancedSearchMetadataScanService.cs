@@ -34,7 +34,7 @@ namespace Allevik.Framework.Core.StandardLib.WebUI
         /// </summary>
         public Dictionary<string, Dictionary<string, List<AutoComplateControlItem>>> Scan(bool isIncludeAll = false)
         {
-            return _memoryCache.GetOrCreate($"{GetType().FullName}:AutoCompleteControlItems:{isIncludeAll}", options =>
+            return _memoryCache.GetOrCreate($"{GetType().FullName}:AutoCompleteControlItems:{isIncludeAll}:{Allevik.FrameWorkCore.UserSession.UserContext.GetUserLanguages()}", options =>
             {
                 // With a maximum sliding expiration the result stays until evicted, so types
                 // loaded later are not seen.

@@ -183,7 +183,7 @@ namespace Allevik.Framework.Core.StandardLib.WebUI
 					CType = ((TypeUtil.GetUnNullableType(propertyInfo.PropertyType) == typeof(DateTime)) ? CellType.DateTime : ((TypeUtil.GetUnNullableType(propertyInfo.PropertyType) == typeof(decimal) || TypeUtil.GetUnNullableType(propertyInfo.PropertyType) == typeof(int)) ? CellType.Number : CellType.String))
 				});
 				cellInfo.Name = orAdd.Name;
-				cellInfo.DisplayName = orAdd.DisplayName;
+				cellInfo.DisplayName = propertyInfo.Name.R();
 				cellInfo.CType = orAdd.CType;
 			}
 		}
@@ -747,7 +747,7 @@ namespace Allevik.Framework.Core.StandardLib.WebUI
 				List<CellInfo> list2 = new List<CellInfo>();
 				List<CellInfo> list3 = new List<CellInfo>();
 				array = SortProInfo(array);
-				List<Allevik.FrameWorkCore.WebUI.UDF.UdfDisplayForQuery> udfQuerysByPerCache = GetUdfQuerysByPerCache(type.GetOraModelAssemblyByShort());
+				List<Allevik.FrameWorkCore.WebUI.UDF.UdfDisplayForQuery> udfQuerysByPerCache = GetUdfQuerysByPerCache(type.GetOraModelAssemblyByShort(), UdfQueryGuid);
 				PropertyInfo[] array2 = array;
 				foreach (PropertyInfo pro in array2)
 				{
@@ -924,7 +924,7 @@ namespace Allevik.Framework.Core.StandardLib.WebUI
 				{
 					string oraModelAssemblyByShort = T.GetOraModelAssemblyByShort();
 					List<Allevik.FrameWorkCore.WebUI.UDF.UdfDisplayForQuery> udfQueryInCache = UdfDisplayForQuerySet.GetUdfQueryInCache(oraModelAssemblyByShort, UdfQueryGuid);
-					List<Allevik.FrameWorkCore.WebUI.UDF.UdfDisplayForEdit> udfEditInCache = UdfDisplayForEditSet.GetUdfEditInCache(oraModelAssemblyByShort, UdfQueryGuid);
+					List<Allevik.FrameWorkCore.WebUI.UDF.UdfDisplayForEdit> udfEditInCache = UdfDisplayForEditSet.GetUdfEditInCache(oraModelAssemblyByShort);
 					PropertyInfo[] propertyInfosFromCache = ReflectionTool.GetPropertyInfosFromCache(T);
 					for (int i = 0; i < propertyInfosFromCache.Length; i++)
 					{
@@ -1097,7 +1097,7 @@ namespace Allevik.Framework.Core.StandardLib.WebUI
 						if (udfQuerysByPerCache != null && udfQuerysByPerCache.Any((Allevik.FrameWorkCore.WebUI.UDF.UdfDisplayForQuery a) => a.IsHidden != decimal.One))
 						{
 							Allevik.FrameWorkCore.WebUI.UDF.UdfDisplayForQuery udfDisplayForQuery = udfQuerysByPerCache.Find((Allevik.FrameWorkCore.WebUI.UDF.UdfDisplayForQuery s) => s.PropName == pro.Name);
-							if (udfDisplayForQuery != null)
+							if (udfDisplayForQuery != null && udfDisplayForQuery.Width > decimal.Zero)
 							{
 								num = (int)udfDisplayForQuery.Width;
 							}
@@ -1118,11 +1118,8 @@ namespace Allevik.Framework.Core.StandardLib.WebUI
 						flag2 = false;
 						if (customAttributeEx != null && ((customAttributeEx.DefaultSearchDay < 0) || customAttributeEx.DefaultSearchDay == 1))
 						{
-							if (customAttributeEx.DefaultSearchDay == 1)
-							{
-								customAttributeEx.DefaultSearchDay = 0;
-							}
-							int num2 = ((userSettedQueryDays.HasValue && userSettedQueryDays.Value != 0) ? Math.Max(customAttributeEx.DefaultSearchDay, -(int)userSettedQueryDays) : customAttributeEx.DefaultSearchDay);
+							int defaultSearchDay = (customAttributeEx.DefaultSearchDay == 1) ? 0 : customAttributeEx.DefaultSearchDay;
+							int num2 = ((userSettedQueryDays.HasValue && userSettedQueryDays.Value != 0) ? Math.Max(defaultSearchDay, -(int)userSettedQueryDays) : defaultSearchDay);
 							DateTime dateTime = DateTime.Now.AddDays(num2);
 							text2 = $"{{defaultValue:'{dateTime.Year.ToString().Substring(2)}/{dateTime.Month}/{dateTime.Day} 00:00~*',sopt:{SearchOption.DateTimeSearchOption},ctype:'datetime' }}";
 						}

@@ -13,7 +13,7 @@ namespace Allevik.Framework.Core.StandardLib.WebUI
                 <div style='margin-top:10px;'> $from$  $fromPage$ $to$ $endPage$ $page$ </div>
                 </form>
                 <div style='margin-top:10px;'>
-                    <ol style='list-style-type:demical;margin:0px 7px;padding:0px 7px;display:none'>
+                    <ol style='list-style-type:decimal;margin:0px 7px;padding:0px 7px;display:none'>
                         <li>$mpSelect1$</li>
                         <li>$mpSelect2$</li>
                     </ol>
@@ -27,7 +27,7 @@ namespace Allevik.Framework.Core.StandardLib.WebUI
 
         public const string htmlTipSelect = @"
         <div id=""QtMpTipSelect$GridID$""  style=""display: none"">
-         < div id=""mpTipSelect$GridID$"" style=""width: 99%; height: auto; vertical-align: top;list-style: none;"">
+         <div id=""mpTipSelect$GridID$"" style=""width: 99%; height: auto; vertical-align: top;list-style: none;"">
             <div style=""margin-left: 10px; width: 100%"">
                 <strong>$当前操作$ $TotalRecords$ $条记录$,</strong>
                 <div>$预览前10条数据$</div>   
@@ -38,7 +38,7 @@ namespace Allevik.Framework.Core.StandardLib.WebUI
                     </ol>
                 </div>
                 <div style=""float:right;"">
-                    <button id='btnMpTipSelectOk$GridID$' name=btnMpTipSelectOk$GridID$' onclick= ""$JsSelect$"" type='button'  class='k-button' role='button'>$确认$</button>
+                    <button id='btnMpTipSelectOk$GridID$' name='btnMpTipSelectOk$GridID$' onclick= ""$JsSelect$"" type='button'  class='k-button' role='button'>$确认$</button>
                     <button id='btnMpTipSelectCancel$GridID$' name='btnMpTipSelectCancel$GridID$' onclick= ""$JsSelect$"" type='button'  class='k-button' role='button'>$取消$</button>
                 </div>
             </div>
