@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Allevik.Framework.Core.StandardLib.InternalIOC;
+using Allevik.FrameWorkCore.FileEx;
+using Allevik.FrameWorkCore.FileEx.AllevikFile;
+using Allevik.FrameWorkCore.Tests.Files.SCM.WMS7.DTO;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
+using Xunit;
+
+namespace Allevik.FrameWorkCore.Tests.Files
+{
+    [Collection("host")]
+    public class ImportFileTests
+    {
+        private static readonly string OrderTypeName = typeof(ImpOrder).FullName + "," + typeof(ImpOrder).Module.Name.Replace(".dll", "");
+
+        public ImportFileTests(HostFixture fixture)
+        {
+            fixture.BeginRequest();
+            Book.Login("TF" + Guid.NewGuid().ToString("N").Substring(0, 8));
+        }
+
+        [Fact]
+        public void WriteImportExcelBySetting_writes_imported_fields_with_type_comments_and_required_in_red()
+        {
+            var ms = new MemoryStream();
+
+            OperExcel.WriteImportExcelBySetting(typeof(ImpOrder), OrderTypeName, ms, StandardToolFactory.ToolInstanst.GetImportSetting("ImpOrder"));
+
+            var book = (HSSFWorkbook)Book.Open(ms);
+            var sheet = book.GetSheetAt(0);
+            Assert.Equal("Orders", sheet.SheetName);
+            Assert.Equal(new[] { "Order No", "Order Date", "Quantity" }, Book.Row(sheet, 0));
+            Assert.Equal("字符", Comment(sheet, 0));
+            Assert.StartsWith("日期:" + DateTime.Now.ToString("yyyy-MM-dd"), Comment(sheet, 1));
+            Assert.Equal("0,whole units", Comment(sheet, 2));
+            Assert.Equal("0,whole units", Book.Text(sheet, 1, 2));
+            Assert.True(IsRed(book, sheet, 0));
+            Assert.False(IsRed(book, sheet, 1));
+            Assert.True(IsRed(book, sheet, 2));
+        }
+
+        [Fact]
+        public void WriteImportExcelByType_marks_required_adds_import_comments_and_drops_not_imported()
+        {
+            var ms = new MemoryStream();
+
+            OperExcel.WriteImportExcelByType(typeof(ImportCustomer), ms);
+
+            var book = (HSSFWorkbook)Book.Open(ms);
+            var sheet = book.GetSheetAt(0);
+            Assert.Equal(new[] { "Code", "Name", "Level" }, Book.Row(sheet, 0));
+            Assert.Equal("字符(20)", Comment(sheet, 0));
+            Assert.Equal("字符,as on the contract", Comment(sheet, 1));
+            Assert.Equal("0", Comment(sheet, 2));
+            Assert.True(IsRed(book, sheet, 0));
+            Assert.False(IsRed(book, sheet, 1));
+        }
+
+        [Fact]
+        public void OperExcel_WriteErrorExcel_uploads_an_xls_with_the_error_beside_the_last_column()
+        {
+            var rows = new List<object>
+            {
+                new List<object> { new ImpOrder { OrderNo = "E-1", OrderDate = new DateTime(2024, 2, 3, 4, 5, 0), Qty = 2 }, "Qty too small" },
+                new List<object> { new ImpOrder { OrderNo = "E-2", Qty = 9 }, "Unknown order" },
+            };
+
+            string path = OperExcel.WriteErrorExcel(rows, typeof(ImpOrder));
+
+            Assert.StartsWith(AllevikFtp.TempFilePath + "/", path);
+            Assert.EndsWith(".xls", path);
+            var sheet = Book.Open(AllevikFtp.StaticDownLoadBytes(FtpInfo.GetDefault(), path)).GetSheetAt(0);
+            Assert.Equal(new[] { "Order No", "Order Date", "Quantity" }, Book.Row(sheet, 0).Take(3));
+            Assert.Equal(new[] { "E-1", "2024-02-03 04:05", "2", "Qty too small" }, Book.Row(sheet, 1));
+            Assert.Equal(new[] { "E-2", "", "9", "Unknown order" }, Book.Row(sheet, 2).Select(v => v ?? ""));
+        }
+
+        [Fact]
+        public void ExcelHelper_WriteErrorExcel_uploads_an_xlsx_with_an_error_column()
+        {
+            var rows = new List<object>
+            {
+                new List<object> { new ImpOrder { OrderNo = "X-1", Qty = 5 }, "Bad quantity" },
+            };
+
+            string path = ExcelHelper.WriteErrorExcel(rows, typeof(ImpOrder));
+
+            Assert.StartsWith(AllevikFtp.TempFilePath + "/", path);
+            Assert.EndsWith(".xlsx", path);
+            var sheet = Book.Open(AllevikFtp.StaticDownLoadBytes(FtpInfo.GetDefault(), path)).GetSheet("Orders");
+            Assert.Equal(new[] { "Order No", "Order Date", "Quantity", "Error" }, Book.Row(sheet, 0));
+            Assert.Equal(new[] { "X-1", "", "5", "Bad quantity" }, Book.Row(sheet, 1).Select(v => v ?? ""));
+        }
+
+        [Fact]
+        public void ExcelHelper_WriteErrorExcel_keeps_every_row_when_the_first_column_is_a_date()
+        {
+            var rows = new List<object>
+            {
+                new List<object> { new ImpArrival { ArrivalDate = new DateTime(2024, 7, 1, 6, 0, 0), CarrierNo = "C-1" }, "Late" },
+                new List<object> { new ImpArrival { CarrierNo = "C-2" }, "No date" },
+                new List<object> { new ImpArrival { ArrivalDate = new DateTime(2024, 7, 3, 6, 0, 0), CarrierNo = "C-3" }, "Duplicate" },
+            };
+
+            string path = ExcelHelper.WriteErrorExcel(rows, typeof(ImpArrival));
+
+            var sheet = Book.Open(AllevikFtp.StaticDownLoadBytes(FtpInfo.GetDefault(), path)).GetSheet("Arrivals");
+            Assert.Equal(3, sheet.LastRowNum);
+            Assert.Equal(new[] { "2024-07-01 06:00", "C-1", "Late" }, Book.Row(sheet, 1));
+            Assert.Equal(new[] { "", "C-2", "No date" }, Book.Row(sheet, 2).Select(v => v ?? ""));
+            Assert.Equal(new[] { "2024-07-03 06:00", "C-3", "Duplicate" }, Book.Row(sheet, 3));
+        }
+
+        [Fact]
+        public void ExcelHelper_WriteErrorExcelByType_rejects_an_empty_list()
+        {
+            Assert.ThrowsAny<Exception>(() => ExcelHelper.WriteErrorExcelByType(new List<object>(), typeof(ImportCustomer)));
+        }
+
+        private static string Comment(ISheet sheet, int column) => sheet.GetRow(0).GetCell(column).CellComment?.String.String;
+
+        private static bool IsRed(HSSFWorkbook book, ISheet sheet, int column)
+        {
+            var font = sheet.GetRow(0).GetCell(column).CellStyle.GetFont(book);
+            var rgb = book.GetCustomPalette().GetColor(font.Color)?.RGB;
+            return rgb != null && rgb[0] == 255 && rgb[1] == 0 && rgb[2] == 0;
+        }
+    }
+}
