@@ -38,7 +38,7 @@ namespace Allevik.FrameWorkCore.WebDataHub
             }
             if (!string.IsNullOrEmpty(oper))
             {
-                var conditions = condition.Split(new string[] { oper }, StringSplitOptions.RemoveEmptyEntries);
+                var conditions = condition.Split(new string[] { oper }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                 if (conditions.Length < 2)
                 {
                     LogEx.LogError("condition表达式错误:" + condition);
@@ -55,7 +55,7 @@ namespace Allevik.FrameWorkCore.WebDataHub
                             case "==":
                                 // Comparison ignores case; the literals null and '' stand for a
                                 // missing and an empty value.
-                                if ((resValue == null && conditions[1].ToLower() == "null") || (resValue == "" && conditions[1] == "''") || (resValue.ToLower() == conditions[1].ToLower()))
+                                if ((resValue == null && conditions[1].ToLower() == "null") || (resValue == "" && conditions[1] == "''") || (resValue?.ToLower() == conditions[1].ToLower()))
                                 {
                                     jtoken = null;
                                     itemName = null;
@@ -174,7 +174,7 @@ namespace Allevik.FrameWorkCore.WebDataHub
                 }
                 if (!string.IsNullOrEmpty(oper))
                 {
-                    var parts = condition.Split(new string[] { oper }, StringSplitOptions.RemoveEmptyEntries);
+                    var parts = condition.Split(new string[] { oper }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                     if (parts.Length < 2)
                     {
                         LogEx.LogError("condition表达式错误:" + condition);
@@ -256,7 +256,7 @@ namespace Allevik.FrameWorkCore.WebDataHub
                 }
                 dt.Rows.Add(row);
 
-                string filterExpress = conditions.Replace("&&", " and ").Replace("||", " or ");
+                string filterExpress = conditions.Replace("==", "=").Replace("&&", " and ").Replace("||", " or ");
                 foreach (var item in dic)
                 {
                     filterExpress = filterExpress.Replace(item.Key, item.Value);

@@ -98,7 +98,10 @@ namespace Allevik.FrameWorkCore.WebDataHub
         {
             string exp = getExpressionSentence(args);
             if (string.IsNullOrEmpty(exp)) return args;
-            args = args.Replace(exp, GetWord(exp, currRequest, requests, ref varConst));
+            string word = GetWord(exp, currRequest, requests, ref varConst);
+            // Nothing left that GetWord can reduce: stop here instead of recursing on the same text.
+            if (word == exp) return args;
+            args = args.Replace(exp, word);
             LogEx.LogInfo($"本次表达式替换结果:{args}");
             return GetExpValue(args, currRequest, requests, ref varConst);
         }
@@ -153,9 +156,9 @@ namespace Allevik.FrameWorkCore.WebDataHub
                             // Each ')' drops its '('; if the entry below is @exp, that call is
                             // closed. Only when the stack is then empty is the outermost @exp
                             // returned, from '@' through ')'.
-                            exprSingleStack.Pop();
-                            var pop_2 = exprSingleStack.Peek();
-                            if (pop_2.v2 != EXP) break;
+                            // Brackets outside any @exp (e.g. "(x)") leave nothing to peek at.
+                            exprSingleStack.TryPop(out _);
+                            if (!exprSingleStack.TryPeek(out var pop_2) || pop_2.v2 != EXP) break;
                             exprSingleStack.Pop();
                             if (exprSingleStack.Count < 1)
                                 return expression.Substring(pop_2.v1, i - pop_2.v1 + 1);
@@ -360,7 +363,7 @@ namespace Allevik.FrameWorkCore.WebDataHub
             // Finds calls whose arguments hold no further brackets, so the innermost calls are
             // resolved first and swapped for ids; the method recurses until nothing matches, then
             // puts the values back in.
-            MatchCollection m = Regex.Matches(str, @"[^\( ^\+ ^,][" + string.Join(" ", exps) + @"]*?\([\w\d,\+\[\]\.\-\@]*?\)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+            MatchCollection m = Regex.Matches(str, @"[^\( ^\+ ^,][" + string.Join(" ", exps) + @"]*?\([\w\d,\+\[\]\.\-\@=/]*?\)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
             if (m.Count < 1)
             {
                 if (dic != null && dic.Count > 0)
@@ -396,7 +399,7 @@ namespace Allevik.FrameWorkCore.WebDataHub
         {
             var exp = getExpression(expression, currentRequest, requests, varDic);
             // Throws when getExpression returns null for an unsupported prefix.
-            return exp.compute();
+            return exp.compute() ?? "";
         }
     }
 }

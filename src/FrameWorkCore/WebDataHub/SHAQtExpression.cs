@@ -23,7 +23,7 @@ namespace Allevik.FrameWorkCore.WebDataHub
 
         protected override string DoEncrypt(ComboxClass<string[],string> ciphertext)
         {
-            return string.Join("_", ciphertext.v1) + "_" + ciphertext;
+            return string.Join("_", ciphertext.v1) + "_" + ciphertext.v2;
         }
     }
 }
