@@ -84,11 +84,13 @@ namespace Allevik.FrameWorkCore.Log
         }
 
         /// <summary>
-        /// 短名（如 AllevikLog4NetAppender、AllevikLog4NetESAppender）找本程序集中的同名类型，其余按原样交给 log4net
+        /// 短名（如 AllevikLog4NetAppender、AllevikLog4NetESAppender、AdoNetAppender）找日志命名空间中的同名类型，其余按原样交给 log4net
         /// </summary>
         private static string ResolveAppenderType(string appenderType)
         {
-            Type type = typeof(LogConfig).Assembly.GetTypes().FirstOrDefault(t => t.Name == appenderType && !t.IsAbstract);
+            Type type = typeof(LogConfig).Assembly.GetType("Allevik.FrameWorkCore.Log." + appenderType)
+                ?? typeof(LogConfig).Assembly.GetType("Allevik.Framework.Core.StandardLib.Log." + appenderType)
+                ?? typeof(log4net.Appender.AppenderSkeleton).Assembly.GetType("log4net.Appender." + appenderType);
             return type != null ? type.AssemblyQualifiedName : appenderType;
         }
     }
