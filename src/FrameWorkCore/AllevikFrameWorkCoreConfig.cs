@@ -766,11 +766,11 @@ namespace Allevik.FrameWorkCore
             XElement xml = GetConfigXElement();
             if (xml?.Element("HttpProxy") != null)
             {
-                // All three values are lowercased, including the user name and password. Returns
+                // The address is lowercased; the user name and password keep their case. Returns
                 // null when no HttpProxy element exists.
                 String ip = xml.Element("HttpProxy").Attribute("IPAddress")?.Value?.ToLower();
-                String userName = xml.Element("HttpProxy").Attribute("UserName")?.Value?.ToLower();
-                String pwd = xml.Element("HttpProxy").Attribute("Password")?.Value?.ToLower();
+                String userName = xml.Element("HttpProxy").Attribute("UserName")?.Value;
+                String pwd = xml.Element("HttpProxy").Attribute("Password")?.Value;
 
                 return new AllevikHttpProxy()
                 {

@@ -3,6 +3,9 @@ using System.Reflection;
 using Allevik.FrameWorkCore.Cache;
 using Allevik.FrameWorkCore.Example;
 using Allevik.FrameWorkCore.ExceptionEx;
+using Allevik.FrameWorkCore.UserSession;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Allevik.FrameWorkCore.Tests.Core
@@ -10,8 +13,36 @@ namespace Allevik.FrameWorkCore.Tests.Core
     [Collection("host")]
     public class ConfigTests
     {
+        private readonly HostFixture fixture;
+
         public ConfigTests(HostFixture fixture)
         {
+            this.fixture = fixture;
+        }
+
+        [Fact]
+        public void Secure_cookies_only_on_https_and_map_key_by_language()
+        {
+            var accessor = fixture.App.Services.GetRequiredService<IHttpContextAccessor>();
+            var http = new DefaultHttpContext();
+            http.Request.Scheme = "https";
+            accessor.HttpContext = http;
+            try
+            {
+                Assert.True(AllevikFrameWorkCoreConfig.IsSecureConnection());
+                http.Request.Scheme = "http";
+                Assert.False(AllevikFrameWorkCoreConfig.IsSecureConnection());
+            }
+            finally
+            {
+                accessor.HttpContext = null;
+            }
+
+            UserContext.SetUserLanguages("zh-cn");
+            Assert.Equal("local-baidu-key", AllevikFrameWorkCoreConfig.GetMapKeyByLg());
+            UserContext.SetUserLanguages("zh-CN");
+            Assert.Equal("local-google-key", AllevikFrameWorkCoreConfig.GetMapKeyByLg());
+            UserContext.SetUserLanguages(null);
         }
 
         [Fact]
@@ -51,7 +82,8 @@ namespace Allevik.FrameWorkCore.Tests.Core
 
             var proxy = AllevikFrameWorkCoreConfig.GetHttpProxy();
             Assert.Equal("127.0.0.1:3128", proxy.IPAddress);
-            Assert.Equal("proxyuser", proxy.UserName);
+            Assert.Equal("ProxyUser", proxy.UserName);
+            Assert.Equal("ProxyPass", proxy.Password);
         }
 
         [Fact]
