@@ -523,7 +523,7 @@ namespace Allevik.FrameWorkCore.FileEx
         {
             //获取DTO所有字段属性，剔除重复项，创建子Sheet并写入基本信息
             PropertyInfo[] properties = ReflectionTool.GetPropertyInfosFromCache(type);
-            string sheetname = CacheResources.GetResourceName(type.FullName, true);
+            string sheetname = SubSheetName(CacheResources.GetResourceName(type.FullName, true));
             workbook.Worksheets.Add(sheetname);
 
             //设置列格式为文本
