@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Allevik.FrameWorkCore.Cache;
 using Allevik.FrameWorkCore.Cache.Interface;
 using Allevik.FrameWorkCore.CommonModels;
+using Allevik.FrameWorkCore.Redis;
 using Xunit;
 
 namespace Allevik.FrameWorkCore.Tests.Cache
@@ -42,6 +43,13 @@ namespace Allevik.FrameWorkCore.Tests.Cache
             Assert.IsType<LocalCacheEx>(local);
             Assert.Same(local, CacheManager.GetCache(LocalCacheName));
             Assert.Throws<Exception>(() => CacheManager.GetCache(""));
+        }
+
+        [Fact]
+        public void RedisNode_ComesFromConfig_AndAnUnknownNodeThrows()
+        {
+            Assert.Equal("127.0.0.1:6379", RedisConfig.GetNode("default").RedisConnectionString);
+            Assert.Contains("nosuchnode", Assert.Throws<Exception>(() => RedisConfig.GetNode("nosuchnode")).Message);
         }
 
         [Fact]
