@@ -71,7 +71,7 @@ namespace Allevik.FrameWorkCore.Tests.Log
         }
 
         [Fact]
-        public void Entries_WaitUntilBufferSizeIsReached()
+        public void Entries_HeldUntilBufferSizeIsPassed()
         {
             string id = Guid.NewGuid().ToString("N");
             using (new LogConfigSwitch(Config(3)))
@@ -79,16 +79,17 @@ namespace Allevik.FrameWorkCore.Tests.Log
                 LogEx.SetTransactionId(id);
                 LogEx.LogInfo("one");
                 LogEx.LogInfo("two");
+                LogEx.LogInfo("three");
                 Thread.Sleep(500);
                 Assert.Empty(Column("log_info", "CONTENT", id));
 
-                LogEx.LogInfo("three");
+                LogEx.LogInfo("four");
                 var watch = Stopwatch.StartNew();
-                while (Column("log_info", "CONTENT", id).Count < 3 && watch.ElapsedMilliseconds < 10000)
+                while (Column("log_info", "CONTENT", id).Count < 4 && watch.ElapsedMilliseconds < 10000)
                 {
                     Thread.Sleep(100);
                 }
-                Assert.Equal(new[] { "one", "two", "three" }, Column("log_info", "CONTENT", id));
+                Assert.Equal(new[] { "one", "two", "three", "four" }, Column("log_info", "CONTENT", id));
             }
         }
     }
