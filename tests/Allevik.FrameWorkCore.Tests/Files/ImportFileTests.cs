@@ -61,6 +61,57 @@ namespace Allevik.FrameWorkCore.Tests.Files
         }
 
         [Fact]
+        public void WriteImportExcelByTemplate_writes_a_sheet_per_template_sheet_without_hidden_fields()
+        {
+            string module = typeof(ImportCustomer).AssemblyQualifiedName;
+            var template = new Allevik.FrameWorkCore.CommonModels.TemplateSet
+            {
+                TemplateSetDetailList = new List<Allevik.FrameWorkCore.CommonModels.TemplateSetDetail>
+                {
+                    new Allevik.FrameWorkCore.CommonModels.TemplateSetDetail { IMPORT_SHEET_NAME = "Customers", LINE_ID = "1", FIELD_NAME = "Code", IS_DISPLAY = "Y", IS_MUST_INPUT = "Y", SYS_MODULE_VALUE = module },
+                    new Allevik.FrameWorkCore.CommonModels.TemplateSetDetail { IMPORT_SHEET_NAME = "Customers", LINE_ID = "2", FIELD_NAME = "Name", IS_DISPLAY = "N", IS_MUST_INPUT = "N", SYS_MODULE_VALUE = module },
+                    new Allevik.FrameWorkCore.CommonModels.TemplateSetDetail { IMPORT_SHEET_NAME = "Customers", LINE_ID = "3", FIELD_NAME = "Level", IS_DISPLAY = "Y", IS_MUST_INPUT = "N", SYS_MODULE_VALUE = module },
+                    new Allevik.FrameWorkCore.CommonModels.TemplateSetDetail { IMPORT_SHEET_NAME = "Levels", LINE_ID = "1", FIELD_NAME = "Level", IS_DISPLAY = "Y", IS_MUST_INPUT = "Y", SYS_MODULE_VALUE = module },
+                },
+            };
+            var ms = new MemoryStream();
+
+            OperExcel.WriteImportExcelByTemplate(typeof(ImportCustomer), module, ms, template);
+
+            var book = (HSSFWorkbook)Book.Open(ms);
+            Assert.Equal(new[] { "Customers", "Levels" }, new[] { book.GetSheetName(0), book.GetSheetName(1) });
+            var sheet = book.GetSheetAt(0);
+            Assert.Equal(new[] { "Code", "Level" }, Book.Row(sheet, 0));
+            Assert.Equal("0", Comment(sheet, 1));
+            Assert.True(IsRed(book, sheet, 0));
+            Assert.False(IsRed(book, sheet, 1));
+            Assert.True(IsRed(book, book.GetSheetAt(1), 0));
+        }
+
+        [Fact]
+        public void WriteErrorExcel_for_other_types_uploads_a_type_laid_out_file_with_errors()
+        {
+            var rows = new List<object> { new List<object> { new ImportCustomer { Code = "C9", Name = "Zed", Level = 3 }, "Code exists" } };
+
+            string xls = OperExcel.WriteErrorExcel(rows, typeof(ImportCustomer));
+            string xlsx = ExcelHelper.WriteErrorExcel(rows, typeof(ImportCustomer));
+
+            Assert.EndsWith(".xls", xls);
+            Assert.EndsWith(".xlsx", xlsx);
+            foreach (var path in new[] { xls, xlsx })
+            {
+                Assert.StartsWith(AllevikFtp.TempFilePath + "/", path);
+                var sheet = Book.Open(AllevikFtp.StaticDownLoadBytes(FtpInfo.GetDefault(), path)).GetSheetAt(0);
+                var header = Book.Row(sheet, 0).ToList();
+                var values = Book.Row(sheet, 1).ToList();
+                Assert.Equal("C9", values[header.IndexOf("Code")]);
+                Assert.Equal("Zed", values[header.IndexOf("Name")]);
+                Assert.Contains("Code exists", values);
+                Assert.DoesNotContain("Internal", header);
+            }
+        }
+
+        [Fact]
         public void OperExcel_WriteErrorExcel_uploads_an_xls_with_the_error_beside_the_last_column()
         {
             var rows = new List<object>

@@ -73,6 +73,51 @@ namespace Allevik.FrameWorkCore.Tests.Files
         }
 
         [Fact]
+        public void WriteExportExcelByType_from_hashtables_applies_active_column_formats_on_a_single_sheet()
+        {
+            Book.Login(ttid);
+            UdfSysFormatSet.SetUdfSysFormatInCache(ttid, new Sys_FormatModel { SYS_ID = "ALLEVIK", FORMAT_COLUMN_NAME = "Shipped", COL_TYPE = "20", COL_FORMAT = "yyyy/MM/dd", IS_ACTIVE = "Y" });
+            UdfSysFormatSet.SetUdfSysFormatInCache(ttid, new Sys_FormatModel { SYS_ID = "ALLEVIK", FORMAT_COLUMN_NAME = "Amount", COL_TYPE = "10", COL_FORMAT = "1", IS_ACTIVE = "Y" });
+            var rows = new List<System.Collections.Hashtable>
+            {
+                new System.Collections.Hashtable { { "Shipped", 0 }, { "Amount", 1 }, { "Code", 2 } },
+                new System.Collections.Hashtable { { "Shipped", "2024-03-05 14:30" }, { "Amount", "12.36" }, { "Code", "0012" } },
+            };
+            var ms = new MemoryStream();
+
+            OperExcel.WriteExportExcelByType(rows, typeof(System.Collections.Hashtable), ms, SaveFormat.Excel97To2003, "Stock", "ALLEVIK");
+
+            var book = Book.Open(ms);
+            Assert.Equal(1, book.NumberOfSheets);
+            var sheet = book.GetSheet("Stock");
+            Assert.Equal(new[] { "Shipped", "Amount", "Code" }, Book.Row(sheet, 0));
+            Assert.Equal("yyyy/MM/dd", sheet.GetRow(1).GetCell(0).CellStyle.GetDataFormatString());
+            Assert.Equal(new DateTime(2024, 3, 5, 14, 30, 0), sheet.GetRow(1).GetCell(0).DateCellValue);
+            Assert.Equal(12.4, sheet.GetRow(1).GetCell(1).NumericCellValue);
+            Assert.Equal("0012", Book.Text(sheet, 1, 2));
+        }
+
+        [Fact]
+        public void WriteExportExcelByType_for_several_types_writes_a_sheet_per_type()
+        {
+            Book.Login(ttid);
+            var list = new List<Allevik.FrameWorkCore.Utility.ComboxClass<List<object>, Type>>
+            {
+                new Allevik.FrameWorkCore.Utility.ComboxClass<List<object>, Type> { v1 = new List<object> { new ExportOrder { OrderNo = "A-1", Amount = 2m } }, v2 = typeof(ExportOrder) },
+                new Allevik.FrameWorkCore.Utility.ComboxClass<List<object>, Type> { v1 = new List<object> { new ImportCustomer { Code = "C1" } }, v2 = typeof(ImportCustomer) },
+            };
+            var ms = new MemoryStream();
+
+            OperExcel.WriteExportExcelByType(list, ms);
+
+            var book = Book.Open(ms);
+            Assert.Equal(2, book.NumberOfSheets);
+            Assert.Equal(new[] { "Order No", "Created", "Amount" }, Book.Row(book.GetSheetAt(0), 0));
+            Assert.Equal("A-1", Book.Text(book.GetSheetAt(0), 1, 0));
+            Assert.Equal("C1", Book.Text(book.GetSheetAt(1), 1, Array.IndexOf(Book.Row(book.GetSheetAt(1), 0), "Code")));
+        }
+
+        [Fact]
         public void WriteExcelFromDataTable_uses_a_column_date_format_for_that_column_only()
         {
             Book.Login(ttid);
