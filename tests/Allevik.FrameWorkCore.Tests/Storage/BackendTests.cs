@@ -22,7 +22,7 @@ namespace Allevik.FrameWorkCore.Tests.Storage
             { "127.0.0.1:2222,/home/sftpuser|sftpuser|sftppass|Sftp", FileClientType.Sftp },
             { "http://127.0.0.1:4569,allevik|S3RVER|S3RVER|MinioStorage", FileClientType.MinioStorage },
             { "http://127.0.0.1:4569,allevik|S3RVER|S3RVER|S3", FileClientType.S3 },
-            { Path.Combine(Path.GetTempPath(), "allevik-oss-test") + ",allevik|ak|sk|AliyunOss", FileClientType.AliyunOss },
+            { "oss.aliyun.local,allevik|ak|sk|AliyunOss", FileClientType.AliyunOss },
         };
 
         [Theory]

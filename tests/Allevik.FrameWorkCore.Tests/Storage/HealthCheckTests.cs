@@ -14,6 +14,7 @@ namespace Allevik.FrameWorkCore.Tests.Storage
         public HealthCheckTests(HostFixture fixture)
         {
             _fixture = fixture;
+            fixture.BeginRequest();
         }
 
         private HealthReport Report() =>
@@ -24,7 +25,7 @@ namespace Allevik.FrameWorkCore.Tests.Storage
         {
             var report = Report();
             Assert.Equal(new[] { "Email", "Ftp", "ReadonlyDb", "Redis" }, report.Entries.Keys.OrderBy(k => k).ToArray());
-            Assert.All(report.Entries.Values, e => Assert.Equal(HealthStatus.Healthy, e.Status));
+            Assert.All(report.Entries, e => Assert.True(e.Value.Status == HealthStatus.Healthy, e.Key + ": " + e.Value.Description));
             var response = _fixture.Client.GetAsync("/health").GetAwaiter().GetResult();
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             Assert.Equal("Healthy", response.Content.ReadAsStringAsync().GetAwaiter().GetResult());

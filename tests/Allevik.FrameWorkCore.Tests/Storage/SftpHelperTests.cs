@@ -18,15 +18,15 @@ namespace Allevik.FrameWorkCore.Tests.Storage
             _sftp.Mkdir(dir);
             Assert.True(_sftp.DirExist(dir));
             var content = Encoding.UTF8.GetBytes("hello sftp");
-            Assert.True(_sftp.Put(content, "/" + dir + "/a.txt"));
+            Assert.True(_sftp.Put(content, "/" + dir + "/aa.txt"));
             Assert.True(_sftp.PutContent("text", "/" + dir + "/b.log"));
-            Assert.True(_sftp.Move("/" + dir + "/a.txt", "/" + dir + "/c.txt"));
-            Assert.Equal(new[] { "b.log", "c.txt" }, Sorted(_sftp.GetFileList("/" + dir)));
-            Assert.Equal(new[] { "c.txt" }, Sorted(_sftp.GetFileList("/" + dir, ".txt")));
+            Assert.True(_sftp.Move("/" + dir + "/aa.txt", "/" + dir + "/cc.txt"));
+            Assert.Equal(new[] { "b.log", "cc.txt" }, Sorted(_sftp.GetFileList("/" + dir)));
+            Assert.Equal(new[] { "cc.txt" }, Sorted(_sftp.GetFileList("/" + dir, ".txt")));
             var local = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
-            _sftp.Get("/" + dir + "/c.txt", local);
+            _sftp.Get("/" + dir + "/cc.txt", local);
             Assert.Equal(content, File.ReadAllBytes(local));
-            Assert.True(_sftp.Delete("/" + dir + "/c.txt"));
+            Assert.True(_sftp.Delete("/" + dir + "/cc.txt"));
             Assert.Equal(new[] { "b.log" }, Sorted(_sftp.GetFileList("/" + dir)));
         }
 

@@ -156,7 +156,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
                 {
                     throw new Exception(string.Format(C.R("路径:{0}不存在"), dir));
                 }
-                var files = ftpClient.GetListing(dir, FtpListOption.NoPath);
+                var files = ftpClient.GetListing(dir);
                 if (files == null || files.Length < 1)
                 {
                     return null;
