@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Allevik.Framework.Core.StandardLib.WebUI;
+using Allevik.FrameWorkCore.CommonModels;
+using Allevik.FrameWorkCore.WebUI;
+using Allevik.FrameWorkCore.WebUI.UDF;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace Allevik.FrameWorkCore.Tests.WebUI
+{
+    [Collection("host")]
+    public class GridTests
+    {
+        private readonly HostFixture fixture;
+
+        public GridTests(HostFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        /// <summary>
+        /// Logs a new user in (session hash as the login service writes it) and starts a request.
+        /// </summary>
+        internal static DTO_LOGIN_USER_INFO Login(HostFixture fixture, string ttid = null, string role = "R1", string language = null, string timeZone = null)
+        {
+            var ssid = Guid.NewGuid().ToString("N");
+            var user = new DTO_LOGIN_USER_INFO { UserInfoId = "1", UserID = "U" + ssid, TTID = ttid ?? "T" + ssid, Default_RoleID = role, SHOW_TIME_ZONE = timeZone };
+            Allevik.FrameWorkCore.Cache.DefaultRedis.SetHash("session:hs:ssid:" + ssid, new KeyValuePair<string, string>(ssid + "LU", JsonConvert.SerializeObject(user)), TimeSpan.FromMinutes(10));
+            fixture.BeginRequest(ssid, language);
+            return user;
+        }
+
+        internal static UdfDisplayForQuery Col(string prop, decimal sort, decimal width = 0, decimal hidden = 0)
+        {
+            return new UdfDisplayForQuery { TypeName = typeof(GridOrder).GetOraModelAssemblyByShort(), PropName = prop, SortID = sort, Width = width, IsHidden = hidden };
+        }
+
+        internal static UdfDisplayForQuerySet Layout(DTO_LOGIN_USER_INFO user, int useType, string roles, params UdfDisplayForQuery[] cols)
+        {
+            return new UdfDisplayForQuerySet { GUID = Guid.NewGuid().ToString("N"), TTID = user.TTID, TYPENAME = typeof(GridOrder).GetOraModelAssemblyByShort(), NAME = "L" + useType, USE_TYPE = useType, USER_ID = useType == 1 ? user.UserID : null, ROLE_IDS = roles, ListUdfQuery = cols.ToList() };
+        }
+
+        private static List<string> ColModelNames(string colModel)
+        {
+            return System.Text.RegularExpressions.Regex.Matches(colModel, "\"name\":\"([^\"]+)\"").Select(m => m.Groups[1].Value).ToList();
+        }
+
+        [Fact]
+        public void ColumnNames_FollowTheDtoAttributes()
+        {
+            fixture.BeginRequest();
+            var grid = new QtGridStandard.JqGridParams { T = typeof(GridOrder) };
+            Assert.Equal(new[] { "WebUiGridOrderNo", "Qty", "CreatedDate", "Secret", "Status", "Remark" }, grid.GetColNameList(typeof(GridOrder)));
+            Assert.Equal(new[] { "WebUiGridOrderNo", "Qty", "CreatedDate", "Status", "Remark" }, grid.GetColNameList(typeof(GridOrder), false));
+            Assert.Equal("Qty", grid.GetSumModel());
+            Assert.Equal("CreatedDate,Status", grid.GetHackSearchColumns());
+        }
+
+        [Fact]
+        public void ColumnModel_FromDtoType_CarriesWidthAlignSearchAndFormatter()
+        {
+            fixture.BeginRequest();
+            var grid = new QtGridStandard.JqGridParams { T = typeof(GridOrder) };
+            var cells = grid.GetColModelByUdf(typeof(GridOrder), true).ToDictionary(c => c.Name, c => c.CModel);
+            Assert.DoesNotContain("Extra", cells.Keys);
+            Assert.Equal(90m, cells["OrderNo"].width);
+            Assert.Equal(160m, cells["Remark"].width);
+            Assert.Equal("right", cells["Qty"].align);
+            Assert.True(cells["Secret"].hidden);
+            Assert.Equal("select", cells["Status"].stype);
+            Assert.Contains("ctype:'datetime'", cells["CreatedDate"].searchoptions);
+            Assert.Equal("{maxlength:15}", cells["Remark"].editoptions);
+
+            string colModel = grid.GetColModel(typeof(GridOrder));
+            Assert.Equal(new[] { "OrderNo", "Qty", "CreatedDate", "Secret", "Status", "Remark" }, ColModelNames(colModel));
+            Assert.Contains("\"formatter\":Allevik.GridCellHtmlEncode", colModel);
+            Assert.Contains("searchoptions:{sopt: ['eq', 'ne'],value: '',attr: { multiple: 'multiple', size: 3 },dataInit: Allevik.dataInitMultiselect}", colModel);
+            Assert.DoesNotContain("\"name\":\"Remark\",\"index\":\"Remark\",\"width\":160.0,\"sortable\":true,\"frozen\":false,searchoptions:{sopt:['cn', 'eq', 'ne', 'bw', 'ew', 'in', 'ni', 'nc', 'mcn','null','emp']},\"formatter", colModel);
+        }
+
+        [Fact]
+        public void ColumnModel_FromDataTable_DefaultsCreatedDateAndSumsNumbers()
+        {
+            fixture.BeginRequest();
+            var table = new DataTable();
+            table.Columns.Add("NAME", typeof(string));
+            table.Columns.Add("AMOUNT", typeof(decimal));
+            table.Columns.Add("ORDER_STATUS", typeof(int));
+            table.Columns.Add("CREATED_DATE", typeof(DateTime));
+            var grid = new QtGridStandard.JqGridParams { T_Table = table };
+            var convert = new List<QtGridStandard.ConvertParams> { new QtGridStandard.ConvertParams { TableName = "ORDER", ColumnName = "STATUS", ConvertClass = typeof(TestStatusConvert).AssemblyQualifiedName, ConvertParam = "status" } };
+
+            string colModel = grid.GetColModel(table, convert);
+            Assert.Equal(new[] { "NAME", "AMOUNT", "ORDER_STATUS", "CREATED_DATE" }, ColModelNames(colModel));
+            DateTime from = DateTime.Now.AddMonths(-3);
+            Assert.Contains($"defaultValue:'{from.Year.ToString().Substring(2)}/{from.Month}/{from.Day} 00:00~*'", colModel);
+            Assert.Contains("\"align\":\"right\"", colModel.Split("\"name\":\"AMOUNT\"")[1].Split("\"name\"")[0]);
+            Assert.Equal("AMOUNT", grid.GetSumModel());
+            Assert.Equal("[\"NAME\",\"AMOUNT\",\"ORDER_STATUS\",\"CREATED_DATE\"]", grid.GetColNames(table));
+
+            grid.T_Table_Converts = convert;
+            Assert.Equal("Open", grid.GetConvertColumn("order_status")["10"]);
+            Assert.Null(grid.GetConvertColumn("NAME"));
+        }
+    }
+}
