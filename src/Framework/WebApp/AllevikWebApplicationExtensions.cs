@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Logging;
-using Microsoft.Extensions.Logging.Abstractions;
 using Allevik.Framework.Core.StandardLib.Utility;
 using Allevik.Framework.Core.StandardLib.WebUI.AttributeTool;
 using Allevik.Framework.DependencyManagements;
@@ -37,7 +36,7 @@ namespace Allevik.Framework.WebApp
             }
             var advancedRegisters = CreateAll<IAllevikAdvancedServcieRegister>().ToList();
             advancedRegisters.ForEach(r => r.ConfigureServices(services, builder.Configuration, builder.Environment));
-            builder.Host.ConfigureContainer<ContainerBuilder>(containerBuilder =>
+            builder.Host.ConfigureContainer<ContainerBuilder>((context, containerBuilder) =>
                 advancedRegisters.ForEach(r => r.ConfigureContainer(containerBuilder, builder.Configuration, builder.Environment)));
 
             foreach (var type in ReflectionHelper.GetAssignableFrom<ISingleton>())
@@ -56,8 +55,7 @@ namespace Allevik.Framework.WebApp
             services.AddMemoryCache();
             services.AddHttpContextAccessor();
             services.AddHttpClient("ScmInternal");
-            services.TryAddSingleton<IMapper>(sp => new MapperConfiguration(
-                cfg => cfg.AddMaps(ReflectionHelper.GetContractAssemblys()), sp.GetService<ILoggerFactory>() ?? NullLoggerFactory.Instance).CreateMapper());
+            services.TryAddSingleton<IMapper>(sp => new MapperConfiguration(cfg => cfg.AddMaps(ReflectionHelper.GetContractAssemblys())).CreateMapper());
 
             ConvertValueRegister.RegisterConvertValues();
             return builder;
