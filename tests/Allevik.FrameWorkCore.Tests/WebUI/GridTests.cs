@@ -105,5 +105,46 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
             Assert.Equal("Open", grid.GetConvertColumn("order_status")["10"]);
             Assert.Null(grid.GetConvertColumn("NAME"));
         }
+            [Fact]
+        public void UsersLayout_OrdersHeadersAndModel_AndKeepsComputedWidthForZero()
+        {
+            var user = Login(fixture);
+            UdfDisplayForQuerySet.SetUdfQueryInCache(new List<UdfDisplayForQuerySet> { Layout(user, 1, null, Col("Qty", 1, 120), Col("OrderNo", 2, 0), Col("Extra", 3)) });
+            var grid = new QtGridStandard.JqGridParams { T = typeof(GridOrder) };
+            Assert.Equal(new[] { "Qty", "WebUiGridOrderNo", "Extra", "CreatedDate", "Secret", "Status", "Remark" }, grid.GetColNameList(typeof(GridOrder)));
+            var cells = grid.GetColModelByUdf(typeof(GridOrder), true);
+            Assert.Equal(new[] { "Qty", "OrderNo", "Extra", "CreatedDate", "Secret", "Status", "Remark" }, cells.Select(c => c.Name));
+            Assert.Equal(120m, cells[0].CModel.width);
+            Assert.Equal(90m, cells[1].CModel.width);
+        }
+
+        [Fact]
+        public void ChosenLayout_GivesHeadersAndModelOfTheSameColumns_AndSumsUdfNumbers()
+        {
+            var user = Login(fixture);
+            var chosen = Layout(user, 2, "R9", Col("Remark", 1), Col("OrderNo", 2));
+            UdfDisplayForQuerySet.SetUdfQueryInCache(new List<UdfDisplayForQuerySet> { Layout(user, 1, null, Col("Extra", 1)), chosen });
+            UdfDisplayForEditSet.SetUdfEditInCache(new List<UdfDisplayForEditSet> { new UdfDisplayForEditSet { GUID = Guid.NewGuid().ToString("N"), TTID = user.TTID, TYPENAME = typeof(GridOrder).GetOraModelAssemblyByShort(), ROLE_IDS = "R1", ListUdfEdit = new List<UdfDisplayForEdit> { new UdfDisplayForEdit { PropName = "Remark", DisplayType = "Number" } } } });
+            var grid = new QtGridStandard.JqGridParams { T = typeof(GridOrder), UdfQueryGuid = chosen.GUID };
+            Assert.Equal("Qty,Remark", grid.GetSumModel());
+            Assert.Equal(new[] { "Remark", "WebUiGridOrderNo", "Qty", "CreatedDate", "Secret", "Status" }, grid.GetColNameList(typeof(GridOrder)));
+            Assert.Equal(new[] { "Remark", "OrderNo", "Qty", "CreatedDate", "Secret", "Status" }, ColModelNames(grid.GetColModel(typeof(GridOrder))));
+            Assert.Equal("right", grid.GetColModelByUdf(typeof(GridOrder), true)[0].CModel.align);
+        }
+
+        [Fact]
+        public void Headers_AreInTheUsersLanguage()
+        {
+            var block = new Allevik.Framework.Core.StandardLib.Resource.ResourceBlock();
+            block["en-us"] = new Dictionary<Allevik.Framework.Core.StandardLib.Resource.ModuleKey, IDictionary<string, string>> { [new Allevik.Framework.Core.StandardLib.Resource.ModuleKey()] = new Dictionary<string, string> { ["WebUiGridOrderNo"] = "Order No" } };
+            ((Allevik.Framework.Core.StandardLib.Resource.TextResourceManager)fixture.App.Services.GetService(typeof(Allevik.Framework.Core.StandardLib.Resource.TextResourceManager))).LoadSysResourceToRedisAsync(() => block, true).GetAwaiter().GetResult();
+            var grid = new QtGridStandard.JqGridParams { T = typeof(GridOrder) };
+            fixture.BeginRequest(null, "en-US");
+            Assert.StartsWith("[\"Order No\",\"Qty\"", grid.GetColNames(typeof(GridOrder)));
+            fixture.BeginRequest(null, "zh-cn");
+            Assert.Equal("WebUiGridOrderNo", grid.GetColNameList(typeof(GridOrder))[0]);
+            grid.TranslateMap["OrderNo"] = "WebUiNoSuchText";
+            Assert.Equal("WebUiNoSuchText", grid.GetColNameList(typeof(GridOrder))[0]);
+        }
     }
 }
