@@ -23,8 +23,10 @@ namespace Allevik.FrameWorkCore.Tests.Log
             }
         }
 
-        private static string Config(int bufferSize) =>
-            $"<logConfiguration Level=\"INFO\" WriteDatabase=\"true\" DBType=\"mysql\" ConnStr=\"{ConnStr}\" BufferSize=\"{bufferSize}\" MaxThread=\"2\" FilterPattern=\"password\" />";
+        private static string Config(int bufferSize, string maxBufferSize = "5000", string connStr = ConnStr) =>
+            $"<logConfiguration Level=\"INFO\" WriteDatabase=\"true\" DBType=\"mysql\" ConnStr=\"{connStr}\" BufferSize=\"{bufferSize}\" MaxBufferSize=\"{maxBufferSize}\" MaxThread=\"2\" FilterPattern=\"password\" />";
+
+        private static string LocalFile() => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "logs", $"local_{DateTime.Now:yyyyMMdd}.log"));
 
         private static List<string> Column(string table, string column, string transactionId)
         {
@@ -91,6 +93,37 @@ namespace Allevik.FrameWorkCore.Tests.Log
                 }
                 Assert.Equal(new[] { "one", "two", "three", "four" }, Column("log_info", "CONTENT", id));
             }
+        }
+
+        [Fact]
+        public void BatchOverMaxBufferSize_DroppedAndNoted()
+        {
+            string id = Guid.NewGuid().ToString("N");
+            using (new LogConfigSwitch(Config(2, "2")))
+            {
+                LogEx.SetTransactionId(id);
+                LogEx.LogInfo("dropped one");
+                LogEx.LogInfo("dropped two");
+                LogEx.LogInfo("dropped three");
+            }
+
+            Assert.Empty(Column("log_info", "CONTENT", id));
+            Assert.Contains("AllevikLog4NetAppender: MaxBufferSize 2 reached, 3 entries dropped", LocalFile());
+        }
+
+        [Fact]
+        public void UnreachableDatabase_ErrorGoesToLocalFile()
+        {
+            string id = Guid.NewGuid().ToString("N");
+            int before = LocalFile().Split("AllevikLog4NetAppender.InsertDatabase").Length;
+            using (new LogConfigSwitch(Config(1, connStr: "Server=127.0.0.1;Port=1;Database=allevik;Uid=allevik;Pwd=allevik;SslMode=Disabled;Connection Timeout=2")))
+            {
+                LogEx.SetTransactionId(id);
+                LogEx.LogInfo("lost one");
+                LogEx.LogInfo("lost two");
+            }
+
+            Assert.True(LocalFile().Split("AllevikLog4NetAppender.InsertDatabase").Length > before);
         }
     }
 }

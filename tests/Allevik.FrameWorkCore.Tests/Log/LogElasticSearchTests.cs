@@ -36,7 +36,7 @@ namespace Allevik.FrameWorkCore.Tests.Log
         [Fact]
         public void Entries_GoToDailyIndexWithAlias_AndReadBackAsText()
         {
-            string id = Guid.NewGuid().ToString("N");
+            string id = "Es-" + Guid.NewGuid().ToString().ToUpper();
             using (new LogConfigSwitch(Config))
             {
                 LogEx.SetTransactionId(id);
@@ -58,7 +58,7 @@ namespace Allevik.FrameWorkCore.Tests.Log
         [Fact]
         public void GetDatas_TermWildcardRangeAndPaging()
         {
-            string id = Guid.NewGuid().ToString("N");
+            string id = "Es-" + Guid.NewGuid().ToString().ToUpper();
             DateTime start = DateTime.Now.AddMinutes(-1);
             using (new LogConfigSwitch(Config))
             {
