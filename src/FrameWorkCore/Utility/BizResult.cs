@@ -55,9 +55,9 @@ namespace Allevik.FrameWorkCore.Utility
         }
 
         /// <summary>
-        /// True when the list holds any entry, that is, when at least one field message was added.
+        /// True when no field message was added.
         /// </summary>
-        public bool IsValid { get { return Validators.Any(); } }
+        public bool IsValid { get { return !Validators.Any(); } }
     }
 
 

@@ -520,8 +520,8 @@ namespace Allevik.FrameWorkCore.Utility
                                 continue;
                             }
                             // A required DateTime that holds default(DateTime) is treated as
-                            // empty. This relies on the culture's ToString giving "0001/1/1".
-                            if ((requiredAttribute != null && tname == "DateTime") && (!IsNullString(itemval) && itemval.ToString().Contains("0001/1/1")))
+                            // empty, in any culture.
+                            if ((requiredAttribute != null && tname == "DateTime") && (!IsNullString(itemval) && (DateTime)itemval == default(DateTime)))
                             {
                                 messageList.Add(new ValidatorFieldMessage
                                 {
@@ -988,7 +988,8 @@ namespace Allevik.FrameWorkCore.Utility
                 pk[i] = newTable.PrimaryKey[i];
             }
             pk[pk.Length - 1] = sequenceColumn;
-            newTable.PrimaryKey = pk;
+            // Without a source key the sequence alone would have to be unique across all rows.
+            if (pk.Length > 1) newTable.PrimaryKey = pk;
             foreach (DataRow row in dt.Rows)
             {
                 var objArr = new object[row.ItemArray.Length + 1];
@@ -1042,7 +1043,8 @@ namespace Allevik.FrameWorkCore.Utility
                 pk[i] = newTable.PrimaryKey[i];
             }
             pk[pk.Length - 1] = sequenceColumn;
-            newTable.PrimaryKey = pk;
+            // Without a source key the sequence alone would have to be unique across all rows.
+            if (pk.Length > 1) newTable.PrimaryKey = pk;
             // Copies per row are read from colName in each row. The starting value is always
             // overwritten by TryParse.
             int times = 1;
