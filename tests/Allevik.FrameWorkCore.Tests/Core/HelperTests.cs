@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading;
-using System.Threading.Tasks;
 using Allevik.Applications.Cryptography;
 using Allevik.Framework;
 using Allevik.Framework.Core.StandardLib.FileEx;
@@ -215,17 +214,18 @@ namespace Allevik.FrameWorkCore.Tests.Core
             var context = new TaskContext();
 
             (string before, string user, string lang, string token, string ssid, string tx) seen = default;
-            Task worker;
+            // A thread started with the flow suppressed begins with an empty context.
+            var worker = new Thread(() =>
+            {
+                string before = UserContext.GetLoginUser()?.UserID;
+                context.SetTaskContext();
+                seen = (before, UserContext.GetLoginUser()?.UserID, UserContext.GetUserLanguages(), UserContext.GetToken(), UserContext.GetUserSessionID(), LogEx.GetTransactionId());
+            });
             using (ExecutionContext.SuppressFlow())
             {
-                worker = Task.Run(() =>
-                {
-                    string before = UserContext.GetLoginUser()?.UserID;
-                    context.SetTaskContext();
-                    seen = (before, UserContext.GetLoginUser()?.UserID, UserContext.GetUserLanguages(), UserContext.GetToken(), UserContext.GetUserSessionID(), LogEx.GetTransactionId());
-                });
+                worker.Start();
             }
-            worker.Wait();
+            worker.Join();
             UserContext.SetLogicalLoginUser(null, null);
             UserContext.SetToken(null);
             UserContext.SetTaskSessionID(null);
