@@ -22,6 +22,9 @@ namespace Allevik.FrameWorkCore.EFEx
             //文本化部分条件
             var where = BuildSqlWhereByRule(ruleSetValues,type).Replace("\"", "\'").Replace("==", "=")
                    .Replace("!=", "<>").ToString();
+            // DataTable filters compare with NULL only through IS [NOT] NULL
+            where = Regex.Replace(where, @"\s*<>\s*NULL\b", " IS NOT NULL", RegexOptions.IgnoreCase);
+            where = Regex.Replace(where, @"\s*=\s*NULL\b", " IS NULL", RegexOptions.IgnoreCase);
             //包含
             where = Regex.Replace(where, @"(?<item>[\w|!]*?).Contains\((?<value>.*?')\)",
                 m => {
