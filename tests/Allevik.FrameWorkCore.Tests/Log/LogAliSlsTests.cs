@@ -36,5 +36,13 @@ namespace Allevik.FrameWorkCore.Tests.Log
             Assert.Equal("sls second", entry.Content);
             Assert.Equal(id, entry.TransactionId);
         }
+
+        [Theory]
+        [InlineData("http://127.0.0.1:7999;")]
+        [InlineData("http://127.0.0.1:7999;key;")]
+        public void ConnectionStringWithoutThreeParts_Rejected(string connectionString)
+        {
+            Assert.Throws<ArgumentException>(() => AliSLSConnectionOption.GetOption(connectionString));
+        }
     }
 }

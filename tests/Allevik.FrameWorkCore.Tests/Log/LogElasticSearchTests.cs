@@ -97,6 +97,10 @@ namespace Allevik.FrameWorkCore.Tests.Log
                 parameters.QueryModel.Items.Add(new ConditionItem { Field = "CREATED_DATE", Method = QueryMethod.GreaterThan, Value = after });
                 return parameters;
             };
+            var inOne = new SearchParameters();
+            inOne.QueryModel.Items.Add(new ConditionItem { Field = "TRANSACTION_ID", Method = QueryMethod.StdIn, Value = id });
+            Assert.Equal(3, client.GetDatas<log_info>("loginfo", inOne).Result.Count);
+
             Assert.Empty(client.GetDatas<log_info>("loginfo", dateOnly(DateTime.Now.AddDays(1))).Result);
             Assert.NotEmpty(client.GetDatas<log_info>("loginfo", dateOnly(start)).Result);
         }

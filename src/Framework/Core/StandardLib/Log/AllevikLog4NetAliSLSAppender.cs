@@ -22,7 +22,7 @@ namespace Allevik.Framework.Core.StandardLib.Log
         {
             if (string.IsNullOrEmpty(projectName))
             {
-                throw new ArgumentException("ConnectionString", "没有指定阿里云SLS的ProjectName");
+                throw new ArgumentException("没有指定阿里云SLS的ProjectName", "ConnectionString");
             }
 
             // The key holds the secret in plain text, so it must never be logged.

@@ -125,14 +125,10 @@ namespace Allevik.Framework.Core.StandardLib.Log.Ali
             }
 
             var parameters = connectionString.Split(';');
-            // Fewer than three parts never throws here, since Take(3).All can't pass when a part
-            // is missing, so parameters[1] or [2] below throws IndexOutOfRangeException.
-            if (parameters.Length < 3)
+            // Fewer than three parts, or an empty one among them, is rejected here.
+            if (parameters.Length < 3 || parameters.Take(3).Any(item => string.IsNullOrEmpty(item)))
             {
-                if (parameters.Take(3).All(item => !string.IsNullOrEmpty(item)))
-                {
-                    throw new ArgumentException("连接字符串至少要有，EndPoint，AccessKey，ProjectName三部分！！", nameof(connectionString));
-                }
+                throw new ArgumentException("连接字符串至少要有，EndPoint，AccessKey，AccessSecret三部分！！", nameof(connectionString));
             }
 
             AliSLSConnectionOption option = new AliSLSConnectionOption()
