@@ -12,15 +12,16 @@ namespace Allevik.FrameWorkCore.WCFEx.ToApi.Common
     /// </summary>
     internal static class HandlerHelper
     {
-        private static readonly ConcurrentDictionary<MethodInfo, HandlerEndMap> maps = new ConcurrentDictionary<MethodInfo, HandlerEndMap>();
+        private static readonly ConcurrentDictionary<Tuple<Type, MethodInfo>, HandlerEndMap> maps = new ConcurrentDictionary<Tuple<Type, MethodInfo>, HandlerEndMap>();
 
         /// <summary>
-        /// Controller 为接口全名，Action 为方法名；Task&lt;T&gt; 的返回类型取 T，void 与 Task 记为 IsVoid
+        /// Controller 为声明该方法的接口全名（客户端与服务端一致，继承的方法也一样），Action 为方法名；Task&lt;T&gt; 的返回类型取 T，void 与 Task 记为 IsVoid
         /// </summary>
         public static HandlerEndMap GetHandlerEndMap(Type type, MethodInfo method)
         {
-            return maps.GetOrAdd(method, m =>
+            return maps.GetOrAdd(Tuple.Create(type, method), key =>
             {
+                MethodInfo m = key.Item2;
                 Type returnType = m.ReturnType;
                 if (returnType.IsGenericType && returnType.GetGenericTypeDefinition() == typeof(Task<>))
                 {
@@ -29,7 +30,7 @@ namespace Allevik.FrameWorkCore.WCFEx.ToApi.Common
                 var parames = m.GetParameters();
                 return new HandlerEndMap
                 {
-                    Controller = type.FullName,
+                    Controller = m.DeclaringType.FullName,
                     Action = m.Name,
                     Type = type,
                     Method = m,

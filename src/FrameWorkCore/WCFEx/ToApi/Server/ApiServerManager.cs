@@ -24,13 +24,13 @@ namespace Allevik.FrameWorkCore.WCFEx.ToApi.Server
         private static readonly ConcurrentDictionary<string, Tuple<HandlerEndMap, Type>> handlers = new ConcurrentDictionary<string, Tuple<HandlerEndMap, Type>>();
 
         /// <summary>
-        /// 绑定服务类型：实现类按其实现的每个接口登记；接口类型按自身登记（实例从容器取）
+        /// 绑定服务类型：实现类按其实现的每个接口登记；接口类型按自身及其基接口登记（实例从容器取）
         /// </summary>
         public static void BindServiceTypes(Type[] types)
         {
             foreach (Type type in types ?? new Type[0])
             {
-                foreach (Type contract in type.IsInterface ? new[] { type } : type.GetInterfaces())
+                foreach (Type contract in type.IsInterface ? type.GetInterfaces().Append(type) : type.GetInterfaces())
                 {
                     foreach (MethodInfo method in contract.GetMethods())
                     {
