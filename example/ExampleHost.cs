@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Allevik.Framework.Core.StandardLib.InternalIOC;
 using Allevik.Framework.WebApp;
+using Allevik.FrameWorkCore.Diagnostics;
 using Allevik.FrameWorkCore.HealthCheck;
 using Allevik.FrameWorkCore.WCFEx.ToApi.Server;
 using Allevik.FrameWorkCore.Example.Services;
@@ -25,10 +26,12 @@ namespace Allevik.FrameWorkCore.Example
             builder.AddAllevikFramework();
             builder.Services.AddHealthChecks().AddCheck<RedisHealthCheck>("Redis").AddCheck<ReadonlyDbHealthCheck>("ReadonlyDb")
                 .AddCheck<EmailHealthCheck>("Email").AddCheck<DefaultFtpHealthCheck>("Ftp");
+            builder.Services.AddDiagnostic();
 
             var app = builder.Build();
             HostHttpContext.Accessor = app.Services.GetRequiredService<IHttpContextAccessor>();
             app.UseAllevikFramework();
+            app.UseDiagnostic();
             app.MapHealthChecks("/health");
             app.BindWcfToApi(typeof(ExampleService));
             return app;

@@ -32,7 +32,7 @@ namespace Allevik.FrameWorkCore.EFEx
             switch (Connection.GetDbType())
             {
                 case DataBaseType.MySQL:
-                    optionsBuilder.UseMySql(Connection, MySqlVersions.GetOrAdd(Connection.DataSource, _ => DetectMySqlVersion(Connection)));
+                    optionsBuilder.UseMySql(Connection, MySqlVersion(Connection));
                     break;
                 case DataBaseType.SqlServer:
                     // EF's SQL Server provider runs on Microsoft.Data.SqlClient, so a
@@ -49,13 +49,25 @@ namespace Allevik.FrameWorkCore.EFEx
             optionsBuilder.AddInterceptors(new CommandInterceptor(), new QtDbConnectionInterceptor(), new KingbaseTimestampSimpleInterceptor());
         }
 
-        private static ServerVersion DetectMySqlVersion(DbConnection connection)
+        /// <summary>
+        /// The server's version, read once per server; a server that can't be reached gets the
+        /// latest version for now, so the failure surfaces (and is logged) when EF opens it.
+        /// </summary>
+        private static ServerVersion MySqlVersion(DbConnection connection)
         {
+            if (MySqlVersions.TryGetValue(connection.DataSource, out var version))
+            {
+                return version;
+            }
             var opened = connection.State != ConnectionState.Open;
-            if (opened) connection.Open();
             try
             {
-                return ServerVersion.Parse(connection.ServerVersion);
+                if (opened) connection.Open();
+                return MySqlVersions[connection.DataSource] = ServerVersion.Parse(connection.ServerVersion);
+            }
+            catch (DbException)
+            {
+                return MySqlServerVersion.LatestSupportedServerVersion;
             }
             finally
             {
