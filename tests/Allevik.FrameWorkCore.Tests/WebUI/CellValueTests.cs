@@ -56,5 +56,18 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
             Assert.Equal(values, QtGridStandard.GetCellValue(typeof(GridOrder), Row("ABCDEFGH"), true, false));
 #pragma warning restore CS0618
         }
+            [Fact]
+        public void TenantColumnFormats_SetDigitsCommasAndDatePattern()
+        {
+            var user = Login(fixture);
+            UdfSysFormatSet.SetUdfSysFormatInCache(user.TTID, new Sys_FormatModel { SYS_ID = "ALLEVIK", FORMAT_COLUMN_NAME = "Qty", COL_FORMAT = "2", IS_DISPLAY_BY_COMMA_STYLE = true });
+            UdfSysFormatSet.SetUdfSysFormatInCache(user.TTID, new Sys_FormatModel { SYS_ID = "ALLEVIK", FORMAT_COLUMN_NAME = "CreatedDate", COL_FORMAT = "yyyy/MM/dd" });
+            Login(fixture, user.TTID);
+            var row = Row();
+            row.Qty = 1234.5m;
+            string[] values = QtGridStandard.GetCellValue(Getter(), row, true);
+            Assert.Equal("1,234.50", values[1]);
+            Assert.Equal("2026/01/02", values[2]);
+        }
     }
 }
