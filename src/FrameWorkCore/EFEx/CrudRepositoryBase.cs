@@ -366,7 +366,7 @@ namespace Allevik.FrameWorkCore.EFEx
             //做一些主键类型转换，防止转换出错
             keyArray = ProcessPrimaryKeyTypes<T>(keyArray);
             //查找对象
-            return await Context.Set<T>().FindAsync(keyArray);
+            return await Context.Set<T>().FindAsync(keyArray, cancellationToken);
         }
 
         /// <summary>按照id列表查询
@@ -435,8 +435,8 @@ namespace Allevik.FrameWorkCore.EFEx
         public virtual async Task<T> GetAsync<T>(Expression<Func<T, bool>> exp, bool isNoTracking = false, CancellationToken cancellationToken = default) where T : class, new()
         {
             if (isNoTracking)
-                return await Context.Set<T>().AsNoTracking().Where(exp).FirstOrDefaultAsync();
-            return await Context.Set<T>().Where(exp).FirstOrDefaultAsync();
+                return await Context.Set<T>().AsNoTracking().Where(exp).FirstOrDefaultAsync(cancellationToken);
+            return await Context.Set<T>().Where(exp).FirstOrDefaultAsync(cancellationToken);
         }
 
         /// <summary>
