@@ -1,7 +1,7 @@
 namespace Allevik.FrameWorkCore.EFEx.DynamicSearch
 {
     /// <summary>
-    /// 查询条件的比较方式
+    /// 查询条件的比较方式（取值与 OpenApiQueryMethod 相同）
     /// </summary>
     public enum QueryMethod
     {
@@ -10,12 +10,12 @@ namespace Allevik.FrameWorkCore.EFEx.DynamicSearch
         GreaterThan = 2,
         LessThanOrEqual = 3,
         GreaterThanOrEqual = 4,
-        Contains = 5,
-        StdIn = 6,
-        NotEqual = 7,
-        StartsWith = 8,
-        EndsWith = 9,
-        StdNotIn = 10,
-        NotLike = 11
+        NotEqual = 9,
+        StartsWith = 10,
+        EndsWith = 11,
+        Contains = 12,
+        StdIn = 13,
+        StdNotIn = 14,
+        NotLike = 15
     }
 }
