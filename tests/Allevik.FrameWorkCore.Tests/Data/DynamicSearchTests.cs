@@ -50,7 +50,7 @@ namespace Allevik.FrameWorkCore.Tests.Data
         public void Or_groups_and_json_values()
         {
             var json = "{\"Items\":[{\"Field\":\"Qty\",\"Method\":0,\"Value\":1,\"OrGroup\":\"g\"},{\"Field\":\"No\",\"Method\":0,\"Value\":\"B3\",\"OrGroup\":\"g\"},"
-                + "{\"Field\":\"Id\",\"Method\":6,\"Value\":[1,2,3]},{\"Field\":\"Customer\",\"Method\":0,\"Value\":null}]}";
+                + "{\"Field\":\"Id\",\"Method\":13,\"Value\":[1,2,3]},{\"Field\":\"Customer\",\"Method\":0,\"Value\":null}]}";
             var model = JsonConvert.DeserializeObject<QueryModel>(json);
             Assert.Equal(new[] { 1, 3 }, Orders().AsQueryable().Where(model).Select(o => o.Id).ToArray());
             Assert.Throws<ArgumentException>(() => Ids(new ConditionItem { Field = "Missing", Value = "1" }));
