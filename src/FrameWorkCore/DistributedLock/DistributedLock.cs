@@ -50,8 +50,7 @@ namespace Allevik.FrameWorkCore.DistributedLock
         {
             try
             {
-                if (RedisProxy.LockQuery(Node, LogicName, Key) == _token)
-                    RedisProxy.LockExpire(Node, LogicName, Key, RenewalExpire);
+                RedisProxy.LockExtend(Node, LogicName, Key, _token, RenewalExpire);
             }
             catch (Exception ex)
             {

@@ -106,6 +106,8 @@ namespace Allevik.FrameWorkCore.Redis
 
         public static string LockQuery(string node, string logicName, string key) => Db(node).LockQuery(Key(logicName, key));
 
+        public static bool LockExtend(string node, string logicName, string key, string value, TimeSpan expiry) => Db(node).LockExtend(Key(logicName, key), value, expiry);
+
         public static bool LockRelease(string node, string logicName, string key, string value) => Db(node).LockRelease(Key(logicName, key), value);
 
         /// <summary>
