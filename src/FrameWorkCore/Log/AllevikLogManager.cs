@@ -122,11 +122,12 @@ namespace Allevik.FrameWorkCore.Log
             bool isDataBaseLog = false;
             //日志文件路径
             string filePath = @"";
+            XElement xElement = null;
             // Any failure while reading the configuration is written to the local file log, and
             // startup continues with defaults.
             try
             {
-                var xElement = AllevikFrameWorkCoreConfig.GetConfigXElement();
+                xElement = AllevikFrameWorkCoreConfig.GetConfigXElement();
                 //如果存在log4net节点则使用该配置文件配置LOG
                 if (xElement != null && xElement.Element("log4net") != null)
                 {
@@ -324,13 +325,11 @@ namespace Allevik.FrameWorkCore.Log
 
             string result = Builder.ToString();
             // JSON 标准输出（ALLEVIK_LOG_OUTPUT / JsonOutputMode）：改写 log4net 配置
-            XElement root = null;
-            try { root = AllevikFrameWorkCoreConfig.GetConfigXElement(); } catch (Exception) { }
-            string mode = LogDestinationResolver.GetCurrent(root).OutputMode;
+            string mode = LogDestinationResolver.GetCurrent(xElement).OutputMode;
             if (mode != "Legacy")
             {
                 XElement log4NetElement = XElement.Parse(result);
-                XElement section = root?.Element("logConfiguration");
+                XElement section = xElement?.Element("logConfiguration");
                 foreach (string name in new[] { "JsonFilterPattern", "JsonMaxBytes" })
                 {
                     if (section?.Attribute(name) != null) log4NetElement.SetAttributeValue(name, section.Attribute(name).Value);
