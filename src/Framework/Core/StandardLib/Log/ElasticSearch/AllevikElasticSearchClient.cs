@@ -232,8 +232,8 @@ namespace Allevik.Framework.Core.StandardLib.Log.ElasticSearch
                 searchParameters.QueryModel.Items.Remove(item);
             }
             BoolQuery boolQuery = new BoolQuery();
-            // When only date conditions were given, the request is returned here with no query at
-            // all, so the date range is ignored and every document matches.
+            // With no conditions at all, the request is returned here with no query, so every
+            // document matches.
             if (searchParameters.QueryModel?.Items.Count == 0 && mDateItems.Count == 0)
             {
                 return searchRequest;
@@ -399,8 +399,8 @@ namespace Allevik.Framework.Core.StandardLib.Log.ElasticSearch
         /// <returns></returns>
         private QueryContainer getTermsQuery(ConditionItem item, QueryContainer mQuery, object mValue)
         {
-            // A string is also `IEnumerable`, so a string value becomes a terms query on its
-            // single characters. A non-enumerable value returns `mQuery` unchanged (null here).
+            // A single string is one term (a string is also `IEnumerable`, so it is wrapped first).
+            // A non-enumerable value returns `mQuery` unchanged (null here).
             if (mValue is string)
             {
                 mValue = new[] { mValue };
