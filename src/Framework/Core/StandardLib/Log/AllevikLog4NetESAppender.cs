@@ -79,7 +79,7 @@ namespace Allevik.Framework.Core.StandardLib.Log
                 // Blocks on the search; returns the entries' text in time order, or empty when
                 // nothing matches.
                 var datas = this._ElasticSearchClient.GetDatas(searchRequest).Result;
-                return string.Join(Environment.NewLine, (datas ?? new System.Collections.Generic.List<Allevik.Framework.Log.ElasticSearch.Models.log_info>()).OrderBy(x => x.CREATED_DATE).Select(x => x.CONTENT));
+                return string.Join(Environment.NewLine, datas.OrderBy(x => x.CREATED_DATE).Select(x => x.CONTENT));
             }
             return null;
         }
