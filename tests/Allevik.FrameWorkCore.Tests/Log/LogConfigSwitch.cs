@@ -67,6 +67,11 @@ namespace Allevik.FrameWorkCore.Tests.Log
             }
         }
 
+        /// <summary>
+        /// Text of today's local file (LogEx.LogErrorLocalFile), which is always under the output's logs folder.
+        /// </summary>
+        public static string LocalFile() => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "logs", $"local_{DateTime.Now:yyyyMMdd}.log"));
+
         public void Dispose()
         {
             Flush();

@@ -26,8 +26,6 @@ namespace Allevik.FrameWorkCore.Tests.Log
         private static string Config(int bufferSize, string maxBufferSize = "5000", string connStr = ConnStr) =>
             $"<logConfiguration Level=\"INFO\" WriteDatabase=\"true\" DBType=\"mysql\" ConnStr=\"{connStr}\" BufferSize=\"{bufferSize}\" MaxBufferSize=\"{maxBufferSize}\" MaxThread=\"2\" FilterPattern=\"password\" />";
 
-        private static string LocalFile() => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "logs", $"local_{DateTime.Now:yyyyMMdd}.log"));
-
         private static List<string> Column(string table, string column, string transactionId)
         {
             var values = new List<string>();
@@ -108,14 +106,14 @@ namespace Allevik.FrameWorkCore.Tests.Log
             }
 
             Assert.Empty(Column("log_info", "CONTENT", id));
-            Assert.Contains("AllevikLog4NetAppender: MaxBufferSize 2 reached, 3 entries dropped", LocalFile());
+            Assert.Contains("AllevikLog4NetAppender: MaxBufferSize 2 reached, 3 entries dropped", LogConfigSwitch.LocalFile());
         }
 
         [Fact]
         public void UnreachableDatabase_ErrorGoesToLocalFile()
         {
             string id = Guid.NewGuid().ToString("N");
-            int before = LocalFile().Split("AllevikLog4NetAppender.InsertDatabase").Length;
+            int before = LogConfigSwitch.LocalFile().Split("AllevikLog4NetAppender.InsertDatabase").Length;
             using (new LogConfigSwitch(Config(1, connStr: "Server=127.0.0.1;Port=1;Database=allevik;Uid=allevik;Pwd=allevik;SslMode=Disabled;Connection Timeout=2")))
             {
                 LogEx.SetTransactionId(id);
@@ -123,7 +121,7 @@ namespace Allevik.FrameWorkCore.Tests.Log
                 LogEx.LogInfo("lost two");
             }
 
-            Assert.True(LocalFile().Split("AllevikLog4NetAppender.InsertDatabase").Length > before);
+            Assert.True(LogConfigSwitch.LocalFile().Split("AllevikLog4NetAppender.InsertDatabase").Length > before);
         }
     }
 }

@@ -68,7 +68,7 @@ namespace Allevik.FrameWorkCore.Tests.Log
                 AllevikLogManager.GetManager();
             }
 
-            string localFile = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "logs", $"local_{DateTime.Now:yyyyMMdd}.log"));
+            string localFile = LogConfigSwitch.LocalFile();
             Assert.Contains("where-" + id, localFile);
             Assert.Contains("boom-" + id, localFile);
             Assert.Contains("[INFO] info-" + id, output.ToString());
