@@ -27,10 +27,7 @@ namespace Allevik.Applications.Cryptography
             {
                 aes.Key = Encoding.UTF8.GetBytes(secretKey);
                 aes.GenerateIV();
-                aes.Mode = CipherMode.CBC;
-                aes.Padding = PaddingMode.PKCS7;
-                byte[] plainBytes = Encoding.UTF8.GetBytes(plaintext);
-                byte[] cipherBytes = aes.CreateEncryptor(aes.Key, aes.IV).TransformFinalBlock(plainBytes, 0, plainBytes.Length);
+                byte[] cipherBytes = aes.EncryptCbc(Encoding.UTF8.GetBytes(plaintext), aes.IV);
                 // The layout Decrypt reads: the 24-character Base64 IV, then the Base64 ciphertext.
                 return Convert.ToBase64String(aes.IV) + Convert.ToBase64String(cipherBytes);
             }
