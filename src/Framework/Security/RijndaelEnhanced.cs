@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -11,6 +12,12 @@ namespace Allevik.Framework.Security
     /// </summary>
     public class RijndaelEnhanced
     {
+        /// <summary>
+        /// Keys derived so far, by pass phrase and init vector: callers make an instance per value,
+        /// and PBKDF2 would otherwise run again for each one.
+        /// </summary>
+        private static readonly ConcurrentDictionary<(string, string), byte[]> Keys = new ConcurrentDictionary<(string, string), byte[]>();
+
         private readonly byte[] _key;
         private readonly byte[] _iv;
 
@@ -19,7 +26,7 @@ namespace Allevik.Framework.Security
             if (string.IsNullOrEmpty(passPhrase)) throw new ArgumentNullException(nameof(passPhrase));
             _iv = Encoding.UTF8.GetBytes(initVector ?? "");
             if (_iv.Length != 16) throw new ArgumentException("initVector must be 16 bytes", nameof(initVector));
-            _key = Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(passPhrase), _iv, 1000, HashAlgorithmName.SHA256, 32);
+            _key = Keys.GetOrAdd((passPhrase, initVector), k => Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(k.Item1), Encoding.UTF8.GetBytes(k.Item2), 1000, HashAlgorithmName.SHA256, 32));
         }
 
         public byte[] EncryptToBytes(byte[] plainBytes)
