@@ -53,29 +53,25 @@ namespace Allevik.FrameWorkCore.WebDataHub
         /// </summary>
         public static List<JToken> GetJobjectValues(string name, JObject jobj)
         {
-            List<JToken> result = new List<JToken>();
-            FindToken(jobj, name, ref result);
-            return result.SelectMany(t => t is JArray array ? array.Children() : (IEnumerable<JToken>)new[] { t }).ToList();
+            return PropertyValues(jobj, name).SelectMany(t => t is JArray array ? array.Children() : (IEnumerable<JToken>)new[] { t }).ToList();
         }
 
-        public static JToken FindToken(JToken token, string name)
-        {
-            List<JToken> result = new List<JToken>();
-            FindToken(token, name, ref result);
-            return result.FirstOrDefault();
-        }
+        public static JToken FindToken(JToken token, string name) => PropertyValues(token, name).FirstOrDefault();
 
         public static void FindToken(JToken token, string name, ref List<JToken> result)
         {
             result = result ?? new List<JToken>();
-            if (!(token is JContainer container))
-            {
-                return;
-            }
-            foreach (JProperty property in container.DescendantsAndSelf().OfType<JProperty>().Where(p => p.Name == name))
-            {
-                result.Add(property.Value);
-            }
+            result.AddRange(PropertyValues(token, name));
+        }
+
+        /// <summary>
+        /// 名为 name 的属性的值（任意层级，按文档顺序），按需逐个读出
+        /// </summary>
+        private static IEnumerable<JToken> PropertyValues(JToken token, string name)
+        {
+            return token is JContainer container
+                ? container.DescendantsAndSelf().OfType<JProperty>().Where(p => p.Name == name).Select(p => p.Value)
+                : Enumerable.Empty<JToken>();
         }
     }
 }
