@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Allevik.FrameWorkCore.Reflection;
 using Allevik.FrameWorkCore.WCFEx.ToApi.Common.Models;
 
 namespace Allevik.FrameWorkCore.WCFEx.ToApi.Common
@@ -62,9 +63,6 @@ namespace Allevik.FrameWorkCore.WCFEx.ToApi.Common
             return JsonHelper.Deserialize(JsonHelper.Serialize(value), type);
         }
 
-        public static object GetPropertyValue(object instance, string name)
-        {
-            return instance?.GetType().GetProperty(name)?.GetValue(instance);
-        }
+        public static object GetPropertyValue(object instance, string name) => ReflectionTool.GetPropertyValue(name, instance);
     }
 }
