@@ -104,8 +104,8 @@ namespace Allevik.FrameWorkCore.WCFEx.ToApi.Client
             Type returnType = targetMethod.ReturnType;
             if (returnType == typeof(Task))
             {
-                // For a plain Task return the payload is returned as is, without being wrapped in
-                // a completed task.
+                // The remote call has already finished synchronously here, so a plain Task is
+                // returned as one already completed.
                 return Task.CompletedTask;
             }
             else if (returnType.IsGenericType && returnType.GetGenericTypeDefinition() == typeof(Task<>))
