@@ -21,8 +21,7 @@ start_bg() { local log=$1; shift; setsid nohup "$@" </dev/null >>"$log" 2>&1 & }
 # --- packages ---------------------------------------------------------------
 PKGS="redis-server mariadb-server mariadb-client vsftpd openssh-server python3-aiosmtpd
       libgdiplus fonts-dejavu-core curl"
-missing=$(dpkg-query -W -f='${Package} ${Status}\n' $PKGS 2>/dev/null | awk '$NF=="installed"{print $1}' \
-  | sort | comm -13 - <(tr -s ' \n' '\n' <<<"$PKGS" | grep . | sort) || true)
+missing=$(for p in $PKGS; do [ "$(dpkg-query -W -f='${db:Status-Status}' "$p" 2>/dev/null)" = installed ] || echo "$p"; done)
 if [ -n "$missing" ]; then
   # keep the packages' own init scripts from starting default daemons (e.g. vsftpd on :21)
   if [ ! -e /usr/sbin/policy-rc.d ]; then
