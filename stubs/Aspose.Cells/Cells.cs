@@ -41,7 +41,12 @@ namespace Aspose.Cells
                 if (!cells.TryGetValue(Key(row, column), out var cell))
                 {
                     cells[Key(row, column)] = cell = new Cell(this, row, column);
-                    Changed();
+                    // A new cell holds no value, so of the cached bounds only MaxColumn can grow;
+                    // reading blank cells in a loop then keeps the cache instead of rescanning.
+                    if (max != null && column > max[2])
+                    {
+                        max[2] = column;
+                    }
                 }
                 return cell;
             }
