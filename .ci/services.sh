@@ -24,13 +24,14 @@ PKGS="redis-server mariadb-server mariadb-client vsftpd openssh-server python3-a
 missing=$(for p in $PKGS; do [ "$(dpkg-query -W -f='${db:Status-Status}' "$p" 2>/dev/null)" = installed ] || echo "$p"; done)
 if [ -n "$missing" ]; then
   # keep the packages' own init scripts from starting default daemons (e.g. vsftpd on :21)
+  own_policy=
   if [ ! -e /usr/sbin/policy-rc.d ]; then
     printf '#!/bin/sh\nexit 101\n' >/usr/sbin/policy-rc.d && chmod +x /usr/sbin/policy-rc.d
-    trap 'rm -f /usr/sbin/policy-rc.d' EXIT
+    own_policy=1; trap 'rm -f /usr/sbin/policy-rc.d' EXIT
   fi
   { apt-get update && apt-get install -y -o DPkg::Lock::Timeout=300 --no-install-recommends $missing; } \
     >/tmp/allevik-apt.log 2>&1 || die "apt-get install failed" /tmp/allevik-apt.log
-  rm -f /usr/sbin/policy-rc.d; trap - EXIT
+  if [ -n "$own_policy" ]; then rm -f /usr/sbin/policy-rc.d; trap - EXIT; fi
 fi
 if [ ! -f "$S3DIR/node_modules/s3rver/bin/s3rver.js" ]; then
   mkdir -p "$S3DIR"
