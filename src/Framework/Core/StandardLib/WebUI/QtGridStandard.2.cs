@@ -179,7 +179,6 @@ namespace Allevik.Framework.Core.StandardLib.WebUI
 				CellInfo orAdd = cache.GetOrAdd(propertyInfo, (PropertyInfo a) => new CellInfo
 				{
 					Name = propertyInfo.Name,
-					DisplayName = propertyInfo.Name.R(),
 					CType = ((TypeUtil.GetUnNullableType(propertyInfo.PropertyType) == typeof(DateTime)) ? CellType.DateTime : ((TypeUtil.GetUnNullableType(propertyInfo.PropertyType) == typeof(decimal) || TypeUtil.GetUnNullableType(propertyInfo.PropertyType) == typeof(int)) ? CellType.Number : CellType.String))
 				});
 				cellInfo.Name = orAdd.Name;
