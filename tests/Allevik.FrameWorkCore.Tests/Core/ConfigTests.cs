@@ -13,6 +13,11 @@ namespace Allevik.FrameWorkCore.Tests.Core
     [Collection("host")]
     public class ConfigTests
     {
+        /// <summary>
+        /// Set to "N" to make the config loader skip the local file; "" restores it.
+        /// </summary>
+        private static readonly FieldInfo IsLocal = typeof(AllevikFrameWorkCoreConfig).GetField("configIsLocal", BindingFlags.NonPublic | BindingFlags.Static);
+
         private readonly HostFixture fixture;
 
         public ConfigTests(HostFixture fixture)
@@ -90,10 +95,9 @@ namespace Allevik.FrameWorkCore.Tests.Core
         public void Without_a_local_file_the_config_centre_is_read_and_defaults_apply()
         {
             const string key = "ConfigCenter:scm_allevik_config:scm-config";
-            FieldInfo isLocal = typeof(AllevikFrameWorkCoreConfig).GetField("configIsLocal", BindingFlags.NonPublic | BindingFlags.Static);
             try
             {
-                isLocal.SetValue(null, "N");
+                IsLocal.SetValue(null, "N");
                 // Only the second key spelling is set, so the first look-up misses.
                 AppSettingsStandardTool.Configuration[key] =
                     "<configuration><MailConfig From='a@localhost' Port='2526' Smtp='127.0.0.1' TopErrorTo='c@localhost' />" +
@@ -122,7 +126,7 @@ namespace Allevik.FrameWorkCore.Tests.Core
             finally
             {
                 AppSettingsStandardTool.Configuration[key] = null;
-                isLocal.SetValue(null, "");
+                IsLocal.SetValue(null, "");
                 AllevikFrameWorkCoreConfig.HotReloadConfig();
             }
             Assert.Equal(2525, AllevikFrameWorkCoreConfig.GetMailConfig().Port);
@@ -131,27 +135,26 @@ namespace Allevik.FrameWorkCore.Tests.Core
         [Fact]
         public void Without_file_or_config_centre_the_cache_copy_is_read_else_loading_fails()
         {
-            FieldInfo isLocal = typeof(AllevikFrameWorkCoreConfig).GetField("configIsLocal", BindingFlags.NonPublic | BindingFlags.Static);
             var cache = CacheManager.GetCache();
             try
             {
                 cache.Remove(AllevikFrameWorkCoreConfig.cacheKeyXmlDocument);
-                isLocal.SetValue(null, "N");
+                IsLocal.SetValue(null, "N");
                 AllevikFrameWorkCoreConfig.HotReloadConfig();
                 var ex = Assert.Throws<Exception>(() => AllevikFrameWorkCoreConfig.GetConfigXml());
                 Assert.StartsWith("无法加载 Allevik.frameworkCore.config文件", ex.Message);
 
                 // InitIntoCache stores the local file's text; the loader then takes it from the cache.
-                isLocal.SetValue(null, "");
+                IsLocal.SetValue(null, "");
                 AllevikFrameWorkCoreConfig.InitIntoCache();
-                isLocal.SetValue(null, "N");
+                IsLocal.SetValue(null, "N");
                 AllevikFrameWorkCoreConfig.HotReloadConfig();
                 Assert.Equal(2525, AllevikFrameWorkCoreConfig.GetMailConfig().Port);
             }
             finally
             {
                 cache.Remove(AllevikFrameWorkCoreConfig.cacheKeyXmlDocument);
-                isLocal.SetValue(null, "");
+                IsLocal.SetValue(null, "");
                 AllevikFrameWorkCoreConfig.HotReloadConfig();
             }
         }
@@ -160,10 +163,9 @@ namespace Allevik.FrameWorkCore.Tests.Core
         public void A_slave_entry_with_several_ips_is_refused()
         {
             const string key = "ConfigCenter:scm_allevik_config:scm_config";
-            FieldInfo isLocal = typeof(AllevikFrameWorkCoreConfig).GetField("configIsLocal", BindingFlags.NonPublic | BindingFlags.Static);
             try
             {
-                isLocal.SetValue(null, "N");
+                IsLocal.SetValue(null, "N");
                 AppSettingsStandardTool.Configuration[key] =
                     "<configuration><DBSlaveConfig><DBSlave Name='a' DBType='mysql' MasterIP='127.0.0.1' SlaveIP='127.0.0.2,127.0.0.3' /></DBSlaveConfig></configuration>";
                 AllevikFrameWorkCoreConfig.HotReloadConfig();
@@ -173,7 +175,7 @@ namespace Allevik.FrameWorkCore.Tests.Core
             finally
             {
                 AppSettingsStandardTool.Configuration[key] = null;
-                isLocal.SetValue(null, "");
+                IsLocal.SetValue(null, "");
                 AllevikFrameWorkCoreConfig.HotReloadConfig();
             }
         }
