@@ -320,7 +320,7 @@ namespace Allevik.FrameWorkCore.EFEx
             {
                 // When a sum column is given, no rows are returned. Only
                 // PageInfo.SumSingleColumnData is filled in.
-                var res = AggregationCalculator.InvokeSum(query, searchParameters.SumTotalColumn);
+                var res = query.InvokeSum(searchParameters.SumTotalColumn);
                 try
                 {
                     // The sum is rounded to 2 places, away from zero on a tie, so 2.345 becomes
