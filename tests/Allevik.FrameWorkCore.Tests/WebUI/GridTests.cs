@@ -24,10 +24,14 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
         /// <summary>
         /// Logs a new user in (session hash as the login service writes it) and starts a request.
         /// </summary>
-        internal static DTO_LOGIN_USER_INFO Login(HostFixture fixture, string ttid = null, string role = "R1", string language = null, string timeZone = null)
+        internal static DTO_LOGIN_USER_INFO Login(HostFixture fixture, string ttid = null, string role = "R1", string language = null, string timeZone = null, string warehouse = null)
         {
             var ssid = Guid.NewGuid().ToString("N");
             var user = new DTO_LOGIN_USER_INFO { UserInfoId = "1", UserID = "U" + ssid, TTID = ttid ?? "T" + ssid, Default_RoleID = role, SHOW_TIME_ZONE = timeZone };
+            if (warehouse != null)
+            {
+                user.ListWmsWareHouses.Add(new DTO_WMS_WAREHOUSE_INFO { WH_ID = warehouse, IS_DEFAULT = "Y" });
+            }
             Allevik.FrameWorkCore.Cache.DefaultRedis.SetHash("session:hs:ssid:" + ssid, new KeyValuePair<string, string>(ssid + "LU", JsonConvert.SerializeObject(user)), TimeSpan.FromMinutes(10));
             fixture.BeginRequest(ssid, language);
             return user;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Allevik.FrameWorkCore.Cache;
-using Allevik.FrameWorkCore.CommonModels;
 using Allevik.FrameWorkCore.WebUI;
 using Allevik.FrameWorkCore.WebUI.UDF;
 using Xunit;
@@ -96,10 +95,7 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
             var pub = new UdfDisplayForEditSet { GUID = Guid.NewGuid().ToString("N"), TTID = user.TTID, TYPENAME = TypeName, ROLE_IDS = "*" };
             UdfDisplayForEditSet.SetUdfEditInCache(new List<UdfDisplayForEditSet> { w10, w1, pub });
 
-            var ssid = Guid.NewGuid().ToString("N");
-            var inW1 = new DTO_LOGIN_USER_INFO { UserInfoId = "1", UserID = "U" + ssid, TTID = user.TTID, Default_RoleID = "R1", ListWmsWareHouses = new List<DTO_WMS_WAREHOUSE_INFO> { new DTO_WMS_WAREHOUSE_INFO { WH_ID = "W1", IS_DEFAULT = "Y" } } };
-            DefaultRedis.SetHash("session:hs:ssid:" + ssid, new KeyValuePair<string, string>(ssid + "LU", Newtonsoft.Json.JsonConvert.SerializeObject(inW1)), TimeSpan.FromMinutes(10));
-            fixture.BeginRequest(ssid);
+            Login(fixture, user.TTID, warehouse: "W1");
             Assert.Equal(w1.GUID, UdfDisplayForEditSet.GetUdfEditSetInCache(TypeName).GUID);
 
             Login(fixture, user.TTID, "R7");
