@@ -3,12 +3,13 @@
 (AllevikLog4NetESAppender) and client (AllevikElasticSearchClient) talking through
 NEST / Elasticsearch.Net 7.17.5. Documents are kept in memory, answers are computed from them.
 
-Serves: GET/HEAD / (with the X-elastic-product header), index PUT/HEAD/GET/DELETE, aliases
-(_alias, _aliases), _bulk, _doc/_create, _search, _count, _refresh.
+Serves what they send (and the tests read): GET / (with the X-elastic-product header),
+POST /{index}/_bulk index actions (an index is created on its first document),
+POST /{index}/_search, PUT /{index}/_alias/{name} and GET /_alias/{name}.
 Mapping follows ES 7 dynamic mapping: strings become `text` (lower-cased word tokens, an
 approximation of the standard analyzer) with an exact `.keyword` sub-field (ignore_above 256);
-strings in strict_date_optional_time form (with a day) become `date`; explicit mappings given at
-index creation are honoured. Queries: bool, term, terms, match, match_all/none, wildcard, range.
+strings in strict_date_optional_time form (with a day) become `date`.
+Queries: bool, term, terms, wildcard, range (a search without a query matches all).
 
 Start: python3 server.py [port]   (or env ES_STUB_PORT; default 9200; listens on 127.0.0.1)
 """
@@ -18,9 +19,8 @@ from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import parse_qs, unquote, urlsplit
 
 LOCK = threading.RLock()
-IDX = {}  # name -> {docs: {id: [source, flat, version, seq_no]}, map: {field: (type, source path, ignore_above)}, aliases, ...}
+IDX = {}  # name -> {docs: {id: [source, flat, version, seq_no]}, map: {field: (type, source path, ignore_above)}, aliases, seq}
 NUM = {"long", "integer", "short", "byte", "double", "float", "half_float", "scaled_float"}
-TYPES = NUM | {"text", "keyword", "date", "boolean", "object"}
 EPOCH = datetime(1970, 1, 1, tzinfo=timezone.utc)
 SHARDS = {"total": 2, "successful": 1, "failed": 0}
 ROOT = {"name": "es-stand-in", "cluster_name": "elasticsearch", "cluster_uuid": "stand-in-cluster",
@@ -124,57 +124,15 @@ def qval(t, v, tz=None, up=False):
     except ValueError as e:
         raise bad(f"failed to create query: {e}", "query_shard_exception")
 
-# ---- indices and mappings ----
+# ---- indices ----
 def check_name(name, what="index"):
     if name != name.lower() or name.startswith(("_", "-", "+")) or name in (".", "..") or \
             re.search(r'[\\/*?"<>| ,#:]', name) or len(name.encode()) > 255:
         raise EsError(400, f"invalid_{what}_name_exception", f"Invalid {what} name [{name}]", index=name)
 
-def read_props(m, props, pre=""):
-    for k, d in props.items():
-        p, t = pre + k, d.get("type", "object")
-        if t not in TYPES or (t == "date" and d.get("format")):
-            raise EsError(400, "mapper_parsing_exception", f"mapping of [{p}] ({t} {d.get('format', '')}) is not supported by this stand-in")
-        m[p] = (t, p, d.get("ignore_above"))
-        read_props(m, d.get("properties", {}), p + ".")
-        for sk, sd in d.get("fields", {}).items():
-            m[p + "." + sk] = (sd.get("type", "keyword"), p, sd.get("ignore_above"))
-
-def props_of(m):
-    root = {}
-
-    def node(p):
-        cur, parts = root, p.split(".")
-        for x in parts[:-1]:
-            cur = cur.setdefault(x, {}).setdefault("properties", {})
-        return cur.setdefault(parts[-1], {})
-    for p, (t, src, above) in sorted(m.items()):
-        d = {"type": t, **({"ignore_above": above} if above else {})}
-        if src != p:
-            node(src).setdefault("fields", {})[p[len(src) + 1:]] = d
-        elif t != "object":
-            node(p).update(d)
-        else:
-            node(p)
-    return root
-
-def create_index(name, body=None):
+def create_index(name):
     check_name(name)
-    if name in IDX:
-        raise EsError(400, "resource_already_exists_exception", f"index [{name}/{IDX[name]['uuid']}] already exists", index=name)
-    if any(name in ix["aliases"] for ix in IDX.values()):
-        raise EsError(400, "invalid_index_name_exception", f"Invalid index name [{name}], already exists as alias", index=name)
-    body = body or {}
-    settings = body.get("settings", {})
-    settings = settings.get("index", settings)
-    ix = {"docs": {}, "map": {}, "aliases": {}, "seq": -1, "uuid": new_id()[:22],
-          "shards": str(settings.get("number_of_shards", 1)), "replicas": str(settings.get("number_of_replicas", 1)),
-          "created": str(int(time.time() * 1000))}
-    read_props(ix["map"], body.get("mappings", {}).get("properties", {}))
-    for a in body.get("aliases", {}):
-        check_alias(a)
-        ix["aliases"][a] = {}
-    IDX[name] = ix
+    IDX[name] = {"docs": {}, "map": {}, "aliases": {}, "seq": -1}
     return name
 
 def check_alias(a):
@@ -182,25 +140,14 @@ def check_alias(a):
     if a in IDX:
         raise EsError(400, "invalid_alias_name_exception", f"Invalid alias name [{a}]: an index exists with the same name as the alias", index=a)
 
-def wmatch(pat, s):
-    return re.fullmatch(".*".join(map(re.escape, pat.split("*"))), s) is not None
-
-def resolve(expr, deleting=False):
-    """Concrete index names for a comma list of names, aliases and * patterns."""
-    if expr in (None, "", "_all", "*"):
-        return sorted(IDX)
+def resolve(expr):
+    """Concrete index names for a comma list of index names and aliases."""
     out = []
     for part in expr.split(","):
-        if part.startswith("-") and out:
-            out = [n for n in out if not wmatch(part[1:], n)]
-        elif "*" in part:
-            out += [n for n in sorted(IDX) if wmatch(part, n) or (not deleting and any(wmatch(part, a) for a in IDX[n]["aliases"]))]
-        elif part in IDX:
+        if part in IDX:
             out.append(part)
         else:
             al = [n for n in sorted(IDX) if part in IDX[n]["aliases"]]
-            if al and deleting:
-                raise bad(f"The provided expression [{part}] matches an alias, specify the corresponding concrete indices instead.")
             if not al:
                 raise EsError(404, "index_not_found_exception", f"no such index [{part}]", index=part,
                               **{"resource.type": "index_or_alias", "resource.id": part})
@@ -231,22 +178,14 @@ def flatten(obj, pre="", out=None):
         put(pre + k, v)
     return out
 
-def write(name, did, src, op):
-    """Index, create or delete one document; returns (status, result)."""
+def write(name, did, src):
+    """Index one document; returns (status, result)."""
     n = write_target(name)
     ix = IDX[n]
-    if op == "delete":
-        old = ix["docs"].pop(did, None)
-        ix["seq"] += 1
-        return (200 if old else 404), {"_index": n, "_type": "_doc", "_id": did, "_version": old[2] + 1 if old else 1,
-                                       "result": "deleted" if old else "not_found", "_shards": SHARDS, "_seq_no": ix["seq"], "_primary_term": 1}
     if not isinstance(src, dict):
         raise EsError(400, "mapper_parsing_exception", "failed to parse, document is not an object")
     did = did or new_id()
     old = ix["docs"].get(did)
-    if old and op == "create":
-        raise EsError(409, "version_conflict_engine_exception", f"[{did}]: version conflict, document already exists (current version [{old[2]}])",
-                      index=n, shard="0", index_uuid=ix["uuid"])
     flat, new = flatten(src), {}
     for p, xs in flat.items():
         for x in xs:
@@ -279,19 +218,15 @@ def bulk(default, raw):
         act = json.loads(lines[i])
         i += 1
         (op, meta), = act.items() if isinstance(act, dict) and len(act) == 1 else [(None, None)]
-        if op not in ("index", "create", "delete"):
-            raise bad(f"Malformed action/metadata line [{i}], expected one of [create, delete, index] (update is not served by this stand-in) but found [{op}]")
-        src = None
-        if op != "delete":
-            if i >= len(lines):
-                raise bad(f"The bulk request's action line [{i}] has no source line")
-            src = json.loads(lines[i])
-            i += 1
+        if op != "index":
+            raise bad(f"Malformed action/metadata line [{i}], expected [index] (other actions are not served by this stand-in) but found [{op}]")
+        if i >= len(lines):
+            raise bad(f"The bulk request's action line [{i}] has no source line")
+        src = json.loads(lines[i])
+        i += 1
         name, did = meta.get("_index", default), meta.get("_id")
         try:
-            if name is None or (op == "delete" and did is None):
-                raise EsError(400, "action_request_validation_exception", "Validation Failed: 1: " + ("index is missing;" if name is None else "id is missing;"))
-            st, res = write(name, None if did is None else str(did), src, op)
+            st, res = write(name, None if did is None else str(did), src)
             items.append({op: dict(res, status=st)})
         except EsError as e:
             items.append({op: {"_index": name, "_type": "_doc", "_id": did, "status": e.status, "error": e.info()}})
@@ -331,8 +266,8 @@ def compile_q(q):
     if not isinstance(q, dict) or len(q) != 1 or not isinstance(next(iter(q.values())), dict):
         raise bad("query malformed, expected one query object", "parsing_exception")
     (k, b), = q.items()
-    if k in ("match_all", "match_none"):
-        return lambda ix, r: k == "match_all"
+    if k == "match_all":
+        return lambda ix, r: True
     if k == "bool":
         g = {n: [compile_q(c) for c in (b.get(n) if isinstance(b.get(n), list) else [b[n]] if b.get(n) else [])]
              for n in ("must", "filter", "should", "must_not")}
@@ -343,7 +278,7 @@ def compile_q(q):
             need = int(msm) if msm is not None else 0 if g["must"] or g["filter"] else 1 if g["should"] else 0
         return lambda ix, r: all(c(ix, r) for c in g["must"] + g["filter"]) and not any(c(ix, r) for c in g["must_not"]) \
             and sum(c(ix, r) for c in g["should"]) >= need
-    if k not in ("term", "terms", "wildcard", "range", "match"):
+    if k not in ("term", "terms", "wildcard", "range"):
         raise bad(f"unknown query [{k}]", "parsing_exception")
     fs = [x for x in b if x not in ("boost", "_name")]
     if len(fs) != 1:
@@ -365,7 +300,7 @@ def compile_q(q):
         if not isinstance(p, list):
             raise bad("[terms] query takes a list of values here (lookup is not served)", "parsing_exception")
         return lambda ix, r: (lambda t, vs: bool(t) and bool(set(vs) & {qval(t, v) for v in p}))(*values(ix, r, f))
-    v = d.get("value", d.get("wildcard") if k == "wildcard" else d.get("query")) if d else p
+    v = d.get("value", d.get("wildcard") if k == "wildcard" else None) if d else p
     if v is None:
         raise bad(f"[{k}] query does not support null value", "parsing_exception")
     if k == "wildcard":
@@ -377,89 +312,39 @@ def compile_q(q):
                 raise bad(f"Can only use wildcard queries on keyword and text fields - not on [{f}] which is of type [{t}]", "query_shard_exception")
             return any(rx.fullmatch(x) for x in vs)
         return test
-    if k == "match" and str(d.get("operator", "or")).lower() not in ("or", "and"):
-        raise bad(f"unknown operator [{d.get('operator')}]", "parsing_exception")
 
     def test(ix, r):
         t, vs = values(ix, r, f)
         if not t:
             return False
-        if k == "match" and t == "text":
-            want, have = analyze(kw(v)), set(vs)
-            return bool(want) and (all if str(d.get("operator", "or")).lower() == "and" else any)(w in have for w in want)
         qv = qval(t, v)
         return any(x == qv or (ci and isinstance(x, str) and x.lower() == qv.lower()) for x in vs)
     return test
 
-def parse_sort(s):
-    out = []
-    for e in (s if isinstance(s, list) else s.split(",") if isinstance(s, str) else [s] if s else []):
-        if isinstance(e, str):
-            f, _, o = e.partition(":")
-            out.append((f, o or ("desc" if f == "_score" else "asc"), None))
-        elif isinstance(e, dict) and len(e) == 1:
-            (f, o), = e.items()
-            dflt = "desc" if f == "_score" else "asc"
-            out.append((f, o.get("order", dflt), o.get("unmapped_type")) if isinstance(o, dict) else (f, o, None))
-        else:
-            raise bad(f"malformed sort [{e}]", "parsing_exception")
-    return out
+SEARCH_KEYS = {"query", "from", "size"}
 
-SEARCH_KEYS = {"query", "from", "size", "sort", "track_total_hits", "timeout", "track_scores"}
-
-def search(target, body, qs, count=False):
+def search(target, body, qs):
     t0, body = time.time(), body or {}
     names = resolve(target)
-    extra = set(body) - ({"query"} if count else SEARCH_KEYS)
+    extra = set(body) - SEARCH_KEYS
     if extra or "q" in qs:
         raise bad(f"search option(s) {sorted(extra) or ['q']} not served by this stand-in", "parsing_exception")
     test = compile_q(body.get("query", {"match_all": {}}))
-    hits = [(n, did, rec, i) for i, (n, did, rec) in enumerate((n, did, rec) for n in names for did, rec in IDX[n]["docs"].items())
-            if test(IDX[n], rec)]
-    shards = {"total": len(names), "successful": len(names), "skipped": 0, "failed": 0}
-    if count:
-        return {"count": len(hits), "_shards": shards}
+    hits = [(n, did, rec) for n in names for did, rec in IDX[n]["docs"].items() if test(IDX[n], rec)]
     frm, size = int(qs.get("from", body.get("from", 0))), int(qs.get("size", body.get("size", 10)))
     if frm < 0 or size < 0:
         raise bad("[from] and [size] must not be negative")
     if frm + size > 10000:
         raise bad(f"Result window is too large, from + size must be less than or equal to: [10000] but was [{frm + size}].")
-    sorts = parse_sort(body.get("sort", qs.get("sort")))
-    sv = {h[3]: [] for h in hits}
-    for f, o, unmapped in sorts:
-        if o not in ("asc", "desc"):
-            raise bad(f"unknown sort order [{o}]", "parsing_exception")
-        if f not in ("_score", "_doc") and not unmapped and not any(f in IDX[n]["map"] for n in names):
-            raise bad(f"No mapping found for [{f}] in order to sort on", "query_shard_exception")
-        for n, did, rec, i in hits:
-            if f in ("_score", "_doc"):
-                v = 1.0 if f == "_score" else i
-            else:
-                t, vs = values(IDX[n], rec, f)
-                if t == "text":
-                    raise bad(f"Text fields are not sortable by default; sort on [{f}.keyword] instead of [{f}]")
-                vs = [int(x) if t == "boolean" else x for x in vs]
-                v = (min(vs) if o == "asc" else max(vs)) if vs else None
-            sv[i].append(v)
-    for j in reversed(range(len(sorts))):
-        desc = sorts[j][1] == "desc"
-        present = sorted((h for h in hits if sv[h[3]][j] is not None), key=lambda h: sv[h[3]][j], reverse=desc)
-        hits = present + [h for h in hits if sv[h[3]][j] is None]
-    scored = not sorts or sorts[0][0] == "_score"
-    tth = body.get("track_total_hits", qs.get("track_total_hits", 10000))
-    tth = {"true": True, "false": False}.get(tth, tth) if isinstance(tth, str) else tth
-    cap = len(hits) if tth is True else int(tth)
-    res = {"took": int((time.time() - t0) * 1000), "timed_out": False, "_shards": shards,
-           "hits": {"max_score": (1.0 if hits else None) if scored else None, "hits": [
-               dict({"_index": n, "_type": "_doc", "_id": did, "_score": 1.0 if scored else None, "_source": rec[0]},
-                    **({"sort": sv[i]} if sorts else {})) for n, did, rec, i in hits[frm:frm + size]]}}
-    if tth is not False:
-        res["hits"]["total"] = {"value": min(len(hits), cap), "relation": "gte" if len(hits) > cap else "eq"}
-    return res
+    return {"took": int((time.time() - t0) * 1000), "timed_out": False,
+            "_shards": {"total": len(names), "successful": len(names), "skipped": 0, "failed": 0},
+            "hits": {"total": {"value": min(len(hits), 10000), "relation": "gte" if len(hits) > 10000 else "eq"},
+                     "max_score": 1.0 if hits else None,
+                     "hits": [{"_index": n, "_type": "_doc", "_id": did, "_score": 1.0, "_source": rec[0]} for n, did, rec in hits[frm:frm + size]]}}
 
 # ---- aliases ----
 def alias_put(index_expr, names, body=None):
-    if body and set(body) - {"index", "indices", "alias", "aliases"}:
+    if body:
         raise bad(f"alias options {sorted(body)} are not served by this stand-in")
     idxs = resolve(index_expr)
     for a in names:
@@ -468,127 +353,37 @@ def alias_put(index_expr, names, body=None):
             IDX[n]["aliases"][a] = {}
     return {"acknowledged": True}
 
-def alias_remove(index_expr, names):
-    idxs, gone = resolve(index_expr), False
-    for a in names:
-        for n in idxs:
-            for x in [x for x in IDX[n]["aliases"] if wmatch(a, x)]:
-                del IDX[n]["aliases"][x]
-                gone = True
-    if not gone:
-        raise EsError(404, "aliases_not_found_exception", f"aliases [{','.join(names)}] missing", **{"resource.type": "aliases", "resource.id": ",".join(names)})
-    return {"acknowledged": True}
-
-def alias_get(index_expr, name_expr):
-    pats = name_expr.split(",") if name_expr and name_expr not in ("_all", "*") else None
+def alias_get(name_expr):
+    names = name_expr.split(",") if name_expr and name_expr not in ("_all", "*") else None
     out = {}
-    for n in resolve(index_expr):
-        al = {a: v for a, v in IDX[n]["aliases"].items() if pats is None or any(wmatch(p, a) for p in pats)}
-        if al or pats is None:
+    for n in sorted(IDX):
+        al = {a: v for a, v in IDX[n]["aliases"].items() if names is None or a in names}
+        if al or names is None:
             out[n] = {"aliases": al}
-    missing = [p for p in pats or [] if "*" not in p and not any(p in v["aliases"] for v in out.values())]
+    missing = [a for a in names or [] if not any(a in v["aliases"] for v in out.values())]
     if missing:
         return 404, dict({"error": f"alias [{','.join(missing)}] missing", "status": 404}, **out)
     return 200, out
 
-def alias_actions(body):
-    snap = {n: dict(ix["aliases"]) for n, ix in IDX.items()}
-    drop = []
-    try:
-        for act in (body or {}).get("actions", []):
-            (op, a), = act.items()
-            idx = ",".join(a["indices"]) if "indices" in a else a.get("index")
-            names = a["aliases"] if "aliases" in a else [a.get("alias")]
-            if op == "add":
-                alias_put(idx, names, {k: v for k, v in a.items() if k not in ("index", "indices", "alias", "aliases")})
-            elif op == "remove":
-                alias_remove(idx, names)
-            elif op == "remove_index":
-                drop += resolve(idx, True)
-            else:
-                raise bad(f"unknown alias action [{op}]", "parsing_exception")
-    except Exception:
-        for n, al in snap.items():
-            IDX[n]["aliases"] = al
-        raise
-    for n in drop:
-        IDX.pop(n, None)
-    return {"acknowledged": True}
-
 # ---- routing ----
 def route(m, s, raw, qs):
-    def jb():
-        return json.loads(raw) if raw.strip() else None
     n = len(s)
-    if n == 0 and m in ("GET", "HEAD"):
+    if n == 0 and m == "GET":
         return 200, ROOT
-    last, first = (s[-1], s[0]) if s else ("", "")
-    if last == "_bulk" and n <= 2 and m in ("POST", "PUT"):
-        return 200, bulk(first if n == 2 else None, raw)
-    if last in ("_search", "_count") and n <= 2 and m in ("GET", "POST"):
-        return 200, search(first if n == 2 else None, jb(), qs, last == "_count")
-    if last == "_refresh" and n <= 2 and m in ("GET", "POST"):
-        k = len(resolve(first if n == 2 else None))
-        return 200, {"_shards": {"total": 2 * k, "successful": k, "failed": 0}}
-    if s == ["_aliases"] and m == "POST":
-        return 200, alias_actions(jb())
-    if first in ("_alias", "_aliases") and n <= 2 and m in ("GET", "HEAD"):
-        return alias_get(None, s[1] if n == 2 else None)
-    if n in (2, 3) and s[1] in ("_alias", "_aliases"):
-        if m in ("GET", "HEAD"):
-            return alias_get(first, s[2] if n == 3 else None)
-        if n == 3 and m in ("PUT", "POST"):
-            return 200, alias_put(first, s[2].split(","), jb())
-        if n == 3 and m == "DELETE":
-            return 200, alias_remove(first, s[2].split(","))
-    if n == 1 and not first.startswith("_"):
-        if m == "PUT":
-            create_index(first, jb())
-            return 200, {"acknowledged": True, "shards_acknowledged": True, "index": first}
-        if m == "DELETE":
-            for x in resolve(first, True):
-                del IDX[x]
-            return 200, {"acknowledged": True}
-        if m in ("GET", "HEAD"):
-            names = resolve(first)
-            if not names:
-                raise EsError(404, "index_not_found_exception", f"no such index [{first}]", index=first)
-            return 200, {x: {"aliases": IDX[x]["aliases"], "mappings": {"properties": props_of(IDX[x]["map"])} if IDX[x]["map"] else {},
-                             "settings": {"index": {"number_of_shards": IDX[x]["shards"], "number_of_replicas": IDX[x]["replicas"],
-                                                    "uuid": IDX[x]["uuid"], "creation_date": IDX[x]["created"], "provided_name": x,
-                                                    "version": {"created": "7170599"}}}} for x in names}
-    if n in (2, 3) and s[1] in ("_doc", "_create"):
-        if n == 2 and m == "POST" and s[1] == "_doc":
-            return write(first, None, jb(), "create")
-        if n == 3 and m in ("PUT", "POST"):
-            return write(first, s[2], jb(), "create" if s[1] == "_create" or qs.get("op_type") == "create" else "index")
-        if n == 3 and m == "DELETE" and s[1] == "_doc":
-            return write(first, s[2], None, "delete")
-        if n == 3 and m in ("GET", "HEAD") and s[1] == "_doc":
-            names = resolve(first)
-            if len(names) != 1:
-                raise bad(f"alias [{first}] has more than one index associated with it, can't execute a single index op")
-            rec = IDX[names[0]]["docs"].get(s[2])
-            head = {"_index": names[0], "_type": "_doc", "_id": s[2]}
-            if not rec:
-                return 404, dict(head, found=False)
-            return 200, dict(head, _version=rec[2], _seq_no=rec[3], _primary_term=1, found=True, _source=rec[0])
+    if n == 2 and s[1] == "_bulk" and m in ("POST", "PUT"):
+        return 200, bulk(s[0], raw)
+    if n == 2 and s[1] == "_search" and m in ("GET", "POST"):
+        return 200, search(s[0], json.loads(raw) if raw.strip() else None, qs)
+    if n == 3 and s[1] == "_alias" and m in ("PUT", "POST"):
+        return 200, alias_put(s[0], s[2].split(","), json.loads(raw) if raw.strip() else None)
+    if n <= 2 and s[0] == "_alias" and m == "GET":
+        return alias_get(s[1] if n == 2 else None)
     return 400, {"error": f"no handler found for uri [/{'/'.join(s)}] and method [{m}]", "status": 400}
 
 class Handler(BaseHTTPRequestHandler):
     protocol_version = "HTTP/1.1"
 
     def body(self):
-        if "chunked" in self.headers.get("Transfer-Encoding", "").lower():
-            out = b""
-            while True:
-                size = int(self.rfile.readline().split(b";")[0].strip() or b"0", 16)
-                if size == 0:
-                    while self.rfile.readline() not in (b"\r\n", b"\n", b""):
-                        pass
-                    return out
-                out += self.rfile.read(size)
-                self.rfile.readline()
         return self.rfile.read(int(self.headers.get("Content-Length") or 0))
 
     def serve(self):
@@ -603,7 +398,7 @@ class Handler(BaseHTTPRequestHandler):
         except (ValueError, KeyError, TypeError, AttributeError) as e:
             traceback.print_exc()
             st, res = 400, bad(f"request could not be read: {e!r}", "parsing_exception").body()
-        data = b"" if self.command == "HEAD" else json.dumps(res, ensure_ascii=False).encode()
+        data = json.dumps(res, ensure_ascii=False).encode()
         self.send_response(st)
         self.send_header("X-elastic-product", "Elasticsearch")
         self.send_header("Content-Type", "application/json; charset=UTF-8")
@@ -611,7 +406,7 @@ class Handler(BaseHTTPRequestHandler):
         self.end_headers()
         self.wfile.write(data)
 
-    do_GET = do_HEAD = do_PUT = do_POST = do_DELETE = serve
+    do_GET = do_PUT = do_POST = serve
 
 if __name__ == "__main__":
     port = int(sys.argv[1] if len(sys.argv) > 1 else os.environ.get("ES_STUB_PORT", 9200))
