@@ -91,8 +91,8 @@ namespace Allevik.FrameWorkCore.FileEx
         }
 
         /// <summary>
-        /// S3 addresses containing https are reduced to the bare host and switched to TLS; Minio
-        /// addresses are reduced to the host with no TLS change.
+        /// S3 and Minio addresses given as an http or https URL are reduced to the bare host, with
+        /// TLS on for https and off for http.
         /// </summary>
         public static void FixS3ClientSchema(FtpInfo ftpInfo)
         {
