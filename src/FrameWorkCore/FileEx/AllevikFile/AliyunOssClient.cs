@@ -129,6 +129,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
                 {
                     MemoryStream sm = new MemoryStream();
                     ossClient.GetObject(new Aliyun.OSS.GetObjectRequest(this.ClientInfo.RootFoler, fullPath), sm);
+                    sm.Position = 0;
                     return new Tuple<Stream, FileMetaData>(sm, metadata);
                 }
             }
