@@ -41,8 +41,7 @@ namespace Allevik.FrameWorkCore.Encrypt
                 using (Aes aes = Aes.Create())
                 {
                     aes.Key = Key;
-                    byte[] iv = data.AsSpan(0, 16).ToArray();
-                    text = Encoding.UTF8.GetString(aes.DecryptCbc(data.AsSpan(16).ToArray(), iv));
+                    text = Encoding.UTF8.GetString(aes.DecryptCbc(data.AsSpan(16), data.AsSpan(0, 16)));
                     return true;
                 }
             }
