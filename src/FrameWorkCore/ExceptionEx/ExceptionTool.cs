@@ -18,7 +18,6 @@ using System.Text.RegularExpressions;
 using Allevik.FrameWorkCore.Cache;
 using Allevik.FrameWorkCore.Cache.Interface;
 using Allevik.Framework;
-using static Allevik.Framework.AllevikContexts;
 
 namespace Allevik.FrameWorkCore.ExceptionEx
 {
