@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using Microsoft.AspNetCore.Builder;
@@ -6,6 +7,9 @@ using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.Extensions.DependencyInjection;
 using Allevik.Framework.WebApp;
+using Allevik.FrameWorkCore.Cache;
+using Allevik.FrameWorkCore.CommonModels;
+using Newtonsoft.Json;
 using Allevik.Framework.WorkContexts;
 using Allevik.FrameWorkCore.Example;
 using Xunit;
@@ -37,6 +41,16 @@ namespace Allevik.FrameWorkCore.Tests
         {
             var scope = App.Services.CreateScope();
             return AllevikWebApplicationExtensions.BeginRequest(scope.ServiceProvider, null, language, ssid);
+        }
+
+        /// <summary>
+        /// Stores the user as the login session of the ssid, as the login service writes it
+        /// (hash session:hs:ssid:{ssid}, field {ssid}LU), and returns the ssid.
+        /// </summary>
+        public static string StoreLoginSession(string ssid, DTO_LOGIN_USER_INFO user, TimeSpan expiry)
+        {
+            DefaultRedis.SetHash("session:hs:ssid:" + ssid, new KeyValuePair<string, string>(ssid + "LU", JsonConvert.SerializeObject(user)), expiry);
+            return ssid;
         }
 
         public void Dispose()

@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using Microsoft.Extensions.DependencyInjection;
 using Allevik.FrameWorkCore.Cache;
 using Allevik.FrameWorkCore.CommonModels;
-using Newtonsoft.Json;
 using Xunit;
 
 namespace Allevik.FrameWorkCore.Tests.Cache
@@ -25,8 +23,7 @@ namespace Allevik.FrameWorkCore.Tests.Cache
         {
             var ssid = Guid.NewGuid().ToString("N");
             var user = new DTO_LOGIN_USER_INFO { UserInfoId = "1", UserID = "user-" + ssid, TTID = ttid };
-            DefaultRedis.SetHash("session:hs:ssid:" + ssid, new KeyValuePair<string, string>(ssid + "LU", JsonConvert.SerializeObject(user)), expiry);
-            return ssid;
+            return HostFixture.StoreLoginSession(ssid, user, expiry);
         }
 
         [Fact]

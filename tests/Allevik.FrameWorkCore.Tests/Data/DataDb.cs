@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using log4net.Appender;
 using log4net.Core;
@@ -8,7 +7,6 @@ using Allevik.FrameWorkCore.Cache;
 using Allevik.FrameWorkCore.CommonModels;
 using Allevik.FrameWorkCore.Log;
 using MySql.Data.MySqlClient;
-using Newtonsoft.Json;
 
 namespace Allevik.FrameWorkCore.Tests.Data
 {
@@ -47,9 +45,7 @@ namespace Allevik.FrameWorkCore.Tests.Data
         /// </summary>
         public static string Login(DTO_LOGIN_USER_INFO user)
         {
-            var ssid = Guid.NewGuid().ToString("N");
-            DefaultRedis.SetHash("session:hs:ssid:" + ssid, new KeyValuePair<string, string>(ssid + "LU", JsonConvert.SerializeObject(user)), TimeSpan.FromMinutes(10));
-            return ssid;
+            return HostFixture.StoreLoginSession(Guid.NewGuid().ToString("N"), user, TimeSpan.FromMinutes(10));
         }
     }
 

@@ -6,7 +6,6 @@ using Allevik.Framework.Core.StandardLib.WebUI;
 using Allevik.FrameWorkCore.CommonModels;
 using Allevik.FrameWorkCore.WebUI;
 using Allevik.FrameWorkCore.WebUI.UDF;
-using Newtonsoft.Json;
 using Xunit;
 
 namespace Allevik.FrameWorkCore.Tests.WebUI
@@ -32,8 +31,7 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
             {
                 user.ListWmsWareHouses.Add(new DTO_WMS_WAREHOUSE_INFO { WH_ID = warehouse, IS_DEFAULT = "Y" });
             }
-            Allevik.FrameWorkCore.Cache.DefaultRedis.SetHash("session:hs:ssid:" + ssid, new KeyValuePair<string, string>(ssid + "LU", JsonConvert.SerializeObject(user)), TimeSpan.FromMinutes(10));
-            fixture.BeginRequest(ssid, language);
+            fixture.BeginRequest(HostFixture.StoreLoginSession(ssid, user, TimeSpan.FromMinutes(10)), language);
             return user;
         }
 
