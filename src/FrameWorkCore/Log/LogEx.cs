@@ -30,10 +30,9 @@ namespace Allevik.FrameWorkCore.Log
             transactionId.Value = id;
         }
 
-        public static string GetAppNamespace()
-        {
-            return Assembly.GetEntryAssembly()?.GetName().Name ?? AppDomain.CurrentDomain.FriendlyName;
-        }
+        private static readonly string appNamespace = Assembly.GetEntryAssembly()?.GetName().Name ?? AppDomain.CurrentDomain.FriendlyName;
+
+        public static string GetAppNamespace() => appNamespace;
 
         public static void LogError(Exception ex) => LogError(ex?.Message, ex);
 
