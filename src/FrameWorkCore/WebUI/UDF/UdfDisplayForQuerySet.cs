@@ -413,7 +413,7 @@ namespace Allevik.FrameWorkCore.WebUI.UDF
                     {
                         udfDisplayForQueries = cache.Get<List<UdfDisplayForQuery>>(detailCacheKey, true);
                     }
-                    // A copy, so the merge below does not grow a list the in-process cache holds.
+                    // A copy, so the caller's merge does not grow a list the in-process cache holds.
                     udfDisplayForQueries = udfDisplayForQueries?.ToList() ?? new List<UdfDisplayForQuery>();
 
                     return true;
