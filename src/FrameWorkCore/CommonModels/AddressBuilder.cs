@@ -28,11 +28,6 @@ namespace Allevik.FrameWorkCore.CommonModels
     }
     public class AddressBuilder
     {
-        static AddressBuilder()
-        {
-            // GB2312 comes from the code-pages provider on .NET Core.
-            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-        }
 
 
         /// <summary>

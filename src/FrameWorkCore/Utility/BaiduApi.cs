@@ -576,10 +576,7 @@ namespace Allevik.FrameWorkCore.Utility
                 //　　results[“address_components”]  数组 地易组成
                 //　　results[“address_components”][“types”] （array indicating the type of the address component） 地址类型，返回类型如【“premise”,”street_number”】
 
-                string apiKey = googleAPIKey;
-                // This URL is built here from the Google key and does not read the
-                // GoogleMap_GeocodingAPI setting.
-                string geturl = @"https://maps.googleapis.com/maps/api/geocode/json?latlng={0}&key=" + apiKey + "";
+                string geturl = GoogleApi + "&latlng={0}";
                 string points = lat + "," + lnt;
                 httpResult = httpHeler.GetHtml(new HttpItem { URL = string.Format(geturl, points), Method = "GET", ResultType = ResultType.String });
                 string txt = httpResult.Html;

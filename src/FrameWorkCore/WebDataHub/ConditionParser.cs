@@ -63,7 +63,7 @@ namespace Allevik.FrameWorkCore.WebDataHub
                                 }
                                 break;
                             case "<>":
-                                if ((!string.IsNullOrEmpty(resValue) && (conditions[1] == "null" || conditions[1] == "''")) || (resValue.ToLower() != conditions[1].ToLower()))
+                                if ((!string.IsNullOrEmpty(resValue) && (conditions[1] == "null" || conditions[1] == "''")) || (resValue?.ToLower() != conditions[1].ToLower()))
                                 {
                                     jtoken = null;
                                     itemName = null;

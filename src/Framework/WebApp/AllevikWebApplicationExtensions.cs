@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using AutoMapper;
@@ -28,6 +29,8 @@ namespace Allevik.Framework.WebApp
         public static WebApplicationBuilder AddAllevikFramework(this WebApplicationBuilder builder)
         {
             var services = builder.Services;
+            // gbk, GB2312 and the other code pages come from this provider on .NET Core.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             builder.Host.UseServiceProviderFactory(new AutofacServiceProviderFactory());
 
             foreach (var register in CreateAll<IAllevikCoreServiceRegister>().OrderBy(r => r.Order))

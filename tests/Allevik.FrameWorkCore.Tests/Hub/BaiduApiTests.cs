@@ -66,7 +66,7 @@ namespace Allevik.FrameWorkCore.Tests.Hub
         }
 
         [Fact]
-        public void Google_geocodes_and_routes_every_row()
+        public void Google_geocodes_reverses_and_routes_every_row()
         {
             fixture.BeginRequest(null, "en-us");
             var api = new BaiduApi("AMAP");
@@ -74,6 +74,10 @@ namespace Allevik.FrameWorkCore.Tests.Hub
             var found = api.GetLocationByAddress("外滩");
             Assert.Equal(0, found.status);
             Assert.Equal("31.24", found.result.location.lat);
+
+            var place = api.GetLocationByCoordinate("52.5163", "13.3777");
+            Assert.Equal(0, place.status);
+            Assert.StartsWith("Pariser Platz 1", place.result.formatted_address);
 
             var route = api.GetRouteMatrixByLatAndLng("31.24,121.49|39.9087,116.3975", "31.236,121.5055");
             Assert.Equal(0, route.status);

@@ -48,6 +48,8 @@ namespace Allevik.FrameWorkCore.Tests.Hub
             Assert.Equal("hello", Expand("@exp(d_aes(0123456789abcdef,CBC,PKCS7,fedcba9876543210,aes(0123456789abcdef,CBC,PKCS7,fedcba9876543210,hello)))"));
             Assert.Equal("k_hello", Expand("@exp(sha(k,hello))"));
             Assert.Equal(DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd"), Expand("@exp(now(-1))"));
+            // gbk comes from the code pages that the framework's start registers.
+            Assert.Equal("bcce109775e8e1972e9f5fcda3e12895", Expand("@exp(md5(32,gbk,中文))"));
         }
 
         [Fact]
@@ -78,6 +80,8 @@ namespace Allevik.FrameWorkCore.Tests.Hub
             Assert.Null(ConditionParser.Parser("response[0].data.count<1", current, requests, out _, out _));
             Assert.Same(current, ConditionParser.Parser("response[0].data.missing==null", current, requests, out _, out _));
             Assert.Null(ConditionParser.Parser("response[0].data.missing==x", current, requests, out _, out _));
+            Assert.Same(current, ConditionParser.Parser("response[0].data.missing<>0", current, requests, out _, out _));
+            Assert.Null(ConditionParser.Parser("response[0].code<>0", current, requests, out _, out _));
 
             Assert.Same(current, ConditionParser.Parser("item in response[0].data.list", current, requests, out JToken list, out string itemName));
             Assert.Equal("item", itemName);
