@@ -26,5 +26,13 @@ namespace Allevik.FrameWorkCore.Log
         public string EventId { get; set; }
 
         public DateTime CreatedDate { get; set; }
+
+        /// <summary>
+        /// Pipe-separated log line, as LogBusiness writes it: time|level|ttid|tx|user|ns|logger|content.
+        /// </summary>
+        public override string ToString()
+        {
+            return CreatedDate.ToString("yyyy-MM-dd HH:mm:ss.ffff") + "|" + Level + "|" + Ttid + "|" + TransactionId + "|" + UserId + "|" + AppNamespace + "|" + Logger + "|" + Content;
+        }
     }
 }

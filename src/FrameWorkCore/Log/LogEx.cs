@@ -111,7 +111,8 @@ namespace Allevik.FrameWorkCore.Log
                 ILog logger = AllevikLogManager.GetManager().GetLogger(type);
                 switch (level)
                 {
-                    case "ERROR": logger.Error(entry, ex); break;
+                    // The exception is already in Content; handed to log4net too, appenders would write it again.
+                    case "ERROR": logger.Error(entry); break;
                     case "WARN": logger.Warn(entry); break;
                     case "DEBUG": logger.Debug(entry); break;
                     default: logger.Info(entry); break;

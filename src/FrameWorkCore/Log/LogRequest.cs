@@ -22,5 +22,13 @@ namespace Allevik.FrameWorkCore.Log
         public string EventId { get; set; }
 
         public DateTime CreatedDate { get; set; }
+
+        /// <summary>
+        /// Pipe-separated log line, as LogBusiness writes it: time|ttid|tx|user|ns|url|content (JSON).
+        /// </summary>
+        public override string ToString()
+        {
+            return CreatedDate.ToString("yyyy-MM-dd HH:mm:ss.ffff") + "|" + Ttid + "|" + TransactionId + "|" + UserId + "|" + AppNamespace + "|" + Url + "|" + Content;
+        }
     }
 }

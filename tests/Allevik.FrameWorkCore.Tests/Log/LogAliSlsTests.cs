@@ -24,6 +24,7 @@ namespace Allevik.FrameWorkCore.Tests.Log
                 LogEx.SetTransactionId(id);
                 LogEx.LogInfo("sls first");
                 LogEx.LogInfo("sls second");
+                LogEx.LogRequest("/api/orders", "{\"id\":1}", "ok");
             }
 
             var client = new AliLogClient(ConnStr);
@@ -35,6 +36,17 @@ namespace Allevik.FrameWorkCore.Tests.Log
             var entry = Assert.Single(logs);
             Assert.Equal("sls second", entry.Content);
             Assert.Equal(id, entry.TransactionId);
+
+            // The request's content object was stored as JSON text and is read back as an object.
+            var requests = client.GetLogs<LogRequest>("logrequest", DateTime.Now.AddMinutes(-5), DateTime.Now.AddMinutes(1), new SearchParameters
+            {
+                PageInfo = new PageInfo { CurrentPage = 1, PageSize = 10 },
+                QueryModel = { Items = { new ConditionItem { Field = "TransactionId", Method = QueryMethod.Equal, Value = id } } }
+            }).Result;
+            var request = Assert.Single(requests);
+            Assert.Equal("/api/orders", request.Url);
+            Assert.Equal("{\"id\":1}", request.Content.Request);
+            Assert.Equal("ok", request.Content.Response);
         }
 
         [Theory]

@@ -251,6 +251,8 @@ namespace Allevik.Framework.Core.StandardLib.Log.Ali
             // PageSize 250 makes requests of 100, 100 and 50.
             if (mRealPageSize > 100) mRealPageSize = 100;
             var mResult2 = new List<T>();
+            // Object-typed properties were written as JSON text; they are read back as JSON.
+            var mJsonNames = typeof(T).GetProperties().Where(p => Type.GetTypeCode(p.PropertyType) == TypeCode.Object).Select(p => p.Name.ToUpper()).ToList();
             var mPageOffSet = 0;
             while (mPageOffSet < mPageInfo.PageSize)
             {
@@ -266,7 +268,8 @@ namespace Allevik.Framework.Core.StandardLib.Log.Ali
                 mResponse = await mClient.GetLogsAsync(mRequest);
                 //判断请求是否执行成功，并得到GetLogsResult对象
                 mResult = mResponse.EnsureSuccess().Result;
-                var tmpList = JsonConvert.DeserializeObject<List<T>>(JsonConvert.JsonSerializer(mResult.Logs, false)) ?? new List<T>();
+                var tmpList = JsonConvert.DeserializeObject<List<T>>(JsonConvert.JsonSerializer(mResult.Logs.Select(log => log.ToDictionary(kv => kv.Key,
+                    kv => mJsonNames.Contains(kv.Key) && !string.IsNullOrEmpty(kv.Value) ? Newtonsoft.Json.Linq.JToken.Parse(kv.Value) : (object)kv.Value)), false)) ?? new List<T>();
                 mResult2 = mResult2.Concat(tmpList).ToList();
                 // Stops early when a batch comes back empty, so a short last page ends the loop.
                 if (mResult.Count == 0) break;

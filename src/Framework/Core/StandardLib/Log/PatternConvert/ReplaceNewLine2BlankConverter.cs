@@ -10,8 +10,8 @@ namespace Allevik.Framework.Core.StandardLib.Log.PatternConvert
             var str = loggingEvent.RenderedMessage;
             if (!string.IsNullOrEmpty(str))
             {
-                // Only CRLF pairs become spaces; a lone LF or CR is kept.
-                str = str.Replace("\r\n", " ");
+                // Each line break (CRLF, LF or CR) becomes one space.
+                str = str.Replace("\r\n", " ").Replace('\n', ' ').Replace('\r', ' ');
             }
 
             writer.Write(str);
