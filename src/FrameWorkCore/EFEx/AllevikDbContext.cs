@@ -1,6 +1,9 @@
 using System.Collections.Concurrent;
 using System.Data;
 using System.Data.Common;
+using System.Threading;
+using System.Threading.Tasks;
+using Allevik.FrameWorkCore.EFEx.MasterSlave;
 using Microsoft.EntityFrameworkCore;
 
 namespace Allevik.FrameWorkCore.EFEx
@@ -8,6 +11,7 @@ namespace Allevik.FrameWorkCore.EFEx
     /// <summary>
     /// Base of the business contexts: runs on the Connection handed in (DbContextFactory sets it),
     /// choosing the EF provider by the connection's type, with the framework's interceptors.
+    /// A save moves a connection that a SlaveDbScope put on a replica back to the master first.
     /// </summary>
     public class AllevikDbContext : DbContext
     {
@@ -47,6 +51,18 @@ namespace Allevik.FrameWorkCore.EFEx
                     break;
             }
             optionsBuilder.AddInterceptors(new CommandInterceptor(), new QtDbConnectionInterceptor(), new KingbaseTimestampSimpleInterceptor());
+        }
+
+        public override int SaveChanges(bool acceptAllChangesOnSuccess)
+        {
+            MasterSlaveDBManager.ForceSetMaster(this);
+            return base.SaveChanges(acceptAllChangesOnSuccess);
+        }
+
+        public override Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
+        {
+            MasterSlaveDBManager.ForceSetMaster(this);
+            return base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Allevik.FrameWorkCore.EFEx;
 using Allevik.FrameWorkCore.Encrypt;
 using Microsoft.EntityFrameworkCore;
@@ -22,7 +23,7 @@ namespace Allevik.FrameWorkCore.Tests.Data
         }
 
         [Fact]
-        public void Commands_are_traced_with_their_values()
+        public async Task Commands_are_traced_with_their_values()
         {
             using (var log = new LogCapture())
             using (var factory = DataContext.Factory())
@@ -31,11 +32,13 @@ namespace Allevik.FrameWorkCore.Tests.Data
                 var no = "N-" + Guid.NewGuid().ToString("N");
                 context.Orders.Where(o => o.No == no).ToList();
                 context.Database.ExecuteSqlRaw("UPDATE data_orders SET Qty = {0} WHERE No = {1}", 42, no);
+                await context.Orders.Where(o => o.Customer == no).ToListAsync();
 
                 Assert.Contains("TRACKSQL:", log.Text);
                 Assert.Contains("USE " + DataDb.Settings.Database + ";", log.Text);
                 Assert.Contains("= '" + no + "'", log.Text);
                 Assert.Contains("SET Qty = 42 WHERE No = '" + no + "'", log.Text);
+                Assert.Contains("`Customer` = '" + no + "'", log.Text);
             }
         }
 

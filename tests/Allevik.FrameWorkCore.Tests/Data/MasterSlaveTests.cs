@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Allevik.FrameWorkCore.EFEx;
 using Allevik.FrameWorkCore.EFEx.MasterSlave;
 using Microsoft.EntityFrameworkCore;
@@ -76,6 +77,29 @@ namespace Allevik.FrameWorkCore.Tests.Data
                 MasterSlaveDBManager.ForceSetMaster(context);
                 Assert.Equal(config.MasterIP, conn.DataSource);
                 Assert.Equal(0, context.Orders.Count());
+            }
+        }
+
+        [Fact]
+        public async Task Repository_reads_on_the_replica_inside_a_scope_and_saves_on_the_master()
+        {
+            config.Slaves[0].SlaveIP = "localhost";
+            using (var factory = DataContext.Factory())
+            {
+                var repo = new CrudRepository<DataOrder>(factory);
+                var conn = repo.DbContext.Database.GetDbConnection();
+                Assert.Null(await repo.GetByIDAsync(1));
+                Assert.Equal(config.MasterIP, conn.DataSource);
+
+                using (new SlaveDbScope())
+                {
+                    Assert.Null(await repo.GetByIDAsync(1));
+                    Assert.Equal("localhost", conn.DataSource);
+
+                    await repo.InsertAsync(new DataOrder { No = "MS1", Customer = "c", Qty = 1, Amount = 1m, CreatedAt = DateTime.Today });
+                    await repo.DbContext.SaveChangesAsync();
+                    Assert.Equal(config.MasterIP, conn.DataSource);
+                }
             }
         }
 
