@@ -808,7 +808,7 @@ namespace Allevik.FrameWorkCore.FileEx
 
                 for (int i = 0; i < headdisplayname.Count; i++)
                 {
-                    table.Columns.Add(new DataColumn() { ColumnName = headdisplayname[i] });
+                    table.Columns.Add(new DataColumn() { ColumnName = headdisplayname[i], DataType = typeof(object) });
                 }
                 if (onePageParas.Any())
                 {

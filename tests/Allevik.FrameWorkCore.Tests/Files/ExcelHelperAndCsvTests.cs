@@ -45,6 +45,7 @@ namespace Allevik.FrameWorkCore.Tests.Files
             Assert.Equal(2, book.NumberOfSheets);
             Assert.Equal(new[] { "Order No", "Created", "Amount" }, Book.Row(book.GetSheetAt(0), 0));
             Assert.Equal(new[] { "A-1", "2024-01-02 03:04", "7.5" }, Book.Row(book.GetSheetAt(0), 1));
+            Assert.Equal(NPOI.SS.UserModel.CellType.Numeric, book.GetSheetAt(0).GetRow(1).GetCell(2).CellType);
             Assert.Equal("Acme", Book.Text(book.GetSheetAt(1), 1, Array.IndexOf(Book.Row(book.GetSheetAt(1), 0), "Name")));
         }
 

@@ -102,6 +102,14 @@ namespace Allevik.FrameWorkCore.Tests.Storage
             }
         }
 
+        [Fact]
+        public void Wrong_password_gives_an_authentication_error()
+        {
+            var info = FtpInfo.GetDefault();
+            info.PassWord = "wrong-password";
+            Assert.Throws<System.Security.Authentication.AuthenticationException>(() => new AllevikFtp(info));
+        }
+
         [Theory]
         [InlineData("http://127.0.0.1:4569,allevik|ak|sk|S3", FileClientType.S3, SslTslNone.None)]
         [InlineData("https://127.0.0.1:4569,allevik|ak|sk|S3", FileClientType.S3, SslTslNone.Tsl)]

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Allevik.Framework.Core.StandardLib.WebUI;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using Allevik.FrameWorkCore.CommonModels;
 using Allevik.FrameWorkCore.WebUI;
 using Allevik.FrameWorkCore.WebUI.UDF;
@@ -127,11 +129,21 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
             var chosen = Layout(user, 2, "R9", Col("Remark", 1), Col("OrderNo", 2));
             UdfDisplayForQuerySet.SetUdfQueryInCache(new List<UdfDisplayForQuerySet> { Layout(user, 1, null, Col("Extra", 1)), chosen });
             UdfDisplayForEditSet.SetUdfEditInCache(new List<UdfDisplayForEditSet> { new UdfDisplayForEditSet { GUID = Guid.NewGuid().ToString("N"), TTID = user.TTID, TYPENAME = typeof(GridOrder).GetOraModelAssemblyByShort(), ROLE_IDS = "R1", ListUdfEdit = new List<UdfDisplayForEdit> { new UdfDisplayForEdit { PropName = "Remark", DisplayType = "Number" } } } });
-            var grid = new QtGridStandard.JqGridParams { T = typeof(GridOrder), UdfQueryGuid = chosen.GUID };
-            Assert.Equal("Qty,Remark", grid.GetSumModel());
-            Assert.Equal(new[] { "Remark", "WebUiGridOrderNo", "Qty", "CreatedDate", "Secret", "Status" }, grid.GetColNameList(typeof(GridOrder)));
-            Assert.Equal(new[] { "Remark", "OrderNo", "Qty", "CreatedDate", "Secret", "Status" }, ColModelNames(grid.GetColModel(typeof(GridOrder))));
-            Assert.Equal("right", grid.GetColModelByUdf(typeof(GridOrder), true)[0].CModel.align);
+            // The page sends the chosen layout as a request parameter.
+            var accessor = fixture.App.Services.GetRequiredService<IHttpContextAccessor>();
+            accessor.HttpContext = new DefaultHttpContext { Request = { QueryString = new QueryString("?" + QtUdfDisplayForqueryStandard.udfDisplayForqueryGuidParam + "=" + chosen.GUID) } };
+            try
+            {
+                var grid = new QtGridStandard.JqGridParams { T = typeof(GridOrder) };
+                Assert.Equal("Qty,Remark", grid.GetSumModel());
+                Assert.Equal(new[] { "Remark", "WebUiGridOrderNo", "Qty", "CreatedDate", "Secret", "Status" }, grid.GetColNameList(typeof(GridOrder)));
+                Assert.Equal(new[] { "Remark", "OrderNo", "Qty", "CreatedDate", "Secret", "Status" }, ColModelNames(grid.GetColModel(typeof(GridOrder))));
+                Assert.Equal("right", grid.GetColModelByUdf(typeof(GridOrder), true)[0].CModel.align);
+            }
+            finally
+            {
+                accessor.HttpContext = null;
+            }
         }
 
         [Fact]

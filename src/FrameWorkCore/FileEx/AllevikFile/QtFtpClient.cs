@@ -31,7 +31,8 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
         {
             get
             {
-                if (!ftpClient.HasFeature(FtpCapability.UTF8))
+                // Capabilities are known only once connected (reading them logs in); until then Default.
+                if (!ftpClient.IsConnected || !ftpClient.HasFeature(FtpCapability.UTF8))
                 {
                     return Encoding.Default;
                 }

@@ -698,6 +698,9 @@ namespace Allevik.Framework.Core.StandardLib.WebUI
 			{
 				UdfButton = CustomButton.None;
 				IsUdfDisplayForquery = true;
+				// The layout chosen on the page comes with the request (query or form).
+				Allevik.Framework.Core.StandardLib.InternalIOC.IAllevikHttpContext http = Allevik.Framework.Core.StandardLib.InternalIOC.AllevikHttpContextFactory.Context;
+				UdfQueryGuid = (http.HasHttpContext() ? http.GetQueryString(QtUdfDisplayForqueryStandard.udfDisplayForqueryGuidParam) ?? http.GetFormString(QtUdfDisplayForqueryStandard.udfDisplayForqueryGuidParam) : null) ?? "";
 			}
 
 			public string GetColNames(DataTable table)
