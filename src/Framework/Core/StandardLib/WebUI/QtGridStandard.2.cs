@@ -700,7 +700,8 @@ namespace Allevik.Framework.Core.StandardLib.WebUI
 				IsUdfDisplayForquery = true;
 				// The layout chosen on the page comes with the request (query or form).
 				Allevik.Framework.Core.StandardLib.InternalIOC.IAllevikHttpContext http = Allevik.Framework.Core.StandardLib.InternalIOC.AllevikHttpContextFactory.Context;
-				UdfQueryGuid = (http.HasHttpContext() ? http.GetQueryString(QtUdfDisplayForqueryStandard.udfDisplayForqueryGuidParam) ?? http.GetFormString(QtUdfDisplayForqueryStandard.udfDisplayForqueryGuidParam) : null) ?? "";
+				string param = QtUdfDisplayForqueryStandard.udfDisplayForqueryGuidParam;
+				UdfQueryGuid = http.HasHttpContext() ? http.GetQueryString(param) ?? http.GetFormString(param) ?? "" : "";
 			}
 
 			public string GetColNames(DataTable table)
