@@ -57,7 +57,7 @@ namespace Allevik.FrameWorkCore.Cache
             try
             {
                 //属性key ,value这个缓存是强引用的，如果不设置过期时间意味着永久存在，除非你将它移除。
-                Cache.Set(key, value, DateTime.MaxValue);
+                Cache.Set(key, value, DateTimeOffset.MaxValue);
                 return true;
             }
             catch
@@ -74,7 +74,7 @@ namespace Allevik.FrameWorkCore.Cache
             try
             {
                 //存储对象  
-                Cache.Set(key, value, date);
+                Cache.Set(key, value, date.ToUniversalTime());
                 return true;
             }
             catch
@@ -87,7 +87,7 @@ namespace Allevik.FrameWorkCore.Cache
         {
             try
             {            
-                Cache.Set(key, value, DateTime.MaxValue);
+                Cache.Set(key, value, DateTimeOffset.MaxValue);
                 return true;
             }
             catch
@@ -102,7 +102,7 @@ namespace Allevik.FrameWorkCore.Cache
         {
             try
             {
-                Cache.Set(key, value, expiry);
+                Cache.Set(key, value, expiry.ToUniversalTime());
                 return true;
             }
             catch
