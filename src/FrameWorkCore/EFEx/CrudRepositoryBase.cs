@@ -493,14 +493,17 @@ namespace Allevik.FrameWorkCore.EFEx
                 Allevik.FrameWorkCore.ExceptionEx.ExceptionTool.CreateWarning($"{typeof(T).FullName}查询记录数超过了9.9万行, 系统将会出现Bug, 请立即排查");
             }
             // With ignoreCachedChanges false, the result is merged with pending changes in this
-            // context. Entities marked Deleted are removed and Added ones are appended. The Union
-            // also drops duplicate references.
+            // context. Entities marked Deleted are removed by key and Added ones that match the
+            // filter are appended. The Union also drops duplicate references.
             if (!ignoreCachedChanges)
             {
                 //这里进行一次合并拿到本DbContext实体未提交到数据库之前的数据
-                query = query.AsQueryable().Except(Context.ChangeTracker.Entries<T>()
-                     .Where(x => x.State == EntityState.Deleted).Select(x => x.Entity)).Union(
-                     Context.ChangeTracker.Entries<T>().Where(x => x.State == EntityState.Added).Select(x => x.Entity)).ToList();
+                var predicate = exp.Compile();
+                var keyProps = Context.Model.FindEntityType(typeof(T)).FindPrimaryKey().Properties;
+                var deletedKeys = Context.ChangeTracker.Entries<T>()
+                     .Where(x => x.State == EntityState.Deleted).Select(x => keyProps.Select(p => x.Property(p.Name).CurrentValue).ToArray()).ToList();
+                query = query.Where(q => !deletedKeys.Any(k => k.SequenceEqual(keyProps.Select(p => p.PropertyInfo?.GetValue(q))))).Union(
+                     Context.ChangeTracker.Entries<T>().Where(x => x.State == EntityState.Added).Select(x => x.Entity).Where(predicate)).ToList();
             }
             return query;
         }
@@ -532,7 +535,7 @@ namespace Allevik.FrameWorkCore.EFEx
         public virtual void Update<T>(T entity) where T : class, new()
         {
             //如果没有开启自上而下的跟踪那么一定要先放到 attach 中进行跟踪
-            if (!Context.ChangeTracker.AutoDetectChangesEnabled)
+            if (!Context.ChangeTracker.AutoDetectChangesEnabled || Context.Entry(entity).State == EntityState.Detached)
             {
                 // Attaching and then marking the entity Modified makes the save write all of its
                 // columns.
