@@ -77,7 +77,7 @@ namespace Allevik.FrameWorkCore.EFEx
 				}
 				if (!IsBase64String(dataToDecrypt.ToString()))
 				{
-					using (var stream = new MemoryStream(Encoding.ASCII.GetBytes(dataToDecrypt.ToString())))
+					using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(dataToDecrypt.ToString())))
 					{
 						return converter(stream);
 					}
@@ -104,7 +104,7 @@ namespace Allevik.FrameWorkCore.EFEx
 			}
 			catch
 			{
-				using (var stream = new MemoryStream(Encoding.ASCII.GetBytes(dataToDecrypt.ToString())))
+				using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(dataToDecrypt.ToString())))
 				{
 					return converter(stream);
 				}
