@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -123,6 +124,10 @@ namespace Allevik.FrameWorkCore.EFEx
                 }
                 bool canOrigioValue = RebuildCondition(convertValueType, filterModelType, sortRuleSetValue);
                 var finalVal = sortRuleSetValue.Val;
+                if (canOrigioValue && !decimal.TryParse(finalVal, NumberStyles.Float, CultureInfo.InvariantCulture, out _))
+                {
+                    canOrigioValue = false;
+                }
                 if (!canOrigioValue)
                 {
                     if (!string.IsNullOrEmpty(finalVal))
