@@ -20,6 +20,6 @@ namespace Allevik.FrameWorkCore.EFEx
         /// <summary>
         /// 假删
         /// </summary>
-        None = 3
+        None = 4
     }
 }
