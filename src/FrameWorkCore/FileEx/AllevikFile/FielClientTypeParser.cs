@@ -15,9 +15,10 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
             }
 
             FileClientType ct = FileClientType.Ftp;
-            // TryParse writes default(FileClientType) to ct when it fails, so the earlier Ftp
-            // value does not survive a bad string.
-            Enum.TryParse<FileClientType>(s, out ct);
+            if (!Enum.TryParse<FileClientType>(s, out ct))
+            {
+                ct = FileClientType.Ftp;
+            }
             return ct;
         }
     }
