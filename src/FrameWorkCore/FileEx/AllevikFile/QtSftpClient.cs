@@ -202,7 +202,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
                 {
                     // Links and other special entries are dropped; only directories and regular
                     // files are returned. CreateTime is filled from the last access time.
-                    var fileStruct = items.Where(a => a.IsDirectory || a.IsRegularFile)
+                    var fileStruct = items.Where(a => (a.IsDirectory || a.IsRegularFile) && a.Name != "." && a.Name != "..")
                         ?.Select(x => new FileStruct()
                         {
                             Name = x.Name.Trim(),
