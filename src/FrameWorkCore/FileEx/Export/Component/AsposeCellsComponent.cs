@@ -134,8 +134,7 @@ namespace Allevik.FrameWorkCore.FileEx.Export.Component
             }
             if (c.DateFormat != null)
             {
-                // The style is changed after it is read back, so it is not applied to the cell by
-                // this method.
+                // The style is read back, changed and then applied to the cell again.
                 Style style = currCell.GetStyle();
                 if(style == null)
                 {
@@ -143,6 +142,7 @@ namespace Allevik.FrameWorkCore.FileEx.Export.Component
                     currCell.SetStyle(style);
                 }
                 style.Custom = c.DateFormat;
+                currCell.SetStyle(style);
                 // For CSV the DateTime is written as already formatted text. For example,
                 // "yyyy-MM-dd" gives "2024-01-31" in place of the raw date value.
                 if (textFormat && data != null && data is DateTime)
