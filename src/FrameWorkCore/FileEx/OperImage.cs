@@ -524,8 +524,8 @@ namespace Allevik.FrameWorkCore.FileEx
             double objHeight = fromFileImage.Height;
 
 
-            // Square and landscape images are scaled by width only, portrait by height only, so
-            // the other side may still exceed its target.
+            // Square and landscape images are scaled by width first, portrait by height first;
+            // the other side is then brought within its target as well.
             if((fromFileImage.Width > fromFileImage.Height)  
                   || fromFileImage.Width == fromFileImage.Height)
             {
@@ -543,6 +543,16 @@ namespace Allevik.FrameWorkCore.FileEx
                     objHeight = targetHeight;
                     objWidth = fromFileImage.Width * (targetHeight / fromFileImage.Height);
                 }
+            }
+            if (objHeight > targetHeight)
+            {
+                objWidth = objWidth * (targetHeight / objHeight);
+                objHeight = targetHeight;
+            }
+            if (objWidth > targetWidth)
+            {
+                objHeight = objHeight * (targetWidth / objWidth);
+                objWidth = targetWidth;
             }
             
 
