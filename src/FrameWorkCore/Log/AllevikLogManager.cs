@@ -28,7 +28,8 @@ namespace Allevik.FrameWorkCore.Log
         /// </summary>
         public static AllevikLogManager GetManager()
         {
-            if (_instance == null)
+            var instance = _instance;
+            if (instance == null)
             {
                 lock (locker)
                 {
@@ -36,9 +37,10 @@ namespace Allevik.FrameWorkCore.Log
                     {
                         _instance = new AllevikLogManager();
                     }
+                    instance = _instance;
                 }
             }
-            return _instance;
+            return instance;
         }
 
         #region 私有变量
