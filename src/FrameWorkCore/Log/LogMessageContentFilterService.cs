@@ -80,7 +80,7 @@ namespace Allevik.FrameWorkCore.Log
         private string FilterDangerousContent(string originalContent, FilterContext filterContext)
         {
             // 如果日志内容能匹配到危险属性，则就需要对日志正文做处理
-            if (Regex.IsMatch(originalContent, filterContext.FilterPattern, RegexOptions.IgnoreCase) && originalContent.IsValidJson())
+            if (originalContent != null && Regex.IsMatch(originalContent, filterContext.FilterPattern, RegexOptions.IgnoreCase) && originalContent.IsValidJson())
             {
                 Newtonsoft.Json.Linq.JToken o = Newtonsoft.Json.Linq.JToken.Parse(originalContent);
                 ReplaceDangerousProperties(o, filterContext);
