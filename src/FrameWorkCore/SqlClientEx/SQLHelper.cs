@@ -154,13 +154,12 @@ namespace Allevik.FrameWorkCore.SqlClientEx
                 SqlDataReader dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
                 return dr;
             }
-            catch (DataException e)
+            catch (System.Exception e)
             {
                 //关闭数据连接
                 conn.Close();
-                // Only DataException is caught; SqlException does not derive from it, so SQL
-                // errors skip this block and the connection is left open. `throw e` also resets
-                // the stack trace.
+                // Any failure closes the connection before the exception is rethrown. `throw e`
+                // also resets the stack trace.
                 throw e;
             }
         }
