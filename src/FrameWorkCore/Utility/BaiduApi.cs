@@ -207,7 +207,7 @@ namespace Allevik.FrameWorkCore.Utility
         {
             get
             {
-                string apiUrl = $"http://api.map.baidu.com/routematrix/v2/driving?ak={baiduAPIKey}";
+                string apiUrl = $"https://api.map.baidu.com/routematrix/v2/driving?ak={baiduAPIKey}";
 
                 return StandardToolFactory.ToolInstanst.GetAppSetting("BaiduMap_RouteMatrixAPI") ?? apiUrl;
             }
@@ -870,9 +870,12 @@ namespace Allevik.FrameWorkCore.Utility
 
                 var result = JsonConvert.DeserializeObject<RMApiResult>(txt);
 
-                // The raw body is cached whenever it deserializes, whatever status it carries.
-                // Only a thrown parse error keeps a response out of the cache.
-                cache.Add<string>(cacheKey, httpResult.Html, DateTime.Now.AddHours(1));
+                // The raw body is cached only when it deserializes with a success status.
+                // Error responses and parse errors are kept out of the cache.
+                if (result != null && result.status == 0)
+                {
+                    cache.Add<string>(cacheKey, httpResult.Html, DateTime.Now.AddHours(1));
+                }
 
                 return result;
             }
