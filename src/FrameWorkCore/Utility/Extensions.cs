@@ -164,9 +164,8 @@ namespace Allevik.FrameWorkCore.Utility
                 var type = input.GetType();
                 if (input is IEnumerable && !CheckIsSimpleType(type))
                 {
-                    // The cast only succeeds for sequences of reference types, so an IEnumerable
-                    // of value types gives null here, and Select throws.
-                    return (input as IEnumerable<object>).Select(m =>
+                    // Cast boxes each element, so sequences of value types are handled as well.
+                    return (input as IEnumerable).Cast<object>().Select(m =>
                     {
 
                         return ToXml(m, element);
@@ -174,7 +173,7 @@ namespace Allevik.FrameWorkCore.Utility
                 }
                 else
                 {
-                    var s = type.GetProperties()
+                    var s = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
                         .Select(prop => new
                         {
                             prop,
@@ -327,7 +326,7 @@ namespace Allevik.FrameWorkCore.Utility
             }
             else
             {
-                PropertyInfo[] propertyInfos = objType.GetProperties();
+                PropertyInfo[] propertyInfos = objType.GetProperties(BindingFlags.Public | BindingFlags.Instance);
                 for (int i = 0; i < propertyInfos.Length; i++)
                 {
                     PropertyInfo propertyInfo = propertyInfos[i];
@@ -411,19 +410,17 @@ namespace Allevik.FrameWorkCore.Utility
 
             //去除注释
             var commentPattern = "(?'comment'<!--.*?--[ /n/r]*>)";
-            //过滤所有可执行脚本
-            var blocksPattern = "(///*.*?/*//|////.*?[/n/r])";
             //过滤包含在<script></script>内的客户端脚本
-            var scriptPattern = string.Format(@"(?'script'<[ /n/r]*script[^>]*>(.*?{0}?)*<[ /n/r]*/script[^>]*>)", blocksPattern);
+            var scriptPattern = @"(?'script'<[ /n/r]*script[^>]*>.*?<[ /n/r]*/script[^>]*>)";
             var matchContentPattern = string.Format(@"(?s)({0}|{1})", commentPattern, scriptPattern);
             content = Regex.Replace(content, matchContentPattern, string.Empty, RegexOptions.IgnoreCase);
 
             //过滤href，Src属性中包含vbscript:或javascript:的内容
-            matchContentPattern = @" href[ ^=]*= *[/s/S]*script *:";
+            matchContentPattern = @" href[ ^=]*= *[\s\S]*script *:";
             content = Regex.Replace(content, matchContentPattern, string.Empty, RegexOptions.IgnoreCase);
 
             //包含客户端脚本的外部文件
-            matchContentPattern = @" src *= *['""]?[^/.]+/.(js|vbs|asp|aspx|php|jsp)['""]";
+            matchContentPattern = @" src *= *['""]?[^\.]+\.(js|vbs|asp|aspx|php|jsp)['""]";
             content = Regex.Replace(content, matchContentPattern, string.Empty, RegexOptions.IgnoreCase);
 
             return oldContent == content;
@@ -471,7 +468,7 @@ namespace Allevik.FrameWorkCore.Utility
             }
             else
             {
-                foreach (PropertyInfo item in objType.GetProperties())
+                foreach (PropertyInfo item in objType.GetProperties(BindingFlags.Public | BindingFlags.Instance))
                 {
                     string displayName = GetPropertyDisplayName(item);
                     Type type = item.PropertyType;
@@ -1090,7 +1087,7 @@ namespace Allevik.FrameWorkCore.Utility
             }
             // The input is always treated as server-local time, whatever its Kind. With no
             // explicit zone and no zone for the user, the value is returned unchanged.
-            return TimeZoneInfo.ConvertTime(dt, TimeZoneInfo.Local, TimeZoneHelper.FindSystemTimeZoneByAnyId(timeZone));
+            return TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(dt, DateTimeKind.Unspecified), TimeZoneInfo.Local, TimeZoneHelper.FindSystemTimeZoneByAnyId(timeZone));
         }
     }
 }
