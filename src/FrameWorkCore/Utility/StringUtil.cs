@@ -248,7 +248,8 @@ namespace Allevik.FrameWorkCore.Utility
             var lastWhereIndex = sql.LastIndexOf("WHERE");
             // Equal WHERE and FROM counts are taken to mean each query level has at most one
             // WHERE, so nothing changes.
-            if (lastWhereIndex == -1 || (whereCount == fromCount && fromCount != -1))
+            if (lastWhereIndex == -1 || (whereCount == fromCount && fromCount != -1)
+                || sql.IndexOf("WHERE", StringComparison.OrdinalIgnoreCase) == lastWhereIndex)
             {
                 return sql;
             }
