@@ -15,7 +15,7 @@ namespace Allevik.FrameWorkCore.WCFEx.ToApi.Client.RemotingApi.Api
         /// <summary>
         /// 对象池
         /// </summary>
-        static readonly ConcurrentDictionary<Type, object> poolFactory = new ConcurrentDictionary<Type, object>();
+        static readonly ConcurrentDictionary<Type, ConcurrentDictionary<string, object>> poolFactory = new ConcurrentDictionary<Type, ConcurrentDictionary<string, object>>();
         
         /// <summary>
         /// 根据 URL 获取Api对应的工厂
@@ -25,16 +25,12 @@ namespace Allevik.FrameWorkCore.WCFEx.ToApi.Client.RemotingApi.Api
         /// <returns></returns>
         public static T GetApiFactory<T>(string url)
         {
-            // The pool is keyed by interface type only. Every URL for the same interface shares
-            // one proxy instance.
+            // The pool is keyed by interface type, then by URL. Each URL for the same interface has
+            // its own proxy instance.
             Type interfaceType = typeof(T);
-            object mProxy = null;
-            if (!poolFactory.TryGetValue(interfaceType, out mProxy))
-            {
-                mProxy = WebApiInvokeProxy<T>.Create();
-                poolFactory.TryAdd(interfaceType, mProxy);
-            }
-            // Runs on every call, so the shared proxy takes the URL of the latest caller.
+            var urlPool = poolFactory.GetOrAdd(interfaceType, _ => new ConcurrentDictionary<string, object>());
+            object mProxy = urlPool.GetOrAdd(url ?? string.Empty, _ => WebApiInvokeProxy<T>.Create());
+            // Runs on every call; the proxy belongs to this URL only.
             SetParameter();
 
             return (T)mProxy;
