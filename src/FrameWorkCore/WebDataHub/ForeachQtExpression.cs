@@ -106,8 +106,8 @@ namespace Allevik.FrameWorkCore.WebDataHub
 
         private string parserForeachEachAction(string actionExpr, string currItemName, object currItem, ResponseType currItemType )
         {
-            // The action body works on a copy of the variables, and that copy then replaces
-            // VarDic.
+            // The action body works on a copy of the variables, and that copy's entries are then
+            // written back into VarDic.
             Dictionary<string, object> tmpVarDic = new Dictionary<string, object>(this.VarDic);
             string result;
             if (this.HasSubForeach)
@@ -124,7 +124,10 @@ namespace Allevik.FrameWorkCore.WebDataHub
                 }
             }
             result = ExpressionParser.GetExpValue(actionExpr, this.CurrentRequest, this.Requests, ref tmpVarDic);            
-            this.VarDic = tmpVarDic;
+            foreach (var kv in tmpVarDic)
+            {
+                this.VarDic[kv.Key] = kv.Value;
+            }
             foreach (var kv in this.VarDic)
             {
                 result = result.Replace(kv.Key, kv.Value.ToString());
