@@ -43,7 +43,7 @@ namespace Allevik.FrameWorkCore.WebDataHub
                     // An empty encoding name falls back to "default".
                     ciphertext.v1[1] = "default";
                 }
-                Encoding encode = Encoding.GetEncoding(ciphertext.v1[1]);
+                Encoding encode = string.Equals(ciphertext.v1[1], "default", StringComparison.OrdinalIgnoreCase) ? Encoding.Default : Encoding.GetEncoding(ciphertext.v1[1]);
                 string md5Str = MD5Encrypt(ciphertext.v2, encode);
                 if (length == 16)
                 {
