@@ -16,9 +16,8 @@ namespace Allevik.Framework.Core.StandardLib.JsonEx
         /// <param name="serializer"></param>
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            // The cast unboxes directly, so it throws InvalidCastException for enums whose
-            // underlying type is not int.
-            writer.WriteValue((int)value);
+            // The value is converted to the enum's underlying type, so any enum size is written as a number.
+            writer.WriteValue(Convert.ChangeType(value, Enum.GetUnderlyingType(value.GetType())));
         }
 
         /// <summary>
