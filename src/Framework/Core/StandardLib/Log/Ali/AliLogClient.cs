@@ -65,6 +65,8 @@ namespace Allevik.Framework.Core.StandardLib.Log.Ali
             if (propertyExpression != null)
             {
                 var exp = propertyExpression.Body;
+                if (exp is UnaryExpression uExp && uExp.NodeType == ExpressionType.Convert)
+                    exp = uExp.Operand;
                 if (exp is MemberExpression meExp)
                 {
                     tmpFileds = new[] { meExp.Member.Name.ToUpper() };
@@ -370,7 +372,8 @@ namespace Allevik.Framework.Core.StandardLib.Log.Ali
                 case QueryMethod.NotLike:
                     // NotEqual, NotIn and NotLike are written by putting "not" in front of the
                     // same match used for the positive method.
-                    value = $"not {value}";
+                    if (!string.IsNullOrEmpty(value))
+                        value = $"not {value}";
                     break;
             }
 
