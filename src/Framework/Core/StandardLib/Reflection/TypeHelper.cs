@@ -216,11 +216,11 @@ namespace Allevik.Framework.Core.StandardLib.Reflection
                     {
                         if (!IsAssignableFrom(type, typeof(Delegate)))
                         {
-                            if (IsAssignableFrom(type, typeof(System.Collections.Generic.IDictionary<,>)))
+                            if (IsOpenApiCollectionOf(type, typeof(System.Collections.Generic.IDictionary<,>)))
                             {
                                 dataTypeCode = Allevik.FrameWorkCore.Reflection.AllevikOpenApiTypeCode.KEYVALUE;
                             }
-                            else if (IsAssignableFrom(type, typeof(System.Collections.Generic.IEnumerable<>)))
+                            else if (IsOpenApiCollectionOf(type, typeof(System.Collections.Generic.IEnumerable<>)))
                             {
                                 dataTypeCode = Allevik.FrameWorkCore.Reflection.AllevikOpenApiTypeCode.ARRAY;
                             }
@@ -233,6 +233,20 @@ namespace Allevik.Framework.Core.StandardLib.Reflection
                     break;
             }
             return dataTypeCode;
+        }
+
+        /// <summary>
+        /// Like IsAssignableFrom, but also accepts abstract types such as interfaces whose own or
+        /// inherited generic interface definition is genericDefinition.
+        /// </summary>
+        private static bool IsOpenApiCollectionOf(Type type, Type genericDefinition)
+        {
+            if (IsAssignableFrom(type, genericDefinition))
+            {
+                return true;
+            }
+            return type.IsAbstract && new[] { type }.Concat(type.GetInterfaces())
+                .Any(test => test.IsGenericType && test.GetGenericTypeDefinition() == genericDefinition);
         }
     }
 }
