@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
@@ -26,19 +27,31 @@ namespace Allevik.Framework.Core.StandardLib.Utility
         /// <returns></returns>
         public static IEnumerable<Type> GetAssignableFrom(Type baseType)
         {
-            // Any type-load failure in any assembly makes the whole search return an empty result.
+            // Types that fail to load and assemblies that cannot be loaded are skipped.
             var assemblys = GetContractAssemblys().Distinct();
             try
             {
                 return assemblys.SelectMany(assembly =>
                 {
                     // Only concrete classes are returned, and baseType itself is excluded.
-                    return assembly.GetTypes().Where(type => type.IsClass && !type.IsAbstract && baseType != type && baseType.IsAssignableFrom(type));
+                    return GetLoadableTypes(assembly).Where(type => type.IsClass && !type.IsAbstract && baseType != type && baseType.IsAssignableFrom(type));
                 }).ToArray();
             }
             catch
             {
                 return new Type[]{ };
+            }
+        }
+
+        private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(type => type != null);
             }
         }
 
@@ -52,9 +65,16 @@ namespace Allevik.Framework.Core.StandardLib.Utility
             var libs = DependencyContext.Default.CompileLibraries.Where(lib => lib.Name.StartsWith("SCM.") || lib.Name.StartsWith("Allevik"));
             foreach (var lib in libs)
             {
-                // Loading is lazy, so a load failure surfaces while the caller enumerates, inside
-                // its try.
-                var assembly = AssemblyLoadContext.Default.LoadFromAssemblyName(new AssemblyName(lib.Name));
+                // Loading is lazy; a library that cannot be loaded is skipped.
+                Assembly assembly;
+                try
+                {
+                    assembly = AssemblyLoadContext.Default.LoadFromAssemblyName(new AssemblyName(lib.Name));
+                }
+                catch (Exception ex) when (ex is FileNotFoundException || ex is FileLoadException || ex is BadImageFormatException)
+                {
+                    continue;
+                }
                 yield return assembly;
             }
         }
