@@ -61,6 +61,8 @@ namespace Allevik.FrameWorkCore.Tests.Core
             Assert.Equal(AllevikOpenApiTypeCode.STRING, TypeHelper.GetAllevikOpenApiTypeCode(typeof(char)));
             Assert.Equal(AllevikOpenApiTypeCode.KEYVALUE, TypeHelper.GetAllevikOpenApiTypeCode(typeof(Dictionary<string, int>)));
             Assert.Equal(AllevikOpenApiTypeCode.ARRAY, TypeHelper.GetAllevikOpenApiTypeCode(typeof(List<Row>)));
+            Assert.Equal(AllevikOpenApiTypeCode.KEYVALUE, TypeHelper.GetAllevikOpenApiTypeCode(typeof(IDictionary<string, int>)));
+            Assert.Equal(AllevikOpenApiTypeCode.ARRAY, TypeHelper.GetAllevikOpenApiTypeCode(typeof(IList<Row>)));
             Assert.Equal(AllevikOpenApiTypeCode.OBJECT, TypeHelper.GetAllevikOpenApiTypeCode(typeof(Row)));
             Assert.Equal(AllevikOpenApiTypeCode.UNKNOW, TypeHelper.GetAllevikOpenApiTypeCode(typeof(object)));
             Assert.Equal(AllevikOpenApiTypeCode.UNKNOW, TypeHelper.GetAllevikOpenApiTypeCode(typeof(Action)));
@@ -143,6 +145,8 @@ namespace Allevik.FrameWorkCore.Tests.Core
             Assert.Equal((0, 0, 12L, 0m), (numbers.A, numbers.B, numbers.C, numbers.D));
 
             Assert.Equal("2", JsonConvert.SerializeObject(Level.Second, new IntEnumConverter()));
+            // JsonTokenType is a byte enum.
+            Assert.Equal("7", JsonConvert.SerializeObject(System.Text.Json.JsonTokenType.String, new IntEnumConverter()));
             Assert.Equal(Level.Second, JsonConvert.DeserializeObject<Level>("\"Second\"", new IntEnumConverter()));
             Assert.Equal(Level.First, JsonConvert.DeserializeObject<Level>("1", new IntEnumConverter()));
 

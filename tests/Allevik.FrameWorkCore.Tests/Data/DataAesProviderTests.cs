@@ -43,6 +43,7 @@ namespace Allevik.FrameWorkCore.Tests.Data
         {
             Assert.Equal("not encrypted!", DecryptText("not encrypted!"));
             Assert.Equal("abcd", DecryptText("abcd"));
+            Assert.Equal("客户 A1", DecryptText("客户 A1"));
         }
     }
 }

@@ -114,6 +114,8 @@ namespace Allevik.FrameWorkCore.Tests.Data
             Assert.Equal(new[] { 1, 2 }, result.Linq);
             Assert.Equal(new[] { 1, 2 }, result.Table);
             Assert.Throws<Exception>(() => QtRuleSetBuilder.BuildSqlWhereByRule(new List<RuleSetValue> { Rule("CreatedAt", "sdiff", "x") }));
+            // A numeric field's value that is no number is quoted, so it cannot add conditions.
+            Assert.ThrowsAny<Exception>(() => Select(typeof(DataOrder), Rule("Qty", ">", "100 or Id > 0")));
         }
     }
 }

@@ -45,6 +45,9 @@ namespace Allevik.FrameWorkCore.Tests.Data
             var order = new DataOrder { No = "N1", Customer = "c", Qty = 2, Amount = 1m, CreatedAt = DateTime.Today };
             await repo.InsertAsync(order);
             Assert.Equal(0, Convert.ToInt32(DataDb.Scalar("SELECT COUNT(*) FROM data_orders")));
+            // Pending additions join a query's result only where they match its filter.
+            Assert.Single(await repo.GetByQueryAsync(x => x.No == "N1", false));
+            Assert.Empty(await repo.GetByQueryAsync(x => x.No == "N9", false));
             repo.DbContext.SaveChanges();
 
             var found = await repo.GetByIDAsync(order.Id);
@@ -53,6 +56,14 @@ namespace Allevik.FrameWorkCore.Tests.Data
             repo.Update(found);
             repo.DbContext.SaveChanges();
             Assert.Equal(7, Convert.ToInt32(DataDb.Scalar("SELECT Qty FROM data_orders WHERE No = 'N1'")));
+            using (var other = DataContext.Factory())
+            {
+                // An entity that no context tracks is attached, so its update is saved.
+                var detached = new CrudRepository<DataOrder>(other);
+                detached.Update(new DataOrder { Id = order.Id, No = "N1", Customer = "c", Qty = 8, Amount = 1m, CreatedAt = DateTime.Today });
+                detached.DbContext.SaveChanges();
+            }
+            Assert.Equal(8, Convert.ToInt32(DataDb.Scalar("SELECT Qty FROM data_orders WHERE No = 'N1'")));
             Assert.Single(await repo.GetByIDsAsync(x => x.No, new List<string> { "N1", "N9" }));
 
             await repo.DeleteAsync(new object[] { order.Id });

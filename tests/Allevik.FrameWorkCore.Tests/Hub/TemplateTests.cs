@@ -50,6 +50,8 @@ namespace Allevik.FrameWorkCore.Tests.Hub
             Assert.Equal(DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd"), Expand("@exp(now(-1))"));
             // gbk comes from the code pages that the framework's start registers.
             Assert.Equal("bcce109775e8e1972e9f5fcda3e12895", Expand("@exp(md5(32,gbk,中文))"));
+            // "default" (what an empty encoding becomes) names the default encoding, UTF-8.
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Expand("@exp(md5(32,default,abc))"));
         }
 
         [Fact]
@@ -57,6 +59,8 @@ namespace Allevik.FrameWorkCore.Tests.Hub
         {
             string template = "{\"token\":\"@exp(urlencode(response[0].data.token))\",\"ids\":[@foreach(item in response[0].data.list)@{\"@item.id\",@}]}";
             Assert.Equal("{\"token\":\"a+b%26c\",\"ids\":[\"1\",\"2\",]}", Expand(template));
+            // A nested loop sees the outer item of each pass.
+            Assert.Equal("[11,12,21,22,]", Expand("[@foreach(item in response[0].data.list)@{@foreach(j in response[0].data.list)@{@item.id@j.id,@}@}]"));
         }
 
         [Fact]

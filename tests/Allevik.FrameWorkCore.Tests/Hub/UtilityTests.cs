@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Data;
 using System.Linq;
+using System.Xml.Linq;
 using Allevik.FrameWorkCore.Utility;
 using Allevik.FrameWorkCore.WebUI.AttributeTool;
 using Newtonsoft.Json.Linq;
@@ -68,6 +69,10 @@ namespace Allevik.FrameWorkCore.Tests.Hub
             Assert.True(good.ToValidate().IsValid);
             // Write mode takes display text as well as codes.
             Assert.True(new Shipment { OrderNo = "SO1", ShipDate = DateTime.Today, Status = "Closed" }.ToValidate(false).IsValid);
+            Assert.False(new Shipment { OrderNo = "SO1", ShipDate = DateTime.Today, Remark = "<a href=\"javascript:alert(1)\">x</a>" }.ToValidate().IsValid);
+            Assert.False(new Shipment { OrderNo = "SO1", ShipDate = DateTime.Today, Remark = "<img src=\"evil.js\">" }.ToValidate().IsValid);
+            // A DateTimeOffset's static Now/UtcNow are not walked (they recurse without end).
+            Assert.True(Tuple.Create(DateTimeOffset.Now).ToValidate().IsValid);
         }
 
         [Fact]
@@ -77,6 +82,8 @@ namespace Allevik.FrameWorkCore.Tests.Hub
             Assert.Equal("Active,Closed", shipment.ToConvertValue<Shipment>().Status);
             Assert.Equal("A", new Shipment { Status = "Active,Nope" }.ToConvertValue<Shipment>(false).Status);
             Assert.Equal("Z", new Shipment { Status = "Z" }.ToConvertValue<Shipment>().Status);
+            Assert.NotNull(Tuple.Create(DateTimeOffset.Now).ToConvertValue<Tuple<DateTimeOffset>>());
+            Assert.Equal(2, ((XElement)Tuple.Create(DateTimeOffset.Now, new List<int> { 1, 2 }).ToXml()).Elements("Item2").Count());
         }
 
         [Fact]
@@ -88,6 +95,7 @@ namespace Allevik.FrameWorkCore.Tests.Hub
             Assert.Equal("*", StringUtil.ReplaceWithStar(null));
             Assert.Equal("SELECT * FROM t WHERE a=1 AND b=2", StringUtil.ProcessSQL("SELECT * FROM t WHERE a=1 WHERE b=2"));
             Assert.Equal("SELECT * FROM (SELECT * FROM u WHERE x=1) v WHERE a=1", StringUtil.ProcessSQL("SELECT * FROM (SELECT * FROM u WHERE x=1) v WHERE a=1"));
+            Assert.Equal("SELECT * FROM (SELECT * FROM u) v WHERE a=1", StringUtil.ProcessSQL("SELECT * FROM (SELECT * FROM u) v WHERE a=1"));
             Assert.Equal("a or 1=1 ", StringUtil.ReplaceSQLInject("a' or 1=1 --"));
             Assert.Equal("&lt;b&gt;", StringUtil.ReplaceXSSInject("<b>"));
             Assert.Equal("ab", StringUtil.ReplaceSpecialCharacter("a@b;"));

@@ -56,6 +56,9 @@ namespace Allevik.FrameWorkCore.Tests.Log
                 LogEx.LogInfo("{\"user\":\"u1\",\"password\":\"secret12\"}");
                 LogEx.LogBusiness("order", "{\"password\":\"abcdef\"}");
                 LogEx.LogRequest("/api/orders", "{\"Password\":\"qwerty\"}", "ok");
+                // A request with no response yet is filtered and written all the same.
+                LogEx.SetTransactionId(id + "n");
+                LogEx.LogRequest("/api/pending", "{\"Password\":\"qwerty\"}", null);
                 LogConfigSwitch.Flush();
                 text = LogConfigSwitch.Appender<AllevikLog4NetAppender>("log_info_db").readTextLog(id);
             }
@@ -68,6 +71,7 @@ namespace Allevik.FrameWorkCore.Tests.Log
             Assert.Equal("order", Assert.Single(Column("log_business", "GROUP_TITLE", id)));
             Assert.Contains("\"q****y\"", Assert.Single(Column("log_request", "REQUEST", id)));
             Assert.Equal("/api/orders", Assert.Single(Column("log_request", "URL", id)));
+            Assert.Equal("/api/pending", Assert.Single(Column("log_request", "URL", id + "n")));
         }
 
         [Fact]

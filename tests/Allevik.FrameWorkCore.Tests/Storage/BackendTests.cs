@@ -71,6 +71,7 @@ namespace Allevik.FrameWorkCore.Tests.Storage
                 var files = ftp.GetFiles(dir);
                 Assert.Contains(files, f => f.Name == "c.txt" && !f.IsDirectory);
                 Assert.Contains(files, f => f.Name == "sub" && f.IsDirectory);
+                Assert.Equal(2, files.Length);
                 Assert.True(ftp.Delete(dir + "/c.txt"));
                 Assert.False(ftp.FileExists(dir + "/c.txt"));
             }

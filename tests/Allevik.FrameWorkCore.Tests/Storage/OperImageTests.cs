@@ -41,6 +41,11 @@ namespace Allevik.FrameWorkCore.Tests.Storage
             {
                 Assert.Equal(new Size(25, 100), image.Size);
             }
+            // Scaled to 140 wide the height would be 105, so it is scaled again into the 140x100 box.
+            using (var image = Load(OperImage.CreateThumbnail(".png", ImageUploadTests.Png(400, 300))))
+            {
+                Assert.Equal(new Size(133, 100), image.Size);
+            }
             using (var image = Load(OperImage.CreateThumbnailWithWidthHeight("x.jpg", ImageUploadTests.Png(50, 40), 140, 100)))
             {
                 Assert.Equal(new Size(50, 40), image.Size);
