@@ -499,7 +499,7 @@ namespace Allevik.FrameWorkCore.EFEx
             {
                 //这里进行一次合并拿到本DbContext实体未提交到数据库之前的数据
                 var predicate = exp.Compile();
-                var keyProps = Context.Model.FindEntityType(typeof(T)).FindPrimaryKey().Properties;
+                var keyProps = Context.Model.FindEntityType(typeof(T)).FindPrimaryKey()?.Properties;
                 var deletedKeys = Context.ChangeTracker.Entries<T>()
                      .Where(x => x.State == EntityState.Deleted).Select(x => keyProps.Select(p => x.Property(p.Name).CurrentValue).ToArray()).ToList();
                 query = query.Where(q => !deletedKeys.Any(k => k.SequenceEqual(keyProps.Select(p => p.PropertyInfo?.GetValue(q))))).Union(

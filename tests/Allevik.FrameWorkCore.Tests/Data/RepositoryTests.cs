@@ -110,6 +110,8 @@ namespace Allevik.FrameWorkCore.Tests.Data
             search.QueryModel.Items.Add(new ConditionItem { Field = "Customer", Method = QueryMethod.Equal, Value = "acme" });
 
             var views = new CrudRepository<DataOrderView>(factory);
+            // A keyless view has no pending changes to merge.
+            Assert.Equal(4, (await views.GetByQueryAsync(x => x.Qty > 2, false)).Count);
             Assert.Empty(await views.GetByPageAsync(search, "Qty>2"));
             Assert.Equal(3, search.PageInfo.TotalCount);
 
