@@ -13,6 +13,18 @@ namespace Allevik.FrameWorkCore.EFEx
 	{
 		private const string IvString = "<pass-phrase>";
 		private const string SecurityKeyString = "<init-vector-16>";
+		private readonly string passPhrase;
+		private readonly string initVector;
+
+		/// <summary>
+		/// The host passes its own pass phrase and 16-byte IV from its settings; without them the
+		/// built-in defaults are used, so data stored with them stays readable.
+		/// </summary>
+		public DataAesProvider(string passPhrase = IvString, string initVector = SecurityKeyString)
+		{
+			this.passPhrase = passPhrase;
+			this.initVector = initVector;
+		}
 
 		/// <summary>
 		/// 检测字符串是否为Base64加密字符串
@@ -50,8 +62,8 @@ namespace Allevik.FrameWorkCore.EFEx
 			{
 				return default;
 			}
-			var encryptData = new RijndaelEnhanced(IvString,
-				SecurityKeyString)
+			var encryptData = new RijndaelEnhanced(passPhrase,
+				initVector)
 				.EncryptToBytes(data);
 			 
 
@@ -92,8 +104,8 @@ namespace Allevik.FrameWorkCore.EFEx
 				}
 
 
-				var decryptData = new RijndaelEnhanced(IvString,
-				SecurityKeyString)
+				var decryptData = new RijndaelEnhanced(passPhrase,
+				initVector)
 				.DecryptToBytes(data);
 
 
@@ -119,8 +131,8 @@ namespace Allevik.FrameWorkCore.EFEx
 			}
 			try
 			{
-				var encryptData = new RijndaelEnhanced(IvString,
-					   SecurityKeyString).EncryptToBytes(input);
+				var encryptData = new RijndaelEnhanced(passPhrase,
+					   initVector).EncryptToBytes(input);
 				 
 
 				return encryptData;
@@ -138,8 +150,8 @@ namespace Allevik.FrameWorkCore.EFEx
 				return input;
 			}
 
-		   var rlde=	new RijndaelEnhanced(IvString,
-			   SecurityKeyString);
+		   var rlde=	new RijndaelEnhanced(passPhrase,
+			   initVector);
 
 			var destring = rlde.DecryptToBytes(input);
 			return destring;

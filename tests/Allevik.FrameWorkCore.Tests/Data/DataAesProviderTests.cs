@@ -23,6 +23,10 @@ namespace Allevik.FrameWorkCore.Tests.Data
             Assert.NotEqual(plain, cipher);
             Assert.Equal(0, cipher.Length % 16);
             Assert.Equal(plain, provider.Decrypt(cipher));
+            // A host's own pass phrase and IV give another cipher text, read back with the same ones.
+            var own = new DataAesProvider("host pass phrase", "0123456789abcdef");
+            Assert.NotEqual(cipher, own.Encrypt(plain));
+            Assert.Equal(plain, own.Decrypt(own.Encrypt(plain)));
             Assert.Empty(provider.Encrypt(new byte[0]));
             Assert.Null(provider.Decrypt(null));
         }
