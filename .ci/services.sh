@@ -20,7 +20,7 @@ start_bg() { local log=$1; shift; setsid nohup "$@" </dev/null >>"$log" 2>&1 & }
 
 # --- packages ---------------------------------------------------------------
 PKGS="redis-server mariadb-server mariadb-client vsftpd openssh-server python3-aiosmtpd
-      libgdiplus fonts-dejavu-core curl"
+      libgdiplus fonts-dejavu-core curl openssl"
 missing=$(for p in $PKGS; do [ "$(dpkg-query -W -f='${db:Status-Status}' "$p" 2>/dev/null)" = installed ] || echo "$p"; done)
 if [ -n "$missing" ]; then
   # keep the packages' own init scripts from starting default daemons (e.g. vsftpd on :21)
@@ -75,6 +75,10 @@ wait_for mariadb-tcp /tmp/allevik-mariadb.log \
 
 # --- FTP (vsftpd) 127.0.0.1:21 ----------------------------------------------
 if ! port_open 21; then
+  # a self-signed certificate for explicit FTPS (AUTH TLS); plain FTP stays allowed
+  [ -f "$CONF/vsftpd.pem" ] || openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=127.0.0.1 \
+    -keyout "$CONF/vsftpd.pem" -out "$CONF/vsftpd.pem" >/tmp/allevik-openssl.log 2>&1 \
+    || die "openssl req failed" /tmp/allevik-openssl.log
   cat >"$CONF/vsftpd.conf" <<'CFG'
 listen=YES
 listen_ipv6=NO
@@ -97,6 +101,11 @@ seccomp_sandbox=NO
 isolate_network=NO
 xferlog_enable=YES
 vsftpd_log_file=/tmp/allevik-vsftpd.log
+ssl_enable=YES
+rsa_cert_file=/etc/allevik-ci/vsftpd.pem
+force_local_logins_ssl=NO
+force_local_data_ssl=NO
+require_ssl_reuse=NO
 CFG
   mkdir -p /var/run/vsftpd/empty
   start_bg /tmp/allevik-vsftpd.log /usr/sbin/vsftpd "$CONF/vsftpd.conf"

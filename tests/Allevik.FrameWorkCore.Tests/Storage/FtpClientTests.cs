@@ -110,6 +110,17 @@ namespace Allevik.FrameWorkCore.Tests.Storage
             Assert.Throws<System.Security.Authentication.AuthenticationException>(() => new AllevikFtp(info));
         }
 
+        [Fact]
+        public void Ftps_refuses_a_certificate_that_does_not_validate()
+        {
+            // The FTP service offers AUTH TLS with a self-signed certificate.
+            var info = FtpInfo.GetDefault();
+            info.ClientType = FileClientType.Ftps;
+            info.SslTslNone = SslTslNone.Tsl;
+            var ex = Assert.ThrowsAny<Exception>(() => new AllevikFtp(info));
+            Assert.Contains("certificate", ex.Message);
+        }
+
         [Theory]
         [InlineData("http://127.0.0.1:4569,allevik|ak|sk|S3", FileClientType.S3, SslTslNone.None)]
         [InlineData("https://127.0.0.1:4569,allevik|ak|sk|S3", FileClientType.S3, SslTslNone.Tsl)]

@@ -246,10 +246,11 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
             ftpClient.ReadTimeout = ClientInfo.ReadTimeout;
             ftpClient.DataConnectionConnectTimeout = ClientInfo.DataConnectionConnectTimeout;
             ftpClient.DataConnectionReadTimeout = ClientInfo.DataConnectionReadTimeout;
-            ftpClient.Encoding = Charset;
             try
             {
                 ftpClient.Connect();
+                // Set once connected, when Charset can see whether the server supports UTF-8.
+                ftpClient.Encoding = Charset;
             }
             catch (AuthenticationException err) when (err.Message.StartsWith("The remote certificate is invalid"))
             {
@@ -270,12 +271,10 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
 
         private void FtpClient_ValidateCertificate(FtpClient control, FtpSslValidationEventArgs e)
         {
-            if (string.IsNullOrEmpty(crc))
-            {
-                crc = e.Certificate.GetRawCertDataString();
-            }
+            // Only a valid certificate is remembered; on a reconnect the same one is accepted again.
             if (e.PolicyErrors == System.Net.Security.SslPolicyErrors.None || e.Certificate.GetRawCertDataString() == crc)
             {
+                crc = e.Certificate.GetRawCertDataString();
                 e.Accept = true;
                 return;
             }
