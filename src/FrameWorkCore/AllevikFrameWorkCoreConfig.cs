@@ -710,7 +710,7 @@ namespace Allevik.FrameWorkCore
                 if (StandardToolFactory.ToolInstanst.ReadQtConfigFromConfigCenter("scm_allevik_config", "scm_config", out configValue) ||
                     StandardToolFactory.ToolInstanst.ReadQtConfigFromConfigCenter("scm_allevik_config", "scm-config", out configValue))
                 {
-                    LogEx.LogConsoleInfo($"Allevik config 从配置中心加载, 内容： {configValue}");
+                    LogEx.LogConsoleInfo("Allevik config 从配置中心加载");
                     var xDoc = new XmlDocument();
                     xDoc.LoadXml(configValue.ToString());
                     return xDoc;
@@ -722,7 +722,7 @@ namespace Allevik.FrameWorkCore
                 // fails there.
                 if (cacheValue != null) 
                 {
-                    LogEx.LogConsoleInfo($"Allevik config 从Redis加载, 内容：{cacheValue}");
+                    LogEx.LogConsoleInfo("Allevik config 从Redis加载");
                     var xDoc = new XmlDocument();
                     xDoc.LoadXml(cacheValue);
                     return xDoc;

@@ -104,7 +104,20 @@ namespace Allevik.FrameWorkCore.Tests.Core
                     "<Cors whiteList='A.test;;B.test' mode='nonsense' /></configuration>";
                 AllevikFrameWorkCoreConfig.HotReloadConfig();
 
-                Assert.Equal(2526, AllevikFrameWorkCoreConfig.GetMailConfig().Port);
+                // The source is logged, not the text (which may hold passwords).
+                var console = new System.IO.StringWriter();
+                var stdout = Console.Out;
+                Console.SetOut(console);
+                try
+                {
+                    Assert.Equal(2526, AllevikFrameWorkCoreConfig.GetMailConfig().Port);
+                }
+                finally
+                {
+                    Console.SetOut(stdout);
+                }
+                Assert.Contains("Allevik config 从配置中心加载", console.ToString());
+                Assert.DoesNotContain("a@localhost", console.ToString());
                 var cors = AllevikFrameWorkCoreConfig.GetCorsConfig();
                 Assert.Equal(new[] { "a.test", "b.test" }, cors.WhiteList);
                 Assert.Equal(CorsMode.Loose, cors.Mode);
