@@ -805,10 +805,9 @@ namespace Allevik.FrameWorkCore.Utility
         /// <returns></returns>
         public static bool CheckSql(string sql)
         {
-            // Matching needs the trailing space, so "DELETE\n" or a keyword at the end of the
-            // string is not caught. A null sql throws.
-            if (sql.ToUpper().Contains("DELETE ") || sql.ToUpper().Contains("DROP ") ||
-                sql.ToUpper().Contains("EXEC ") || sql.ToUpper().Contains("UPDATE "))
+            // A keyword counts when any white space follows it, a tab or line break too, but not
+            // at the end of the string. A null sql throws.
+            if (Regex.IsMatch(sql.ToUpper(), @"(DELETE|DROP|EXEC|UPDATE)\s"))
             {
                 return true;
             }

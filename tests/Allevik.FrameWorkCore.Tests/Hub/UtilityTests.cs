@@ -97,6 +97,9 @@ namespace Allevik.FrameWorkCore.Tests.Hub
             Assert.Equal("SELECT * FROM (SELECT * FROM u WHERE x=1) v WHERE a=1", StringUtil.ProcessSQL("SELECT * FROM (SELECT * FROM u WHERE x=1) v WHERE a=1"));
             Assert.Equal("SELECT * FROM (SELECT * FROM u) v WHERE a=1", StringUtil.ProcessSQL("SELECT * FROM (SELECT * FROM u) v WHERE a=1"));
             Assert.Equal("a or 1=1 ", StringUtil.ReplaceSQLInject("a' or 1=1 --"));
+            Assert.True(Allevik.FrameWorkCore.Utility.Extensions.CheckSql("select 1;DELETE\tFROM t"));
+            Assert.True(Allevik.FrameWorkCore.Utility.Extensions.CheckSql("drop\ntable t"));
+            Assert.False(Allevik.FrameWorkCore.Utility.Extensions.CheckSql("SELECT updated FROM t"));
             Assert.Equal("&lt;b&gt;", StringUtil.ReplaceXSSInject("<b>"));
             Assert.Equal("ab", StringUtil.ReplaceSpecialCharacter("a@b;"));
             Assert.Equal("ab", StringUtil.FilterEmoji("a\U0001F600b"));
