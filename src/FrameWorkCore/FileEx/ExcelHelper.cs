@@ -206,10 +206,9 @@ namespace Allevik.FrameWorkCore.FileEx
                 foreach (string importSubType in importSubTypeList)
                 {
 
-                    // The match is a substring check on the property type's full name. For a
-                    // List<OrderLine> the generic type name contains "OrderLine", so list
-                    // properties are matched too.
-                    if (propertyInfo.PropertyType.FullName.Contains(importSubType))
+                    // The property's type, or a list's item type, must have the sub type's
+                    // name, so a List<OrderLine> matches "OrderLine" but not "Order".
+                    if ((propertyInfo.PropertyType.IsGenericType ? propertyInfo.PropertyType.GenericTypeArguments[0] : propertyInfo.PropertyType).Name == importSubType)
                     {
                         Type tSubType = System.Type.GetType(typeName.Replace(parastype.Name, importSubType));
                         PropertyInfo[] propertyInfoSubs = ReflectionTool.GetPropertyInfosFromCache(tSubType);
@@ -312,7 +311,7 @@ namespace Allevik.FrameWorkCore.FileEx
                 PropertyInfo propertyInfo = propertyInfos[i];
                 foreach (string importSubType in importSubTypeList)
                 {
-                    if (propertyInfo.PropertyType.FullName.Contains(importSubType))
+                    if ((propertyInfo.PropertyType.IsGenericType ? propertyInfo.PropertyType.GenericTypeArguments[0] : propertyInfo.PropertyType).Name == importSubType)
                     {
                         Type tSubType = System.Type.GetType(typeName.Replace(parastype.Name, importSubType));
                         PropertyInfo[] propertyInfoSubs = ReflectionTool.GetPropertyInfosFromCache(tSubType);
@@ -344,16 +343,17 @@ namespace Allevik.FrameWorkCore.FileEx
                                     string keyname = kv.Key;
                                     for (int j = 0; j < totalNum; j++)
                                     {
+                                        // The child is found by its parent's key, so its primary
+                                        // key must equal the parent's. A parent without the child
+                                        // gets empty cells.
+                                        key_AsheetDetail.TryGetValue(keyname, out object detail);
                                         if (key_OtherAsheetMultContainer.ContainsKey(importSubType))
                                         {
-                                            // The lookup by parent key requires the child object's
-                                            // primary key to equal its parent's key. Otherwise the
-                                            // indexer throws KeyNotFoundException.
-                                            key_OtherAsheetMultContainer[importSubType].Add(key_AsheetDetail[keyname]);
+                                            key_OtherAsheetMultContainer[importSubType].Add(detail);
                                         }
                                         else
                                         {
-                                            key_OtherAsheetMultContainer.Add(importSubType, new List<object>() { key_AsheetDetail[keyname] });
+                                            key_OtherAsheetMultContainer.Add(importSubType, new List<object>() { detail });
                                         }
 
                                     }
@@ -659,7 +659,8 @@ namespace Allevik.FrameWorkCore.FileEx
         public static object GetObjectPropertyValue(Type type, string propertyname, object obj)
         {
             PropertyInfo propertyInfo = type.GetProperty(propertyname);
-            if (propertyInfo == null)
+            // A missing child object (null) reads as empty, like a missing property.
+            if (propertyInfo == null || obj == null)
             {
                 return string.Empty;
             }
@@ -988,7 +989,7 @@ namespace Allevik.FrameWorkCore.FileEx
                     {
                         List<object> parasContaine = p as List<object>;
 
-                        IList ie = OperExcel.GetObjectPropertyValue(type, propertyInfo.Name, parasContaine[0]) as IList;
+                        IList ie = OperExcel.GetObjectPropertyValue(type, propertyInfo.Name, parasContaine == null ? p : parasContaine[0]) as IList;
 
                         if (ie != null && ie.ToString() != "")
                         {

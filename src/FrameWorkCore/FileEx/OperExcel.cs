@@ -773,10 +773,10 @@ namespace Allevik.FrameWorkCore.FileEx
                             var notImportAttribute = ReflectionTool.GetCustomAttributeEx<NotImportAttribute>(pro, "NotImportAttribute");
                             if (notImportAttribute != null)
                             {
-                                // The property index k is recorded for deletion here, while
-                                // written columns use j. For a NotImport field the two may not
-                                // match.
-                                dictdeletenum.Add(k);
+                                // NotImport fields keep a placeholder column that is deleted at
+                                // the end.
+                                dictdeletenum.Add(j);
+                                j++;
                                 continue;
                             }
                         }
@@ -2410,7 +2410,7 @@ namespace Allevik.FrameWorkCore.FileEx
                         {
                             List<object> objs = obj as List<object>;
 
-                            System.Collections.IList tlist = GetObjectPropertyValue(type, property.Name, objs[0]) as System.Collections.IList;
+                            System.Collections.IList tlist = GetObjectPropertyValue(type, property.Name, objs == null ? obj : objs[0]) as System.Collections.IList;
                             // Null collections are skipped. Property values that are null come
                             // back as "", which also lands here.
                             if (tlist == null || tlist.ToString() == "")
@@ -2666,7 +2666,7 @@ namespace Allevik.FrameWorkCore.FileEx
                 PropertyInfo property = properties[i];
                 foreach (string item in sheetType)
                 {
-                    if (property.PropertyType.FullName.Contains(item))
+                    if ((property.PropertyType.IsGenericType ? property.PropertyType.GenericTypeArguments[0] : property.PropertyType).Name == item)
                     {
                         Type newType = Type.GetType(typeName.Replace(paraType.Name, item));
                         PropertyInfo[] properties2 = ReflectionTool.GetPropertyInfosFromCache(newType);
@@ -2760,7 +2760,7 @@ namespace Allevik.FrameWorkCore.FileEx
                 PropertyInfo property = properties[i];
                 foreach (string item in sheetType)
                 {
-                    if (property.PropertyType.FullName.Contains(item))
+                    if ((property.PropertyType.IsGenericType ? property.PropertyType.GenericTypeArguments[0] : property.PropertyType).Name == item)
                     {
                         Type newType = Type.GetType(typeName.Replace(paraType.Name, item));
                         PropertyInfo[] properties2 = ReflectionTool.GetPropertyInfosFromCache(newType);
@@ -2793,15 +2793,15 @@ namespace Allevik.FrameWorkCore.FileEx
                                     string key = kv.Key;
                                     for (int j = 0; j < num; j++)
                                     {
+                                        // A parent without this child object gets empty cells.
+                                        dic1.TryGetValue(key, out object detail);
                                         if (dicAllParaslistDetail.ContainsKey(item))
                                         {
-                                            // dic1 must hold every key found in dicAllParaslist,
-                                            // or the indexer throws.
-                                            dicAllParaslistDetail[item].Add(dic1[key]);
+                                            dicAllParaslistDetail[item].Add(detail);
                                         }
                                         else
                                         {
-                                            dicAllParaslistDetail.Add(item, new System.Collections.Generic.List<object>() { dic1[key] });
+                                            dicAllParaslistDetail.Add(item, new System.Collections.Generic.List<object>() { detail });
                                         }
                                     }
                                 }
@@ -3065,7 +3065,8 @@ namespace Allevik.FrameWorkCore.FileEx
         internal static object GetObjectPropertyValue(Type type, string propertyname, object obj)
         {
             PropertyInfo pro = type.GetProperty(propertyname);
-            if (pro == null)
+            // A missing child object (null) reads as empty, like a missing property.
+            if (pro == null || obj == null)
             {
                 return string.Empty;
             }

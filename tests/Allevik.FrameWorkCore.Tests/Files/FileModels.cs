@@ -89,4 +89,51 @@ namespace Allevik.FrameWorkCore.Tests.Files.SCM.WMS7.DTO
 
         public string CarrierNo { get; set; }
     }
+
+    /// <summary>A parent whose sub types' names begin with its own.</summary>
+    public class ImpShip
+    {
+        public string ShipNo { get; set; }
+
+        public System.Collections.Generic.List<ImpShipLine> Lines { get; set; }
+
+        public ImpShipNote Note { get; set; }
+    }
+
+    public class ImpShipLine
+    {
+        public string ShipNo { get; set; }
+
+        public string Sku { get; set; }
+    }
+
+    public class ImpShipNote
+    {
+        public string ShipNo { get; set; }
+
+        public string Text { get; set; }
+    }
+}
+
+// A short namespace, so that the sheets named after these types' full names stay apart.
+namespace Nest
+{
+    public class Wave
+    {
+        public string WaveNo { get; set; }
+
+        public System.Collections.Generic.List<Pick> Picks { get; set; }
+    }
+
+    public class Pick
+    {
+        public string Sku { get; set; }
+
+        public System.Collections.Generic.List<Bin> Bins { get; set; }
+    }
+
+    public class Bin
+    {
+        public string Code { get; set; }
+    }
 }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Allevik.Framework.Core.StandardLib.InternalIOC;
+using Allevik.FrameWorkCore.CommonModels;
+using Allevik.FrameWorkCore.Example;
 using Allevik.FrameWorkCore.FileEx;
 using Allevik.FrameWorkCore.FileEx.AllevikFile;
 using Allevik.FrameWorkCore.Tests.Files.SCM.WMS7.DTO;
@@ -41,6 +43,12 @@ namespace Allevik.FrameWorkCore.Tests.Files
             Assert.True(IsRed(book, sheet, 0));
             Assert.False(IsRed(book, sheet, 1));
             Assert.True(IsRed(book, sheet, 2));
+
+            // A field marked NotImport gets no column, and costs no other field its column.
+            ms = new MemoryStream();
+            OperExcel.WriteImportExcelBySetting(typeof(ImportCustomer), typeof(ImportCustomer).FullName + "," + typeof(ImportCustomer).Module.Name.Replace(".dll", ""), ms,
+                new List<QtImportSetting> { Field("ImportCustomer", "ImportCustomer", "Code", 1), Field("ImportCustomer", "ImportCustomer", "Name", 2), Field("ImportCustomer", "ImportCustomer", "Internal", 3), Field("ImportCustomer", "ImportCustomer", "Level", 4) });
+            Assert.Equal(new[] { "Code", "Name", "Level" }, Book.Row(Book.Open(ms).GetSheetAt(0), 0));
         }
 
         [Fact]
@@ -86,6 +94,46 @@ namespace Allevik.FrameWorkCore.Tests.Files
             Assert.True(IsRed(book, sheet, 0));
             Assert.False(IsRed(book, sheet, 1));
             Assert.True(IsRed(book, book.GetSheetAt(1), 0));
+        }
+
+        [Fact]
+        public void WriteErrorExcel_by_type_gives_a_nested_list_its_own_sheet()
+        {
+            var rows = new List<object> { new List<object> { new Nest.Wave { WaveNo = "W1", Picks = new List<Nest.Pick> { new Nest.Pick { Sku = "K1", Bins = new List<Nest.Bin> { new Nest.Bin { Code = "B-01" } } } } }, "Short" } };
+
+            foreach (var path in new[] { OperExcel.WriteErrorExcel(rows, typeof(Nest.Wave)), ExcelHelper.WriteErrorExcel(rows, typeof(Nest.Wave)) })
+            {
+                var book = Book.Open(AllevikFtp.StaticDownLoadBytes(FtpInfo.GetDefault(), path));
+                Assert.Equal("K1", Book.Text(book.GetSheet("Nest.Pick"), 1, 0));
+                Assert.Equal("B-01", Book.Text(book.GetSheet("Nest.Bin"), 1, 0));
+            }
+        }
+
+        [Fact]
+        public void WriteErrorExcel_by_setting_lines_up_sub_types_named_after_the_main_type()
+        {
+            var settings = new[] { Field("ImpShip", "ImpShip", "ShipNo", 1, "Y"), Field("ImpShip", "ImpShipLine", "Sku", 2), Field("ImpShip", "ImpShipNote", "Text", 3) };
+            for (int i = 0; i < settings.Length; i++)
+            {
+                foreach (var property in typeof(QtImportSetting).GetProperties())
+                {
+                    AppSettingsStandardTool.Configuration[$"ImportSettings:ImpShip:{i}:{property.Name}"] = property.GetValue(settings[i])?.ToString();
+                }
+            }
+            var rows = new List<object>
+            {
+                new List<object> { new ImpShip { ShipNo = "S1", Lines = new List<ImpShipLine> { new ImpShipLine { ShipNo = "S1", Sku = "A" }, new ImpShipLine { ShipNo = "S1", Sku = "B" } }, Note = new ImpShipNote { ShipNo = "S1", Text = "fragile" } }, "Late" },
+                // A ship without a note gets empty note cells.
+                new List<object> { new ImpShip { ShipNo = "S2", Lines = new List<ImpShipLine> { new ImpShipLine { ShipNo = "S2", Sku = "C" } } }, "Lost" },
+            };
+
+            foreach (var path in new[] { OperExcel.WriteErrorExcel(rows, typeof(ImpShip)), ExcelHelper.WriteErrorExcel(rows, typeof(ImpShip)) })
+            {
+                var sheet = Book.Open(AllevikFtp.StaticDownLoadBytes(FtpInfo.GetDefault(), path)).GetSheetAt(0);
+                Assert.Equal(new[] { "S1", "A", "fragile", "Late" }, Book.Row(sheet, 1));
+                Assert.Equal(new[] { "S1", "B", "fragile", "Late" }, Book.Row(sheet, 2));
+                Assert.Equal(new[] { "S2", "C", "", "Lost" }, Book.Row(sheet, 3).Select(v => v ?? ""));
+            }
         }
 
         [Fact]
@@ -171,6 +219,12 @@ namespace Allevik.FrameWorkCore.Tests.Files
         {
             Assert.ThrowsAny<Exception>(() => ExcelHelper.WriteErrorExcelByType(new List<object>(), typeof(ImportCustomer)));
         }
+
+        private static QtImportSetting Field(string type, string subType, string field, int seq, string primary = "N") => new QtImportSetting
+        {
+            ImportType = type, ImportSubType = subType, ImportSheetName = type, IsMultSheet = "N", ImportFieldID = field, ImportFieldName = field,
+            ImportSeqNo = seq, IsImport = "Y", IsImportMust = "N", IsImportPrimaryField = primary, IsImportKeyField = primary,
+        };
 
         private static string Comment(ISheet sheet, int column) => sheet.GetRow(0).GetCell(column).CellComment?.String.String;
 
