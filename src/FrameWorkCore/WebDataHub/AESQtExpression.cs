@@ -39,8 +39,8 @@ namespace Allevik.FrameWorkCore.WebDataHub
             {
                 return "";
             }
-            // The fourth argument, when present, is the IV; without it the cipher keeps its own
-            // generated IV.
+            // The fourth argument, when present, is the IV; without it an IV of zero bytes is
+            // used, the same on both sides.
             return AESDecrypt(deciphertext.v2, deciphertext.v1[0], deciphertext.v1[1], deciphertext.v1[2], deciphertext.v1.Length>3? deciphertext.v1[3]:null);
         }
 
@@ -85,6 +85,10 @@ namespace Allevik.FrameWorkCore.WebDataHub
                 // "".
                 rm.IV = ivBytes;
             }
+            else
+            {
+                rm.IV = new byte[16];
+            }
             ICryptoTransform ct = rm.CreateEncryptor();
             byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(ciphertext);
             return Convert.ToBase64String(ct.TransformFinalBlock(inputBytes, 0, inputBytes.Length));
@@ -115,6 +119,10 @@ namespace Allevik.FrameWorkCore.WebDataHub
             {
                 byte[] ivBytes = System.Text.Encoding.UTF8.GetBytes(iv);
                 rm.IV = ivBytes;
+            }
+            else
+            {
+                rm.IV = new byte[16];
             }
             ICryptoTransform ct = rm.CreateDecryptor();
             byte[] outputBytes = ct.TransformFinalBlock(encryptedBytes, 0, encryptedBytes.Length);

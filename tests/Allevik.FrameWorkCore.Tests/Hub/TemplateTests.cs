@@ -46,6 +46,8 @@ namespace Allevik.FrameWorkCore.Tests.Hub
             Assert.Equal("hello", Expand("@exp(d_base64(utf-8,aGVsbG8=))"));
             Assert.Equal("e+3OsGVfOJQQaXifNkYgkQ==", Expand("@exp(aes(0123456789abcdef,CBC,PKCS7,fedcba9876543210,hello))"));
             Assert.Equal("hello", Expand("@exp(d_aes(0123456789abcdef,CBC,PKCS7,fedcba9876543210,aes(0123456789abcdef,CBC,PKCS7,fedcba9876543210,hello)))"));
+            // Without an IV both sides use the same one.
+            Assert.Equal("hello", Expand("@exp(d_aes(0123456789abcdef,CBC,PKCS7,aes(0123456789abcdef,CBC,PKCS7,hello)))"));
             Assert.Equal("k_hello", Expand("@exp(sha(k,hello))"));
             Assert.Equal(DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd"), Expand("@exp(now(-1))"));
             // gbk comes from the code pages that the framework's start registers.
