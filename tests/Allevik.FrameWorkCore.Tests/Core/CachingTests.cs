@@ -44,6 +44,10 @@ namespace Allevik.FrameWorkCore.Tests.Core
                 Assert.Equal(4, LocalCallCache.GetOrAdd(name, new { id = 2 }, factory)[0]);
                 LocalCallCache.Remove(name);
                 Assert.Equal(5, LocalCallCache.GetOrAdd(name, new { id = 1 }, factory)[0]);
+
+                // Another user of the same tenant gets results of its own.
+                UserContext.SetLogicalLoginUser(new DTO_LOGIN_USER_INFO { TTID = "T1", UserID = "U2" }, null);
+                Assert.Equal(6, LocalCallCache.GetOrAdd(name, new { id = 1 }, factory)[0]);
             }
             finally
             {

@@ -57,7 +57,7 @@ namespace Allevik.Framework.Core.StandardLib.Cache
 				return factory();
 			}
 
-			var groupKey = BuildGroupKey(cacheName);	// 分组Key：登录用户TTID + 自定义缓存标记
+			var groupKey = BuildGroupKey(cacheName);	// 分组Key：登录用户TTID + UserID + 自定义缓存标记
 			var cacheKey = BuildCacheKey(groupKey, keyArgs);	// 缓存Key：分组Key + 参数哈希
 
 			// A stored value of another type for the same key counts as a miss, and the factory
@@ -123,9 +123,9 @@ namespace Allevik.Framework.Core.StandardLib.Cache
 
 		private static string BuildGroupKey(string cacheName)
 		{
-			// All callers who are not logged in share the "GUEST" group, so they also share
-			// results.
-			var userKey = UserContext.IsLogin() ? UserContext.GetLoginUser().TTID : "GUEST";
+			// Each logged-in user of a tenant has a group of its own. All callers who are not
+			// logged in share the "GUEST" group, so they also share results.
+			var userKey = UserContext.IsLogin() ? UserContext.GetLoginUser().TTID + "_" + UserContext.GetLoginUser().UserID : "GUEST";
 			return $"{userKey}_@_{cacheName}";
 		}
 
