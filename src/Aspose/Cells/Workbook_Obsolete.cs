@@ -31,7 +31,7 @@ namespace Aspose.Cells
             value.Add(typeof(T),list.Cast<object>());
         }
 
-       public (string FilePath, string FileKey, string FileName) Save(string fileName)
+       public (string ContentType, string FilePath, string FileName) Save(string fileName)
         {
             var WorkContext = AllevikContexts.Context.CurrentWorkContext as IWorkContext;
             var SysId = StandardToolFactory.ToolInstanst.GetAppSetting("SysID");
@@ -46,8 +46,6 @@ namespace Aspose.Cells
             // Only the extension changes, e.g. "report.xls" becomes "report.xlsx" when the new
             // format applies.
             fileName = Path.ChangeExtension(fileName, excelFormat);
-            // The first element is the content type although the tuple names it FilePath; callers
-            // must read it by position.
             return (contentType, path, fileName);
         }
 
