@@ -233,9 +233,9 @@ namespace Allevik.FrameWorkCore.SqlClientEx
             try
             {
                 DataSet returnDs = new DataSet();
-                // Splitting on every ';' also splits semicolons inside string literals or PL/SQL
-                // blocks.
-                var sqls = sql.Split(';');
+                // Splits on each ';' that has an even number of quotes after it, so one inside a
+                // string literal stays. A PL/SQL block is still cut at its inner ';'.
+                var sqls = System.Text.RegularExpressions.Regex.Split(sql, ";(?=(?:[^']*'[^']*')*[^']*$)");
                 for (int i = 0; i < sqls.Length; i++)
                 {
                     // Empty pieces, such as after a trailing ';', are skipped, but their index
