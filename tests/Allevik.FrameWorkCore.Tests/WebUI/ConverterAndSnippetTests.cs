@@ -80,6 +80,7 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
             Assert.Contains("$( '#QtMpTipSelectg1' )", script);
             Assert.DoesNotContain("$GridID$", script);
             Assert.DoesNotContain("< div", QtMpSelectStandard.htmlTipSelect);
+            Assert.Contains("name='btnMpTipSelectCancel$GridID$' onclick= \"$( '#QtMpTipSelect$GridID$' ).dialog( 'close' )\"", QtMpSelectStandard.htmlTipSelect);
             Assert.DoesNotMatch("name=[^'\"]", QtMpSelectStandard.htmlTipSelect);
             Assert.Equal(Regex.Matches(QtMpSelectStandard.htmlTipSelect, "<div").Count, Regex.Matches(QtMpSelectStandard.htmlTipSelect, "</div>").Count);
 

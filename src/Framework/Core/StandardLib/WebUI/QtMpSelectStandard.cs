@@ -39,7 +39,7 @@ namespace Allevik.Framework.Core.StandardLib.WebUI
                 </div>
                 <div style=""float:right;"">
                     <button id='btnMpTipSelectOk$GridID$' name='btnMpTipSelectOk$GridID$' onclick= ""$JsSelect$"" type='button'  class='k-button' role='button'>$确认$</button>
-                    <button id='btnMpTipSelectCancel$GridID$' name='btnMpTipSelectCancel$GridID$' onclick= ""$JsSelect$"" type='button'  class='k-button' role='button'>$取消$</button>
+                    <button id='btnMpTipSelectCancel$GridID$' name='btnMpTipSelectCancel$GridID$' onclick= ""$( '#QtMpTipSelect$GridID$' ).dialog( 'close' )"" type='button'  class='k-button' role='button'>$取消$</button>
                 </div>
             </div>
             </div>
